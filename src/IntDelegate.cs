@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Callback that takes an int.
+/// </summary>
+public delegate void IntDelegate(int data);

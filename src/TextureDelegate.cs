@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Callback receiving a loaded texture.
+/// </summary>
+public delegate void TextureDelegate(Texture data);
