@@ -43,6 +43,10 @@ public class UIFrame : MonoBehaviour {
 	{
 		CloseFrame (true);
 	}
+	protected bool CloseFrame()
+	{
+		return CloseFrame(false);
+	}
 	/// <summary>
 	/// onDismiss fires before any close animation starts. This method always returns false.
 	/// </summary>

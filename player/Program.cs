@@ -1,0 +1,18 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+/// <summary>
+/// What Unity does at launch: load the scripts, load the first scene and run the frame loop,
+/// with typed lines standing in for the screen and touches.
+/// </summary>
+public class Program {
+	public static void Main(string[] args) {
+		Assembly.Load("Assembly-CSharp");
+		Frames.RealSleepMs = 5;
+		Application.LoadLevel("LoginScene");
+		Frames.Step();
+		Device.Run(Console.In, Console.Out);
+	}
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The small parts every job rests on: the resource cache, the main-thread queue, the worker thread, the back key.
+public class CoreTests {
+	internal static string Console(Action action) {
+		var was = System.Console.Out;
+		var log = new StringWriter();
+		System.Console.SetOut(log);
+		try { action(); } finally { System.Console.SetOut(was); }
+		return log.ToString();
+	}
+
+	static List<string> Cached() {
+		var names = new List<string>();
+		var e = Res.CachedResource.GetEnumerator();
+		while(e.MoveNext()) { names.Add(e.Current.name); }
+		return names;
+	}
+
+	[Fact]
+	public void ResCountsUsersReusesReleasedEntriesAndLogsASecondDump() {
+		Frames.Reset();
+		var prefab = Res.Load("Tests/Dialog");
+		Assert.Same(prefab, Res.Load("Tests/Dialog"));
+		Assert.Equal(2, Res.PendingResources["Tests/Dialog"].reference);
+		Assert.True(Res.Dump("Tests/Dialog", null));
+		Assert.Contains("Tests/Dialog", Res.PendingResources.Keys);
+		Assert.True(Res.Dump("Tests/Dialog", null));
+		Assert.DoesNotContain("Tests/Dialog", Res.PendingResources.Keys);
+		Assert.Contains("Tests/Dialog", Cached());
+
+		Assert.Same(prefab, Res.Load("Tests/Dialog"));
+		Assert.Equal(1, Res.PendingResources["Tests/Dialog"].reference);
+		Assert.DoesNotContain("Tests/Dialog", Cached());
+		Assert.True(Res.Dump("Tests/Dialog", null));
+
+		string log = Console(() => Assert.True(Res.Dump("Tests/Dialog", null)));
+		Assert.Contains("already have been dumped", log);
+		Assert.DoesNotContain("Tests/Dialog", Cached());
+		log = Console(() => Assert.False(Res.Dump("Tests/Dialog", null)));
+		Assert.Contains("no resouce loaded", log);
+	}
+
+	[Fact]
+	public void ResKeepsTheTwentyLatestReleasedEntries() {
+		Frames.Reset();
+		for(int i = 0; i <= 20; i++) {
+			Res.Load("Tests/Item" + i);
+			Res.Dump("Tests/Item" + i, null);
+		}
+		var cached = Cached().FindAll(n => n.StartsWith("Tests/Item"));
+		Assert.Equal(20, cached.Count);
+		Assert.Equal("Tests/Item1", cached[0]);
+		Assert.DoesNotContain("Tests/Item0", cached);
+
+		Res.Load("Tests/Item7");
+		Assert.DoesNotContain("Tests/Item7", Cached());
+		Assert.Equal(new[] { "Tests/Item6", "Tests/Item8" }, Cached().GetRange(Cached().IndexOf("Tests/Item6"), 2));
+	}
+}
