@@ -3,6 +3,7 @@ using System.Text;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
+using CmdType = GameConstants.CmdType;
 
 /// <summary>
 /// Owns the chat-server session: login, reconnects with a timeout, and the per-room online user
@@ -287,7 +288,7 @@ public class ChatServerNotifier
         if (!GameApplication.sHasLoginToChatServer)
         {
             if (GameNativeProxy.ConnState.DISCONNECTED == socketProxy.ChatSocState
-                || GameNativeProxy.ConnState.INITED == socketProxy.ChatSocState) {
+                || GameNativeProxy.ConnState.IDEL == socketProxy.ChatSocState) {
                 this.ConnectToServerWithProtection();
             }
             else

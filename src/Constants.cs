@@ -32,6 +32,8 @@ public class Constants
 	public const int CMDID_UCA_LOGOUT = CMDID_BASE + 9;
 	//google订单查询
 	public const int CMDID_UCA_INVENTORY_CHECKING_FOR_GOOGLE = CMDID_BASE + 10;
+	// 无旋转
+	public static readonly UnityEngine.Quaternion Quaternion_zero = UnityEngine.Quaternion.identity;
 	
 }
 /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CmdType = GameConstants.CmdType;
 
 public abstract class GameNativeProxy {
 

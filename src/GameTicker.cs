@@ -24,9 +24,6 @@ public class GameTicker : MonoBehaviour {
 	private const string TICKET_SPRITE_YELLOW = "bg_ticket_yellow";
 	private const string TICKET_SPRITE_RED = "bg_ticket_red";
 	
-	/// <summary>
-	/// The timeout callback passed here is not stored, so timeOutDelegate stays null.
-	/// </summary>
 	public void StartTicker(float duration, VoidDelegate onTimeOut){
 		if (ticketSprite.type != UIBasicSprite.Type.Filled) {
 			ticketSprite.type = UIBasicSprite.Type.Filled;
@@ -35,6 +32,7 @@ public class GameTicker : MonoBehaviour {
 		ticketSprite.spriteName = TICKET_SPRITE_NORMAL;
 		_duration = duration;
 		_factor = 0;
+		timeOutDelegate = onTimeOut;
 		_startTicking = true;
 	}
 	// Update is called once per frame

@@ -1,9 +1,6 @@
-using Common.Models;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Common.Scene.Hall;
-using Common;
 using System.Collections;
 
 /// <summary>

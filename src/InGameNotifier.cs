@@ -249,7 +249,7 @@ public class InGameNotifier
 		GameApplication.sGameProxy.UnRegisterGetRoomInfoEvent(HandleEvent);
 		GameApplication.sGameProxy.UnRegisterGetPlayerInfosEvent(HandleEvent);
 		GameApplication.sGameProxy.UnRegisterOpenDoorEvent(HandleEvent);
-		GameApplication.sGameProxy.UnRegisterOpenDoorEvent(HandleEvent);
+		GameApplication.sGameProxy.UnRegisterPlayerStateEvent(HandleEvent);
 		GameApplication.sGameProxy.UnRegisterGameStateEvent(HandleEvent);
 		GameApplication.sGameProxy.UnRegisterPlayerTurnEvent(HandleEvent);
 		GameApplication.sGameProxy.UnRegisterPlayerActionEvent(HandleEvent);
@@ -293,8 +293,8 @@ public class InGameNotifier
 			_serverGameState = (GameState)GameUtils.GetJsonIntSafely(jsGameInfo, "gameState", 0);
 
 			// The banker seat is read only when a round is in progress, that is in states after
-			// GS_WAITFORSTART up to GS_RESULT.
-			if(_serverGameState> GameState.GS_WAITFORSTART && _serverGameState <= GameState.GS_RESULT)
+			// GS_WAITFORSTART up to GS_END.
+			if(_serverGameState> GameState.GS_WAITFORSTART && _serverGameState <= GameState.GS_END)
 			{
 				_bankerSeat = GameUtils.GetJsonIntSafely(jsGameInfo, "boss", 0);
 			}

@@ -52,7 +52,7 @@ public class InGamePlayerWidget : MonoBehaviour
 
         public void SetGolds(long golds)
         {
-            playerGolds.Text = NumberUtil1.formatLongNumber(Convert.ToString(golds), 0);
+            playerGolds.Text = NumberUtil.formatLongNumber(Convert.ToString(golds), 0);
         }
 
         public void SetAvatar(Texture texture)

@@ -390,7 +390,7 @@ public class InGameScreen : MonoBehaviour
                         _gState = State.STATE_PREPARE;
                         break;
                     case GameState.GS_DEAL:
-                        if ((_gState | State.STATE_GAME_END) > 0 && (_gState | State.DONE) <= 0)
+                        if ((_gState & State.STATE_GAME_END) > 0 && (_gState & State.DONE) <= 0)
                         {
                             // If a new deal arrives before the 3.5 s cleanup has run, the pending
                             // cleanup is cancelled and run now. This way the new round starts from
@@ -647,7 +647,7 @@ public class InGameScreen : MonoBehaviour
                         // only the matching local player sees a toast.
                         if (GetGamePlayerBySeat(uipos).gameObject != null)
                             Messager.ShowExpression(GetGamePlayerBySeat(uipos).transform,
-                                (type == 0 ? ExpressionItem.Category.PSP : ExpressionItem.Category.EXPRESSION), id);
+                                (type == 0 ? ExpressionItem.Category.Emoji : ExpressionItem.Category.Expression), id);
                     } else
                     {
                         if (uipos == _gameNotifier.UserMe.seat)
@@ -1054,6 +1054,7 @@ public class InGameScreen : MonoBehaviour
         InGameShowSelfGolds.intance.selfGold = 0;
         MinRefAnte = 0;
         Is_doubleBet = false;
+        Is_lookcard = false;
         _refAnte = 0;
         _maxAllin = 0;
         _hasAllIn = false;
@@ -1159,6 +1160,7 @@ public class InGameScreen : MonoBehaviour
                 {
                     try
                     {
+                        FrameDelayCall.removeTime(callObj);
                         callObj.call();
                     }
                     catch (Exception e)

@@ -199,6 +199,7 @@ public class LoginManager : MonoBehaviour
 	    loginProgress.Show();
 	    loginProgress.SetProgress(0);
 	    loginProgress.onCancel = CancelLogin;
+	    StartLoginProtection();
     }
     
     private void CancelLogin()

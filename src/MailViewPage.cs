@@ -32,6 +32,7 @@ public class MailViewPage : MonoBehaviour {
 		}
 		set {
 			_mailItem = value;
+			isDeleteMail = false;
 			if(_mailItem != null) {
 				senderAvatar.mainTexture = _mailItem.senderAvatar.mainTexture;
 				senderName.text = _mailItem.senderName.text;

@@ -145,6 +145,7 @@ public class RouletteFrame : UIFrame {
         Vector3 axis = new Vector3(0, 0, 1);
         float angle = mStartAngle;
         float speed = mStartSpeed;
+        hasQueryEnd = false;
 
         UITweener tween = null;      // 动画
         tween = TweenFunc.Begin(rouletteTable.gameObject, mRotationTime, delegate(float factor, bool isFinished) {
@@ -178,6 +179,7 @@ public class RouletteFrame : UIFrame {
 
                         if (finished) {
                             Log.RichDebug("Final Roulette Angle:" + angle);
+                            mStartAngle = angle;
                             
                             // 提示玩家获得幸运转盘
                             GameApplication.sHallManager.ShowObtainGoldAnim(bonusGolds);

@@ -1,10 +1,12 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 /// <summary>
-/// One tab of a SelectorWidget; tapping it selects it.
+/// One tab of a SelectorWidget; tapping it selects it, and its onSelect list runs.
 /// </summary>
 public class SelectorItem : MonoBehaviour {
 	public int index;
+	public List<EventDelegate> onSelect = new List<EventDelegate>();
 
 	void OnClick() {
 		SelectThis();

@@ -24,6 +24,7 @@ public class SelectorWidget : MonoBehaviour {
 		if(!enabled || IsSwitching > 0 || index < 0 || index >= Selections.Length) { return; }
 		if(selectedItem == Selections[index]) { return; }
 		selectedItem = Selections[index];
+		EventDelegate.Execute(selectedItem.onSelect);
 		ResetPosition();
 		EventDelegate.Execute(onChange);
 	}

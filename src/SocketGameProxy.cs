@@ -1,4 +1,5 @@
 using UnityEngine;
+using CmdType = GameConstants.CmdType;
 
 /// <summary>
 /// Online proxy that keeps two socket channels, one to the game server and one to the chat server;

@@ -13,6 +13,8 @@ namespace UnityEngine {
 	public static class Resources {
 		internal static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
+		// Nothing is held apart from the loaded objects, so there is nothing to free.
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
 		// The same path gives the same object; a component type gives that component of the loaded GameObject.
 		public static Object Load(string path, Type systemTypeInstance) {
 			Object o;

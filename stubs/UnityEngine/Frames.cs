@@ -379,6 +379,8 @@ namespace UnityEngine.StandIn {
 		// after the field, [Serializable] classes are made and filled, arrays and lists get their null elements
 		// filled (children field0, field1 ...). At most 5 levels deep, and a type at most once inside itself.
 		static readonly List<Type> filling = new List<Type>();
+		// Fields a view sets to none: Unity keeps them null, so filling passes them by.
+		internal static readonly List<KeyValuePair<object, string>> keptEmpty = new List<KeyValuePair<object, string>>();
 		static bool TooDeep(Type t) { return filling.Count >= 5 || filling.Count(x => x == t) > 1; }
 		internal static void Fill(object o, GameObject host) {
 			Type ot = o.GetType();
@@ -388,6 +390,7 @@ namespace UnityEngine.StandIn {
 				for (Type t = ot; t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
 					foreach (var f in t.GetFields(All)) {
 						if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), true)) continue;
+						if (keptEmpty.Exists(k => ReferenceEquals(k.Key, o) && k.Value == f.Name)) continue;
 						Type ft = f.FieldType;
 						object v = f.GetValue(o);
 						if (ft.IsArray || IsList(ft)) {

@@ -22,6 +22,7 @@ namespace UnityEngine {
 		internal void Attach(Component c) { c.go = this; comps.Add(c); }
 
 		public Transform transform { get { return (Transform)comps[0]; } }
+		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return self; } }
 		public bool activeInHierarchy { get { var p = transform.parent; return self && (p == null || p.gameObject.activeInHierarchy); } }
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }

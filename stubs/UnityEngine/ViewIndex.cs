@@ -90,6 +90,7 @@ namespace UnityEngine.StandIn {
 				}
 			}
 			foreach (var c in added) Frames.Fill(c, c.gameObject);
+			Frames.keptEmpty.Clear();
 			return roots;
 		}
 
@@ -111,6 +112,7 @@ namespace UnityEngine.StandIn {
 					o = v;
 					continue;
 				}
+				if (spec.Substring(eq + 1).Trim() == "none") { Frames.keptEmpty.Add(new KeyValuePair<object, string>(o, p[i])); continue; }
 				object val = Values(spec.Substring(eq + 1), ft, at);
 				if (f != null) f.SetValue(o, val); else pr.SetValue(o, val, null);
 			}
@@ -129,6 +131,15 @@ namespace UnityEngine.StandIn {
 			return l;
 		}
 		static object Value(string s, Type t, Func<string, GameObject> at) {
+			if (s.StartsWith("{")) {
+				// {field = v, ...}: an element of a [Serializable] class.
+				object x = Frames.New(t);
+				foreach (string kv in Split(s.Substring(1, s.Length - 2))) {
+					FieldInfo f = t.GetField(kv.Substring(0, kv.IndexOf('=')).Trim());
+					f.SetValue(x, Value(kv.Substring(kv.IndexOf('=') + 1).Trim(), f.FieldType, at));
+				}
+				return x;
+			}
 			if (s.StartsWith("@")) return Resources.Load(Path.ChangeExtension(s.Substring(1), null), typeof(TextAsset));
 			if (!s.StartsWith("&")) return Convert(s, t);
 			if (s.EndsWith(")")) {
@@ -136,7 +147,8 @@ namespace UnityEngine.StandIn {
 				int sp = s.LastIndexOf(' ', s.IndexOf('(')), dot = s.IndexOf('.', sp), par = s.IndexOf('(');
 				var target = at(s.Substring(1, sp - 1)).GetComponent(FindType(s.Substring(sp + 1, dot - sp - 1)));
 				string a = s.Substring(par + 1, s.Length - par - 2).Trim();
-				return Activator.CreateInstance(t, target, s.Substring(dot + 1, par - dot - 1), a == "" ? new object[0] : Split(a).ToArray<object>());
+				object[] args = a == "" ? new object[0] : Split(a).Select(x => x.StartsWith("&") ? (object)at(x.Substring(1)) : x).ToArray();
+				return Activator.CreateInstance(t, target, s.Substring(dot + 1, par - dot - 1), args);
 			}
 			var g = at(s.Substring(1));
 			return t == typeof(GameObject) ? g : typeof(Component).IsAssignableFrom(t) ? (object)g.GetComponent(t) : null;
@@ -146,14 +158,14 @@ namespace UnityEngine.StandIn {
 			if (t.IsEnum) return Enum.Parse(t, s.Substring(s.LastIndexOf('.') + 1));
 			return t == typeof(string) || t == typeof(object) ? s : System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
 		}
-		// Splits at commas outside quotes and parentheses, and trims.
+		// Splits at commas outside quotes, parentheses and braces, and trims.
 		static List<string> Split(string s) {
 			var l = new List<string>();
 			bool q = false;
 			int from = 0, depth = 0;
 			for (int i = 0; i <= s.Length; i++) {
 				if (i < s.Length && s[i] == '"') q = !q;
-				if (i < s.Length && !q) depth += s[i] == '(' ? 1 : s[i] == ')' ? -1 : 0;
+				if (i < s.Length && !q) depth += s[i] == '(' || s[i] == '{' ? 1 : s[i] == ')' || s[i] == '}' ? -1 : 0;
 				if (i == s.Length || s[i] == ',' && !q && depth == 0) { l.Add(s.Substring(from, i - from).Trim()); from = i + 1; }
 			}
 			return l;
@@ -197,6 +209,22 @@ namespace UnityEngine.StandIn {
 		internal string comp, method;
 		internal string[] args;
 
+		static object Fit(object o, Type t) { var g = o as GameObject; return g != null && typeof(Component).IsAssignableFrom(t) ? g.GetComponent(t) : o; }
+
+		// "path" is the view's object there; "path Comp.member" that member's value at the time of the tap.
+		object Lookup(string a) {
+			int sp = a.LastIndexOf(' ');
+			string path = sp < 0 || a.IndexOf('.', sp) < 0 ? a : a.Substring(0, sp);
+			string[] s = path.Split('/');
+			GameObject g = root ?? Frames.Roots().Find(r => r.name == s[0]);
+			foreach (string n in s.Skip(root != null ? 0 : 1)) if (n != ".") g = g.transform.Find(n).gameObject;
+			if (path == a) return g;
+			string[] cm = a.Substring(sp + 1).Split('.');
+			object o = g.GetComponent(ViewIndex.FindType(cm[0]));
+			FieldInfo f = o.GetType().GetField(cm[1], Frames.All);
+			return f != null ? f.GetValue(o) : o.GetType().GetProperty(cm[1]).GetValue(o, null);
+		}
+
 		void OnClick() {
 			Type t = ViewIndex.FindType(comp);
 			Component c = null;
@@ -208,7 +236,7 @@ namespace UnityEngine.StandIn {
 			if (m == null) { Debug.LogError("views.txt: no " + comp + "." + method + " taking " + args.Length); return; }
 			try {
 				var ps = m.GetParameters();
-				m.Invoke(c, args.Select((a, i) => ViewIndex.Convert(a, ps[i].ParameterType)).ToArray());
+				m.Invoke(c, args.Select((a, i) => a.StartsWith("&") ? Fit(Lookup(a.Substring(1)), ps[i].ParameterType) : ViewIndex.Convert(a, ps[i].ParameterType)).ToArray());
 			} catch (Exception e) {
 				Frames.Report(e);
 			}

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -62,5 +64,56 @@ public class CoreTests {
 		Res.Load("Tests/Item7");
 		Assert.DoesNotContain("Tests/Item7", Cached());
 		Assert.Equal(new[] { "Tests/Item6", "Tests/Item8" }, Cached().GetRange(Cached().IndexOf("Tests/Item6"), 2));
+	}
+
+	[Fact]
+	public void TheBackKeyAsksTheLastListenerFirstAndAFalseAnswerStopsIt() {
+		Frames.Reset();
+		MonoApplication.CreateMono();
+		var asked = new List<string>();
+		MonoApplication.OnBackKey first = () => { asked.Add("first"); return true; };
+		MonoApplication.OnBackKey second = () => { asked.Add("second"); return false; };
+		MonoApplication.OnBackKey third = () => { asked.Add("third"); return true; };
+		MonoApplication.RegisteOnBackKeyListener(first);
+		MonoApplication.RegisteOnBackKeyListener(second);
+		MonoApplication.RegisteOnBackKeyListener(third);
+
+		Device.Do("back");
+
+		Assert.Equal(new[] { "third", "second" }, asked);
+		MonoApplication.UnregisteOnBackKeyListener(first);
+		MonoApplication.UnregisteOnBackKeyListener(second);
+		MonoApplication.UnregisteOnBackKeyListener(third);
+	}
+
+	[Fact]
+	public void WorkFromAnotherThreadRunsOnTheMainThreadAtTheNextFixedUpdate() {
+		Frames.Reset();
+		MonoApplication.CreateMono();
+		int mainThread = Thread.CurrentThread.ManagedThreadId, ranOn = 0;
+		var socketThread = new Thread(() => MonoApplication.RunOnMonoThread(args => ranOn = Thread.CurrentThread.ManagedThreadId));
+		socketThread.Start();
+		socketThread.Join();
+		Assert.Equal(0, ranOn);
+
+		Frames.Step();
+
+		Assert.Equal(mainThread, ranOn);
+	}
+
+	[Fact]
+	public void BackgroundWorkRunsOnTheHelperThreadWhichSleepsAndWakesForMore() {
+		var ranOn = new BlockingCollection<int>();
+		MonoApplication.RunOnNoneMonoThread(args => ranOn.Add(Thread.CurrentThread.ManagedThreadId));
+		int first;
+		Assert.True(ranOn.TryTake(out first, 5000));
+		Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, first);
+		Thread.Sleep(200);
+
+		MonoApplication.RunOnNoneMonoThread(args => ranOn.Add(Thread.CurrentThread.ManagedThreadId));
+
+		int second;
+		Assert.True(ranOn.TryTake(out second, 5000));
+		Assert.Equal(first, second);
 	}
 }

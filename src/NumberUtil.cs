@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public static class NumberUtil1
+public static class NumberUtil
 {
 
     /// <summary>

@@ -1,0 +1,5 @@
+/// <summary>
+/// Base of the game's tool classes.
+/// </summary>
+public class BaseTools {
+}
