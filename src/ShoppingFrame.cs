@@ -78,7 +78,8 @@ public class ShoppingFrame : UIFrame
         // group with one item.
         mPayItem = data[0][0];
         chipValue.text = "$" + mPayItem.price + " = " + NumberUtil.formatAddDou(mPayItem.golds.ToString());
-        Debug.Log("store==>" + mPayItem.price + "/" + mPayItem.productId + "/" + mPayItem.name + "/" + mPayItem.golds);
+        // LoginManager.payinfos must contain this productId, or this lookup fails.
+        Debug.Log("store==>" + LoginManager.payinfos[mPayItem.productId].price + "/" + mPayItem.productId + "/" + mPayItem.name + "/" + mPayItem.golds);
     }
 
 }
