@@ -33,7 +33,6 @@ public class AudioManager : MonoBehaviour {
 			return;
 		}
 		_music.clip = clip;
-		_music.volume = GameConfigs.GameSetting.MusicVolumn;
 		_music.Play();
 	}
 

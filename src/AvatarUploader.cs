@@ -5,10 +5,10 @@ using UnityEngine;
 /// </summary>
 public class AvatarUploader : MonoBehaviour {
 
-	public AvatarItem Selection { get; private set; }
+	private AvatarItem _selection;
 
 	public void SetSelection(AvatarItem item)
 	{
-		Selection = item;
+		_selection = item;
 	}
 }

@@ -25,8 +25,7 @@ public class BGHttpRequest {
 	private static Dictionary<string, object> _cache = new Dictionary<string, object>();
 
 	/// <summary>
-	/// post sends the url's query as form data instead of a GET; noCache neither reads nor fills
-	/// the reply cache.
+	/// Sends a GET (post is not used); noCache neither reads nor fills the reply cache.
 	/// </summary>
 	public static int simpleRequest(HttpRequestCallBack callback, RequestType type, string url, bool post, bool noCache) {
 		int id = ++_lastId;
@@ -39,14 +38,10 @@ public class BGHttpRequest {
 		HttpWebRequest request = null;
 		string error = null;
 		try {
-			request = (HttpWebRequest) WebRequest.Create(post ? url.Split('?')[0] : url);
+			request = (HttpWebRequest) WebRequest.Create(url);
 			request.Timeout = TIME_OUT;
 			// The game's own servers are reached directly.
 			request.Proxy = null;
-			if (post) {
-				request.Method = "POST";
-				request.ContentType = "application/x-www-form-urlencoded";
-			}
 		} catch (Exception e) {
 			error = e.Message;
 		}
@@ -58,12 +53,6 @@ public class BGHttpRequest {
 			byte[] reply = null;
 			try {
 				if (error == null) {
-					if (post) {
-						byte[] form = Encoding.UTF8.GetBytes(url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : string.Empty);
-						using (Stream body = request.GetRequestStream()) {
-							body.Write(form, 0, form.Length);
-						}
-					}
 					using (WebResponse response = request.GetResponse())
 					using (Stream body = response.GetResponseStream())
 					using (MemoryStream data = new MemoryStream()) {

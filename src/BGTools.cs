@@ -21,7 +21,7 @@ public class BGTools {
 
 	public static string GetDeviceID() {
 		byte[] hash = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
-		return BitConverter.ToString(hash).Replace("-", string.Empty).ToLower();
+		return GameUtils.BytesToHexString(hash);
 	}
 
 	public static string GetDeviceModel() {

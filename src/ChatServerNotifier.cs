@@ -3,7 +3,6 @@ using System.Text;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using CmdType = GameConstants.CmdType;
 
 /// <summary>
 /// Owns the chat-server session: login, reconnects with a timeout, and the per-room online user

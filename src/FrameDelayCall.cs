@@ -12,8 +12,6 @@ public class FrameDelayCall : MonoBehaviour {
 	public class CallTimeObj {
 		public DelayCall call;
 		public object owner;
-		public bool loop;
-		public int frames;
 		public int dueFrame = -1;
 		public float dueTime;
 	}
@@ -34,18 +32,13 @@ public class FrameDelayCall : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Runs call after the given number of frames (and again every as many frames with loop; at
-	/// once too with callNow). A call whose Unity owner is destroyed is dropped.
+	/// Runs call once, after the given number of frames (loop and callNow are not used). A call
+	/// whose Unity owner is destroyed is dropped.
 	/// </summary>
 	public static void Add(DelayCall call, int frames, object owner = null, bool loop = false, bool callNow = false) {
-		if (callNow) {
-			call();
-		}
 		CallTimeObj obj = new CallTimeObj();
 		obj.call = call;
 		obj.owner = owner;
-		obj.loop = loop;
-		obj.frames = frames;
 		obj.dueFrame = instance._frame + frames;
 		instance._calls.Add(obj);
 	}
@@ -75,10 +68,6 @@ public class FrameDelayCall : MonoBehaviour {
 			}
 			if (obj.owner is UnityEngine.Object && (UnityEngine.Object)obj.owner == null) {
 				continue;
-			}
-			if (obj.loop) {
-				obj.dueFrame = _frame + obj.frames;
-				_calls.Add(obj);
 			}
 			try {
 				obj.call();

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using CmdType = GameConstants.CmdType;
 
 /// <summary>
 /// The game's state across scenes: the current scene, the login and its connection keys, the

@@ -52,7 +52,7 @@ public static class GameConfigs {
 			set { PlayerPrefs.SetFloat("setting_effect", value); }
 		}
 
-		public static bool EnableTouchEffect { get { return PlayerPrefs.GetInt("setting_touch_effect", 1) == 1; } }
+		public static bool EnableTouchEffect { get { return true; } }
 
 		public static bool GestureCall { get { return Get("setting_gesture_call"); } set { Set("setting_gesture_call", value); } }
 		public static bool GestureCheck { get { return Get("setting_gesture_check"); } set { Set("setting_gesture_check", value); } }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CmdType = GameConstants.CmdType;
 
 public abstract class GameNativeProxy {
 

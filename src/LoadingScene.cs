@@ -1,5 +1,4 @@
 using UnityEngine;
-using CmdType = GameConstants.CmdType;
 
 /// <summary>
 /// The scene between the lobby and the table: it connects to a room server, logs in with the

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CmdType=GameConstants.CmdType;
 
 /// <summary>
 /// Table chat: the predefined messages and the expressions a player sends to the table, their

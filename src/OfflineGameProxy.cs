@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Threading;
 using NamedPipes;
-using CmdType = GameConstants.CmdType;
 /// <summary>
 /// The game proxy that works for local server connecting
 /// </summary>

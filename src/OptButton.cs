@@ -24,10 +24,9 @@ public class OptButton : MonoBehaviour
 
 	public Action action;
 
-	private bool _isActive = true;
 	public bool IsActive
 	{
-		get { return _isActive; }
+		get { return GetComponent<UIButton>().isEnabled; }
 	}
 
 	void Awake()
@@ -54,7 +53,7 @@ public class OptButton : MonoBehaviour
 
 	void OnClick()
 	{
-		if (_isActive && action != Action.ACT_AUTO_CALL)
+		if (action != Action.ACT_AUTO_CALL && IsActive)
 		{
 			GameApplication.sInGameScreen.PlaceTableAction(action);
 		}
@@ -62,7 +61,6 @@ public class OptButton : MonoBehaviour
 
 	private void SetActive(bool active)
 	{
-		_isActive = active;
 		GetComponent<UIButton>().isEnabled = active;
 	}
 

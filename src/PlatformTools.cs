@@ -54,9 +54,6 @@ public class PlatformTools {
 	/// or null when the SDK gave no list.
 	/// </summary>
 	public void GetProductList(PlatformType type, PlatformCallback onIssued, ProductListCallback onResult) {
-		if (onIssued != null) {
-			onIssued(type, null);
-		}
 		ExternalInterface.callExtern(Constants.CMDID_UCA_GET_PRODUCT, (data) => {
 			List<List<PayItem>> groups = null;
 			ArrayList list = MiniJSON.jsonDecode(data) as ArrayList;
@@ -81,9 +78,6 @@ public class PlatformTools {
 	/// paid); onChecked runs after it, once the SDK has done with the order.
 	/// </summary>
 	public void IssuePlatformPay(PayInfo info, PlatformCallback onIssued, PlatformCallback onFinished, PlatformCallback onChecked) {
-		if (onIssued != null) {
-			onIssued(info.platform, null);
-		}
 		ExternalInterface.callExtern(Constants.CMDID_UCA_PAY, (data) => {
 			if (onFinished != null) {
 				onFinished(info.platform, data);

@@ -10,8 +10,6 @@ public class ProgressDialog : MonoBehaviour {
 
 	public VoidDelegate onCancel;
 
-	private float _degree = 0f;
-
 	public void Show() {
 		gameObject.SetActive(true);
 	}
@@ -21,13 +19,13 @@ public class ProgressDialog : MonoBehaviour {
 	}
 
 	public void SetProgress(float degree) {
-		_degree = Mathf.Clamp01(degree);
-		progressBar.value = _degree;
-		progressText.text = Mathf.RoundToInt(_degree * 100) + "%";
+		degree = Mathf.Clamp01(degree);
+		progressBar.value = degree;
+		progressText.text = Mathf.RoundToInt(degree * 100) + "%";
 	}
 
 	public float GetDegree() {
-		return _degree;
+		return progressBar.value;
 	}
 
 	public void SetOnCancelListener(VoidDelegate listener) {

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Text;
 using System.Threading;
-using CmdType = GameConstants.CmdType;
 
 /// <summary>
 /// One TCP connection to a room server, for the table game or for the chat and task service; both
@@ -69,7 +68,6 @@ public class SocketChannel : BGISocket {
 	/// </summary>
 	public void DisconnectChannel(bool notify) {
 		State last = _state;
-		_state = State.DISCONNECTING;
 		StopHeartBeat();
 		_socket.disconnect();
 		_state = State.DISCONNECTED;
@@ -82,7 +80,6 @@ public class SocketChannel : BGISocket {
 	/// Back to the state of a new channel.
 	/// </summary>
 	public void Clean() {
-		StopHeartBeat();
 		_pending.SetLength(0);
 		_state = State.IDEL;
 	}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CmdType = GameConstants.CmdType;
 
 /// <summary>
 /// Online proxy that keeps two socket channels, one to the game server and one to the chat server;

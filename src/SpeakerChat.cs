@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Text;
-using CmdType=GameConstants.CmdType;
 
 /// <summary>
 /// The speaker panel: the speaker messages heard so far, and an input to send one to everybody.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using CmdType = GameConstants.CmdType;
 
 /// <summary>
 /// Lobby panel for tasks. The static list is shared by every instance, so reopening the frame

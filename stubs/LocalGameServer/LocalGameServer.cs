@@ -8,7 +8,6 @@ using System.Collections;
 using System.Text;
 using System.Threading;
 using NamedPipes;
-using CmdType = GameConstants.CmdType;
 
 public class LocalGameServer {
 	public static bool IsRunning { get; private set; }

@@ -19,7 +19,6 @@ public class MiniJSON {
 		try {
 			using (JsonTextReader r = new JsonTextReader(new StringReader(json))) {
 				r.DateParseHandling = DateParseHandling.None;
-				r.FloatParseHandling = FloatParseHandling.Double;
 				return ToPlain(JToken.ReadFrom(r));
 			}
 		} catch (Exception) {

@@ -1,6 +1,5 @@
 // A small replacement for NGUI 3's Localization, ByteReader and BetterList, written for this project from
 // its callers.
-using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -10,14 +9,14 @@ public static class Localization {
 	static Dictionary<string, string> mDictionary = new Dictionary<string, string>();
 	static string mLanguage;
 
-	// Setting it switches to a dictionary given before by Set, or to a text asset of that name.
+	// Setting it switches to a dictionary given before by Set, or to the text asset Localization/<name>.
 	public static string language {
 		get { return mLanguage ?? "English"; }
 		set {
 			Dictionary<string, string> d;
 			if (value == null) return;
 			if (!mLanguages.TryGetValue(value, out d)) {
-				TextAsset asset = Resources.Load(value) as TextAsset;
+				TextAsset asset = Resources.Load("Localization/" + value, typeof(TextAsset)) as TextAsset;
 				if (asset == null) return;
 				d = new ByteReader(asset).ReadDictionary();
 				if (d.Count == 0) return;
@@ -62,27 +61,6 @@ public class ByteReader {
 	}
 }
 
-public class BetterList<T> {
-	public T[] buffer = new T[8];
-	public int size;
-
-	public T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
-
-	public void Add(T item) {
-		if (size == buffer.Length) Array.Resize(ref buffer, size * 2);
-		buffer[size++] = item;
-	}
-
-	public bool Remove(T item) {
-		int i = Array.IndexOf(buffer, item, 0, size);
-		if (i < 0) return false;
-		RemoveAt(i);
-		return true;
-	}
-
-	public void RemoveAt(int i) {
-		--size;
-		Array.Copy(buffer, i + 1, buffer, i, size - i);
-		buffer[size] = default(T);
-	}
+public class BetterList<T> : List<T> {
+	public int size { get { return Count; } }
 }

@@ -2,71 +2,31 @@
 // and RealTime, written for this project from its callers. Tweens advance with the engine's frame loop.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Reflection;
-using AnimationOrTween;
 using UnityEngine;
 
 public class UITweener : MonoBehaviour {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
-	public enum Style { Once, Loop, PingPong }
-
-	public static UITweener current;
+	public enum Method { Linear, EaseInOut }
+	public enum Style { Once }
 
 	public Method method = Method.Linear;
 	public Style style = Style.Once;
-	public bool ignoreTimeScale = true;
-	public float delay;
 	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
-	bool mStarted;
-	float mStartTime, mFactor, mDuration, mAmountPerDelta = 1000f;
+	float mFactor, mSign = 1f;
 
-	public float amountPerDelta {
-		get {
-			if (mDuration != duration) {
-				mDuration = duration;
-				mAmountPerDelta = Mathf.Abs(duration > 0f ? 1f / duration : 1000f) * (mAmountPerDelta < 0f ? -1f : 1f);
-			}
-			return mAmountPerDelta;
-		}
-	}
-
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-
-	public Direction direction { get { return amountPerDelta < 0f ? Direction.Reverse : Direction.Forward; } }
+	// Forward (1) or back (-1), over the duration; a tween of no duration ends at the next frame.
+	float amountPerDelta { get { return mSign * (duration > 0f ? 1f / duration : 1000f); } }
 
 	protected virtual void Update() {
-		float delta = ignoreTimeScale ? RealTime.deltaTime : Time.deltaTime;
-		float time = ignoreTimeScale ? RealTime.time : Time.time;
-		if (!mStarted) {
-			mStarted = true;
-			mStartTime = time + delay;
-		}
-		if (time < mStartTime) return;
-		mFactor += amountPerDelta * delta;
-		if (style == Style.Loop) {
-			if (mFactor > 1f) mFactor -= Mathf.Floor(mFactor);
-		} else if (style == Style.PingPong) {
-			if (mFactor > 1f) {
-				mFactor = 1f - (mFactor - Mathf.Floor(mFactor));
-				mAmountPerDelta = -mAmountPerDelta;
-			} else if (mFactor < 0f) {
-				mFactor = -mFactor;
-				mFactor -= Mathf.Floor(mFactor);
-				mAmountPerDelta = -mAmountPerDelta;
-			}
-		}
-		if (style == Style.Once && (duration == 0f || mFactor > 1f || mFactor < 0f)) {
+		mFactor += amountPerDelta * RealTime.deltaTime;
+		if (duration == 0f || mFactor > 1f || mFactor < 0f) {
 			mFactor = Mathf.Clamp01(mFactor);
 			// Disabled first: the last sample or a finish callback may start this tween again.
 			enabled = false;
 			Sample(mFactor, true);
-			UITweener before = current;
-			current = this;
 			EventDelegate.Execute(onFinished);
-			current = before;
 		} else {
 			Sample(mFactor, false);
 		}
@@ -74,44 +34,26 @@ public class UITweener : MonoBehaviour {
 
 	public void Sample(float factor, bool isFinished) {
 		float v = Mathf.Clamp01(factor);
-		switch (method) {
-			case Method.EaseIn: v = v * v; break;
-			case Method.EaseOut: v = 1f - (1f - v) * (1f - v); break;
-			case Method.EaseInOut: v = v * v * (3f - 2f * v); break;
-			case Method.BounceIn: v = 1f - Bounce(1f - v); break;
-			case Method.BounceOut: v = Bounce(v); break;
-		}
+		if (method == Method.EaseInOut) v = v * v * (3f - 2f * v);
 		OnUpdate(v, isFinished);
-	}
-
-	static float Bounce(float v) {
-		if (v < 1f / 2.75f) return 7.5625f * v * v;
-		if (v < 2f / 2.75f) { v -= 1.5f / 2.75f; return 7.5625f * v * v + 0.75f; }
-		if (v < 2.5f / 2.75f) { v -= 2.25f / 2.75f; return 7.5625f * v * v + 0.9375f; }
-		v -= 2.625f / 2.75f;
-		return 7.5625f * v * v + 0.984375f;
 	}
 
 	protected virtual void OnUpdate(float factor, bool isFinished) { }
 
 	// Plays the tween the other way from where it is now.
 	public void Toggle() {
-		mAmountPerDelta = -amountPerDelta;
+		mSign = -mSign;
 		enabled = true;
 	}
 
 	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
 
-	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
-
 	public static T Begin<T>(GameObject go, float duration) where T : UITweener {
 		T comp = go.GetComponent<T>();
 		if (comp == null) comp = go.AddComponent<T>();
-		comp.mStarted = false;
 		comp.duration = duration;
 		comp.mFactor = 0f;
-		comp.mAmountPerDelta = Mathf.Abs(comp.amountPerDelta);
-		comp.style = Style.Once;
+		comp.mSign = 1f;
 		comp.onFinished.Clear();
 		comp.enabled = true;
 		return comp;
@@ -218,30 +160,23 @@ public class EventDelegate {
 		}
 		if (!isValid) return false;
 		object[] args = parameters ?? new object[0];
-		MethodInfo best = null;
-		foreach (MethodInfo m in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) {
-			if (m.Name != methodName) continue;
-			if (best == null || m.GetParameters().Length == args.Length) best = m;
-		}
-		if (best == null) {
-			Debug.LogError("EventDelegate: no method " + target.GetType().Name + "." + methodName);
+		MethodInfo m = null;
+		foreach (MethodInfo x in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			if (x.Name == methodName && x.GetParameters().Length == args.Length) m = x;
+		if (m == null) {
+			Debug.LogError("EventDelegate: no method " + target.GetType().Name + "." + methodName + " taking " + args.Length);
 			return false;
 		}
-		ParameterInfo[] ps = best.GetParameters();
+		ParameterInfo[] ps = m.GetParameters();
 		object[] call = new object[ps.Length];
-		for (int i = 0; i < ps.Length; i++) call[i] = Coerce(i < args.Length ? args[i] : null, ps[i].ParameterType);
-		best.Invoke(target, call);
+		for (int i = 0; i < ps.Length; i++) {
+			// A view's object given for a component parameter stands for its component of that type.
+			GameObject go = args[i] as GameObject;
+			Type t = ps[i].ParameterType;
+			call[i] = go != null && typeof(Component).IsAssignableFrom(t) ? go.GetComponent(t) : args[i];
+		}
+		m.Invoke(target, call);
 		return true;
-	}
-
-	static object Coerce(object a, Type t) {
-		if (a == null || t.IsInstanceOfType(a)) return a == null && t.IsValueType ? Activator.CreateInstance(t) : a;
-		if (t.IsEnum) return a is string ? Enum.Parse(t, (string)a, true) : Enum.ToObject(t, a);
-		GameObject go = a as GameObject;
-		Component c = a as Component;
-		if (c != null) go = c.gameObject;
-		if (go != null) return t == typeof(GameObject) ? (object)go : go.GetComponent(t);
-		return Convert.ChangeType(a, t, CultureInfo.InvariantCulture);
 	}
 
 	public static void Execute(List<EventDelegate> list) {
@@ -269,7 +204,5 @@ public class EventDelegate {
 
 // Time that ignores time scale; here it is the engine's simulated clock.
 public static class RealTime {
-	public static float time { get { return Time.realtimeSinceStartup; } }
-
 	public static float deltaTime { get { return Time.unscaledDeltaTime; } }
 }

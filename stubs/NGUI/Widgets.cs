@@ -27,7 +27,6 @@ public class UIWidget : UIRect {
 
 	public Color color = Color.white;
 	public Pivot pivot = Pivot.Center;
-	public int depth;
 	public int width = 100;
 	public int height = 100;
 
@@ -85,8 +84,6 @@ public class UISprite : UIBasicSprite {
 		return atlas != null ? atlas.GetSprite(spriteName) : null;
 	}
 
-	public override Texture mainTexture { get { return atlas != null ? atlas.texture : null; } set { } }
-
 	public override void MakePixelPerfect() {
 		UISpriteData sd = GetAtlasSprite();
 		if (sd == null) return;
@@ -102,18 +99,13 @@ public class UITexture : UIBasicSprite {
 }
 
 public class UIPanel : UIRect {
-	public int depth;
 	public Vector2 clipOffset;
-	// How many times the code asked for a redraw; nothing is drawn here.
-	public int dirtyCount;
 
-	public void SetDirty() { dirtyCount++; }
+	// Nothing is drawn here, so there is nothing to redraw.
+	public void SetDirty() { }
 }
 
 public class UIRoot : MonoBehaviour {
-	public int manualHeight = 640;
-
-	public int activeHeight { get { return manualHeight; } }
 }
 
 public class UIWidgetContainer : MonoBehaviour {
@@ -127,7 +119,6 @@ public class UISpriteData {
 
 public class UIAtlas : MonoBehaviour {
 	public List<UISpriteData> spriteList = new List<UISpriteData>();
-	public Texture texture;
 
 	public UISpriteData GetSprite(string name) {
 		if (string.IsNullOrEmpty(name)) return null;

@@ -1,7 +1,7 @@
 // Stands in for the game's web server (the PHP endpoints under sgHttpServerUrl): a plain
-// HttpListener that answers each known path with a file from data/. "{name}" in a file is
-// replaced by the setting of that name, "{server}" by this server's own address and "{host}" by
-// its host.
+// HttpListener that answers each known path with a file from data/, read at Start. "{name}" in a
+// file is replaced by the setting of that name, "{server}" by this server's own address and
+// "{host}" by its host.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +24,8 @@ namespace Server
 		readonly HttpListener _listener = new HttpListener();
 		readonly Settings _settings;
 		readonly string _dataDir;
+		// Reply bodies by request path, filled in at Start.
+		readonly Dictionary<string, byte[]> _replies = new Dictionary<string, byte[]>();
 
 		public WebServer(Settings settings, string dataDir)
 		{
@@ -38,6 +40,9 @@ namespace Server
 
 		public void Start()
 		{
+			foreach (KeyValuePair<string, string> route in Routes) {
+				_replies[route.Key] = Encoding.UTF8.GetBytes(Fill(File.ReadAllText(Path.Combine(_dataDir, route.Value))));
+			}
 			_listener.Prefixes.Add(BaseUrl + "/");
 			_listener.Start();
 			Thread thread = new Thread(Listen);
@@ -73,7 +78,7 @@ namespace Server
 			string file;
 			byte[] body = new byte[0];
 			if (Routes.TryGetValue(path, out file)) {
-				body = Encoding.UTF8.GetBytes(Fill(File.ReadAllText(Path.Combine(_dataDir, file))));
+				body = _replies[path];
 			} else {
 				context.Response.StatusCode = 404;
 			}

@@ -112,32 +112,24 @@ namespace UnityEngine {
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
 		public float volume = 1f;
-		public bool loop, mute;
+		public bool loop;
 		double end = -1;
 		public bool isPlaying { get { return Frames.now < end; } }
 		public void Play() { end = clip == null ? -1 : loop ? double.MaxValue : Frames.now + clip.length; }
-		public void Stop() { end = -1; }
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 	}
 
 	public class ParticleSystem : Component {
-		bool playing;
-		public bool isPlaying { get { return playing; } }
-		public void Play(bool withChildren = true) { playing = true; }
-		public void Stop() { playing = false; }
+		public void Play(bool withChildren = true) { }
+		public void Stop() { }
 		public void Emit(int count) { }
 	}
 
-	// Clips are not held: a clip played plays for a second, or until stopped when it loops.
+	// Clips are not held: playing and stopping one changes nothing the scripts read back.
 	public class Animation : Behaviour {
 		public WrapMode wrapMode;
-		string clip;
-		double end;
-		public bool isPlaying { get { return clip != null && (wrapMode == WrapMode.Loop || Frames.now < end); } }
-		public bool Play() { return Play(""); }
-		public bool Play(string animation) { clip = animation; end = Frames.now + 1; return true; }
-		public void Stop() { clip = null; }
-		public void Stop(string name) { if (clip == name) clip = null; }
+		public bool Play(string animation) { return true; }
+		public void Stop(string name) { }
 	}
 
 	public class Collider : Component {

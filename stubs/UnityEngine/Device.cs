@@ -18,7 +18,6 @@ namespace UnityEngine.StandIn {
 		// Runs commands until quit, the end of the input, or Application.Quit.
 		public static void Run(TextReader input, TextWriter output) {
 			Device.output = output;
-			if (Frames.RealSleepMs == 0) Frames.RealSleepMs = 5;
 			string l;
 			while (!Frames.QuitRequested && (l = input.ReadLine()) != null) {
 				try { Exec(l); } catch (Exception e) { Frames.Report(e); }
@@ -75,7 +74,7 @@ namespace UnityEngine.StandIn {
 		static void Tap(string what) {
 			var g = Pick(what);
 			if (g == null) return;
-			var k = g.Get(typeof(Collider)) as Collider;
+			var k = ColliderOf(g);
 			if (k != null && !k.enabled) { Print("error: " + Frames.PathOf(g) + " takes no taps now (its collider is off)"); return; }
 			Input.mousePosition = Camera.main.WorldToScreenPoint(g.transform.position);
 			Input.touch = TouchPhase.Began;
@@ -137,8 +136,9 @@ namespace UnityEngine.StandIn {
 				return null;
 			}
 		}
+		static Collider ColliderOf(GameObject g) { return g.Get(typeof(Collider)) as Collider; }
 		static bool Tappable(GameObject g) {
-			var k = g.Get(typeof(Collider)) as Collider;
+			var k = ColliderOf(g);
 			return k != null ? k.enabled : g.comps.Exists(c => c is MonoBehaviour && Frames.Msg(c.GetType(), "OnClick") != null);
 		}
 	}

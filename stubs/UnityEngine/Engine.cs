@@ -74,7 +74,6 @@ namespace UnityEngine {
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetFloat(string key, float value) { Set(key, value); }
-		public static void DeleteAll() { D.Clear(); Save(); }
 		public static void Save() {
 			var l = new List<string>();
 			foreach (var kv in D) {

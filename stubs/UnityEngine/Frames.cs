@@ -44,14 +44,11 @@ namespace UnityEngine.StandIn {
 				if (i.rate < 0f) invokes.Remove(i); else i.at += Math.Max(i.rate, FrameTime);
 				if (!Call(i.b, i.m)) Debug.LogError("Trying to Invoke method: " + i.b.GetType().Name + "." + i.m + " couldn't be called.");
 			}
-			foreach (var c in routines.ToArray()) {
-				if (c.owner.dead || !c.owner.go.activeInHierarchy) c.done = true;
-				if (c.Ready()) c.Step();
-			}
+			foreach (var c in routines.ToArray()) if (c.Ready()) c.Step();
 			routines.RemoveAll(c => c.done);
 			foreach (var b in bs) if (Live(b) && b.started) Call(b, "LateUpdate");
 			var due = doomed.FindAll(d => d.Value <= now + 1e-6);
-			doomed.RemoveAll(due.Contains);
+			doomed.RemoveAll(d => d.Value <= now + 1e-6);
 			foreach (var d in due) DestroyNow(d.Key);
 			if (level != null) LoadNow();
 			Input.EndFrame();
@@ -111,25 +108,31 @@ namespace UnityEngine.StandIn {
 
 		static bool Live(MonoBehaviour b) { return !b.dead && b.on && b.awoke && b.go.activeInHierarchy; }
 
-		// Messages: the first method of that name (0 or 1 parameter, any access) from the most derived class up.
-		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> handlers = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
-		internal static MethodInfo Msg(Type t, string name) {
-			var key = new KeyValuePair<Type, string>(t, name);
-			MethodInfo h;
-			if (handlers.TryGetValue(key, out h)) return h;
-			for (Type k = t; h == null && k != typeof(MonoBehaviour); k = k.BaseType)
-				h = k.GetMethods(All).FirstOrDefault(m => m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length <= 1);
-			return handlers[key] = h;
+		// Messages: the first method of that name (0 or 1 parameter, any access) from the most derived class up,
+		// with its parameter count and type.
+		internal sealed class Handler {
+			internal MethodInfo m;
+			internal int n;
+			internal Type p;
+			internal object Invoke(object target, object arg) { return m.Invoke(target, n == 0 ? null : new[] { arg ?? (p.IsValueType ? Activator.CreateInstance(p) : null) }); }
 		}
-		internal static object Invoke(MethodInfo m, object target, object arg) {
-			var ps = m.GetParameters();
-			return m.Invoke(target, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+		static readonly Dictionary<Type, Dictionary<string, Handler>> handlers = new Dictionary<Type, Dictionary<string, Handler>>();
+		internal static Handler Msg(Type t, string name) {
+			Dictionary<string, Handler> named;
+			if (!handlers.TryGetValue(t, out named)) handlers[t] = named = new Dictionary<string, Handler>();
+			Handler h;
+			if (named.TryGetValue(name, out h)) return h;
+			MethodInfo m = null;
+			for (Type k = t; m == null && k != typeof(MonoBehaviour); k = k.BaseType)
+				m = k.GetMethods(All).FirstOrDefault(x => x.Name == name && !x.IsGenericMethodDefinition && x.GetParameters().Length <= 1);
+			var ps = m == null ? null : m.GetParameters();
+			return named[name] = m == null ? null : new Handler { m = m, n = ps.Length, p = ps.Length == 0 ? null : ps[0].ParameterType };
 		}
 		internal static bool Call(MonoBehaviour b, string name, object arg = null) {
-			var m = Msg(b.GetType(), name);
-			if (m == null) return false;
+			var h = Msg(b.GetType(), name);
+			if (h == null) return false;
 			try {
-				var r = Invoke(m, b, arg) as IEnumerator;
+				var r = h.Invoke(b, arg) as IEnumerator;
 				if (r != null) StartRoutine(b, r, name);
 			} catch (Exception e) {
 				Report(e);
@@ -217,10 +220,12 @@ namespace UnityEngine.StandIn {
 		internal static void ActiveChanged(GameObject g, bool was) {
 			if (g.scene && was != g.activeInHierarchy) Toggle(g, !was);
 		}
+		// Deactivating or destroying an object stops its scripts' coroutines; disabling a script does not.
+		static void StopRoutines(MonoBehaviour b) { foreach (var c in routines) if (ReferenceEquals(c.owner, b)) c.done = true; }
 		static void Toggle(GameObject g, bool on) {
 			foreach (var b in Scripts(new[] { g })) {
 				if (b.dead) continue;
-				if (!on) { if (b.awoke && b.on) Call(b, "OnDisable"); }
+				if (!on) { if (b.awoke && b.on) Call(b, "OnDisable"); StopRoutines(b); }
 				else if (!b.awoke) Wake(b);
 				else if (b.on) Call(b, "OnEnable");
 			}
@@ -231,8 +236,9 @@ namespace UnityEngine.StandIn {
 			var all = Tree(root, true);
 			foreach (var g in all) g.scene = true;
 			objects.AddRange(all);
-			behaviours.AddRange(Scripts(all));
-			foreach (var b in Scripts(all)) if (!b.awoke && !b.dead && b.go.activeInHierarchy) Wake(b);
+			var bs = Scripts(all);
+			behaviours.AddRange(bs);
+			foreach (var b in bs) if (!b.awoke && !b.dead && b.go.activeInHierarchy) Wake(b);
 		}
 
 		internal static void DestroyLater(Object o, float t) { doomed.Add(new KeyValuePair<Object, double>(o, now + t)); }
@@ -247,6 +253,7 @@ namespace UnityEngine.StandIn {
 			IEnumerable<MonoBehaviour> bs = c is MonoBehaviour ? new[] { (MonoBehaviour)c } : Scripts(all);
 			foreach (var b in bs) if (b.awoke && b.on && b.go.activeInHierarchy) Call(b, "OnDisable");
 			foreach (var b in bs) if (b.awoke) Call(b, "OnDestroy");
+			foreach (var b in bs) StopRoutines(b);
 			if (c != null) c.go.comps.Remove(c);
 			if (g != null) g.transform.Link(null);
 			o.dead = true;
@@ -358,8 +365,8 @@ namespace UnityEngine.StandIn {
 			return !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && Ser(f.FieldType);
 		}
 		static bool Ser(Type t) {
-			if (t.IsArray) return t.GetArrayRank() == 1 && Ser(t.GetElementType());
-			if (IsList(t)) return Ser(t.GetGenericArguments()[0]);
+			Type e = ElementType(t);
+			if (e != null) return (!t.IsArray || t.GetArrayRank() == 1) && Ser(e);
 			return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsValueType && t.Namespace == "UnityEngine" || PlainSer(t);
 		}
 		static bool PlainSer(Type t) {
@@ -367,6 +374,8 @@ namespace UnityEngine.StandIn {
 				&& !(t.Namespace ?? "").StartsWith("System");
 		}
 		internal static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
+		// The element type of an array or a List<>, else null.
+		internal static Type ElementType(Type t) { return t.IsArray ? t.GetElementType() : IsList(t) ? t.GetGenericArguments()[0] : null; }
 		internal static object New(Type t) {
 			try {
 				return Activator.CreateInstance(t, true);
@@ -393,8 +402,8 @@ namespace UnityEngine.StandIn {
 						if (keptEmpty.Exists(k => ReferenceEquals(k.Key, o) && k.Value == f.Name)) continue;
 						Type ft = f.FieldType;
 						object v = f.GetValue(o);
-						if (ft.IsArray || IsList(ft)) {
-							Type e = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
+						Type e = ElementType(ft);
+						if (e != null) {
 							var l = (IList)v ?? (ft.IsArray ? Array.CreateInstance(e, 0) : (IList)Activator.CreateInstance(ft));
 							for (int i = 0; i < l.Count; i++) if (l[i] == null) l[i] = Make(e, host, f.Name + i);
 							f.SetValue(o, l);

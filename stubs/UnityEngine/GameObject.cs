@@ -1,6 +1,6 @@
 // Stand-in for Unity 4's UnityEngine.GameObject: components, active state, messages and the finds. Objects
 // of a view (scene or prefab from the view index) are placeholders: a component asked for and missing is
-// added on demand, as the missing scene and prefab files would have held it.
+// added on demand while the object lives, as the missing scene and prefab files would have held it.
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -40,14 +40,9 @@ namespace UnityEngine {
 			foreach (var c in comps) if (t.IsInstanceOfType(c) && !c.dead) return c;
 			return null;
 		}
-		Component OnDemand(Type t) { return placeholder && Frames.CanAdd(t) ? AddComponent(t) : null; }
+		Component OnDemand(Type t) { return placeholder && !dead && Frames.CanAdd(t) ? AddComponent(t) : null; }
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) { return Get(type) ?? OnDemand(type); }
-		public T[] GetComponents<T>() where T : Component {
-			var l = new List<T>();
-			foreach (var c in comps) if (c is T) l.Add((T)c);
-			return l.ToArray();
-		}
 		public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
 		public Component GetComponentInChildren(Type type) {
 			foreach (var g in Frames.Tree(this, false)) { var c = g.Get(type); if (c != null) return c; }

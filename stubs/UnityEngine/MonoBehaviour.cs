@@ -22,13 +22,7 @@ namespace UnityEngine {
 		public void CancelInvoke(string methodName) { Frames.invokes.RemoveAll(i => ReferenceEquals(i.b, this) && i.m == methodName); }
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Frames.StartRoutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName, object value = null) {
-			var m = Frames.Msg(GetType(), methodName);
-			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			return Frames.StartRoutine(this, Frames.Invoke(m, this, value) as IEnumerator, methodName);
-		}
 		public void StopCoroutine(string methodName) { foreach (var c in Frames.routines) if (ReferenceEquals(c.owner, this) && c.name == methodName) c.done = true; }
-		public void StopCoroutine(IEnumerator routine) { foreach (var c in Frames.routines) if (ReferenceEquals(c.owner, this) && c.it == routine) c.done = true; }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

@@ -1,4 +1,4 @@
-// Stand-in for Unity 4's UnityEngine.Transform: the hierarchy and the local and world placement. On a
+// Stand-in for Unity 4's UnityEngine.Transform: the hierarchy and the local and world placement. On a live
 // placeholder (an object of a view), a child asked for by name or index and missing is made blank.
 using System.Collections;
 using System.Collections.Generic;
@@ -54,9 +54,6 @@ namespace UnityEngine {
 			if (par != null) p = par.InverseTransformPoint(p);
 			return Div(Quaternion.Inverse(localRotation) * (p - localPosition), localScale);
 		}
-		public Matrix4x4 localToWorldMatrix {
-			get { var m = Matrix4x4.TRS(localPosition, localRotation, localScale); return par == null ? m : par.localToWorldMatrix * m; }
-		}
 		public Matrix4x4 worldToLocalMatrix {
 			get {
 				var m = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Div(Vector3.one, localScale)) * Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(localRotation), Vector3.one)
@@ -68,7 +65,7 @@ namespace UnityEngine {
 		public Transform root { get { return par == null ? this : par.root; } }
 		public int childCount { get { return kids.Count; } }
 		public Transform GetChild(int index) {
-			while (index >= kids.Count && go.placeholder) Frames.Blank(go, "Child" + kids.Count);
+			while (index >= kids.Count && go.placeholder && !go.dead) Frames.Blank(go, "Child" + kids.Count);
 			return kids[index];
 		}
 		public Transform Find(string name) {
@@ -76,7 +73,7 @@ namespace UnityEngine {
 			foreach (var s in name.Split('/')) {
 				Transform c = null;
 				foreach (var k in t.kids) if (k.name == s) { c = k; break; }
-				if (c == null && t.go.placeholder) c = Frames.Blank(t.go, s).transform;
+				if (c == null && t.go.placeholder && !t.go.dead) c = Frames.Blank(t.go, s).transform;
 				if (c == null) return null;
 				t = c;
 			}

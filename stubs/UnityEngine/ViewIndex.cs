@@ -60,13 +60,12 @@ namespace UnityEngine.StandIn {
 			Ready();
 			var roots = new List<GameObject>();
 			if (!scene) roots.Add(Frames.Blank(null, name.Substring(name.LastIndexOf('/') + 1)));
-			Func<string, GameObject> at = path => {
-				string[] s = path.Split('/');
-				GameObject g = scene ? roots.Find(r => r.name == s[0]) : roots[0];
-				if (g == null) roots.Add(g = Frames.Blank(null, s[0]));
-				foreach (string n in s.Skip(scene ? 1 : 0)) if (n != ".") g = g.transform.Find(n).gameObject;
-				return g;
+			Func<string, GameObject> root = n => {
+				GameObject r = roots.Find(x => x.name == n);
+				if (r == null) roots.Add(r = Frames.Blank(null, n));
+				return r;
 			};
+			Func<string, GameObject> at = path => At(path, scene ? null : roots[0], root);
 			var lines = views[name];
 			var added = new List<Component>();
 			foreach (var kv in lines) {
@@ -74,11 +73,13 @@ namespace UnityEngine.StandIn {
 				var g = at(kv.Key);
 				foreach (string item in kv.Value.Contains("=") ? new[] { kv.Value.Split('.')[0] } : kv.Value.Split(',')) {
 					string s = item.Trim();
-					Type t = s == "" || s == "inactive" || s.StartsWith("tag ") ? null : FindType(s);
 					if (s == "inactive") g.self = false;
 					else if (s.StartsWith("tag ")) g.tag = s.Substring(4).Trim();
-					else if (t != null && typeof(Component).IsAssignableFrom(t)) { if (g.Get(t) == null) added.Add(Frames.Add(g, t, false)); }
-					else if (s != "") Debug.LogError("views.txt [" + name + "]: unknown component " + s);
+					else if (s != "") {
+						Type t = FindType(s);
+						if (t != null && typeof(Component).IsAssignableFrom(t)) { if (g.Get(t) == null) added.Add(Frames.Add(g, t, false)); }
+						else Debug.LogError("views.txt [" + name + "]: unknown component " + s);
+					}
 				}
 			}
 			foreach (var kv in lines) {
@@ -94,6 +95,20 @@ namespace UnityEngine.StandIn {
 			return roots;
 		}
 
+		// The object at a view path: below a prefab's root, or in a scene below the root its first part names.
+		internal static GameObject At(string path, GameObject prefab, Func<string, GameObject> root) {
+			string[] s = path.Split('/');
+			GameObject g = prefab ?? root(s[0]);
+			foreach (string n in s.Skip(prefab != null ? 0 : 1)) if (n != ".") g = g.transform.Find(n).gameObject;
+			return g;
+		}
+		// A field of that name (any access, on the type or a base type), else the public property; and its value.
+		internal static MemberInfo Member(Type t, string name) {
+			for (Type k = t; k != null; k = k.BaseType) { FieldInfo f = k.GetField(name, Frames.All); if (f != null) return f; }
+			return t.GetProperty(name);
+		}
+		internal static object Get(object o, MemberInfo m) { var f = m as FieldInfo; return f != null ? f.GetValue(o) : ((PropertyInfo)m).GetValue(o, null); }
+
 		static void Set(GameObject g, string spec, Func<string, GameObject> at) {
 			int eq = spec.IndexOf('=');
 			string[] p = spec.Substring(0, eq).Trim().Split('.');
@@ -101,13 +116,13 @@ namespace UnityEngine.StandIn {
 			object o = t == null ? null : g.Get(t);
 			if (o == null) throw new Exception("no component " + p[0]);
 			for (int i = 1; i < p.Length; i++) {
-				FieldInfo f = null;
-				for (Type k = o.GetType(); f == null && k != null; k = k.BaseType) f = k.GetField(p[i], Frames.All);
-				PropertyInfo pr = f == null ? o.GetType().GetProperty(p[i]) : null;
-				Type ft = f != null ? f.FieldType : pr != null ? pr.PropertyType : null;
-				if (ft == null) throw new Exception("no member " + p[i]);
+				MemberInfo m = Member(o.GetType(), p[i]);
+				FieldInfo f = m as FieldInfo;
+				PropertyInfo pr = m as PropertyInfo;
+				if (m == null) throw new Exception("no member " + p[i]);
+				Type ft = f != null ? f.FieldType : pr.PropertyType;
 				if (i < p.Length - 1) {
-					object v = f.GetValue(o);
+					object v = Get(o, m);
 					if (v == null) f.SetValue(o, v = Frames.New(ft));
 					o = v;
 					continue;
@@ -119,7 +134,7 @@ namespace UnityEngine.StandIn {
 		}
 		static object Values(string s, Type t, Func<string, GameObject> at) {
 			var items = Split(s);
-			Type e = t.IsArray ? t.GetElementType() : Frames.IsList(t) ? t.GetGenericArguments()[0] : null;
+			Type e = Frames.ElementType(t);
 			if (e == null) return Value(items[0], t, at);
 			bool size = items.Count == 1 && items[0].StartsWith("*");
 			int n = size ? int.Parse(items[0].Substring(1)) : items.Count;
@@ -143,12 +158,16 @@ namespace UnityEngine.StandIn {
 			if (s.StartsWith("@")) return Resources.Load(Path.ChangeExtension(s.Substring(1), null), typeof(TextAsset));
 			if (!s.StartsWith("&")) return Convert(s, t);
 			if (s.EndsWith(")")) {
-				// &path Comp.Method(a, b): an NGUI EventDelegate list entry calling Method of Comp at path.
-				int sp = s.LastIndexOf(' ', s.IndexOf('(')), dot = s.IndexOf('.', sp), par = s.IndexOf('(');
-				var target = at(s.Substring(1, sp - 1)).GetComponent(FindType(s.Substring(sp + 1, dot - sp - 1)));
-				string a = s.Substring(par + 1, s.Length - par - 2).Trim();
-				object[] args = a == "" ? new object[0] : Split(a).Select(x => x.StartsWith("&") ? (object)at(x.Substring(1)) : x).ToArray();
-				return Activator.CreateInstance(t, target, s.Substring(dot + 1, par - dot - 1), args);
+				// &path Comp.Method(a, b): an NGUI EventDelegate list entry calling Method of Comp at path; the
+				// constants are converted here to the parameter types, &path objects are passed as they are.
+				int sp = s.LastIndexOf(' ', s.IndexOf('('));
+				string comp, method;
+				string[] a = ParseCall(s.Substring(sp + 1), out comp, out method);
+				var target = at(s.Substring(1, sp - 1)).GetComponent(FindType(comp));
+				MethodInfo m = Method(target.GetType(), method, a.Length);
+				if (m == null) throw new Exception("no " + comp + "." + method + " taking " + a.Length);
+				var ps = m.GetParameters();
+				return Activator.CreateInstance(t, target, method, a.Select((x, i) => x.StartsWith("&") ? (object)at(x.Substring(1)) : Convert(x, ps[i].ParameterType)).ToArray());
 			}
 			var g = at(s.Substring(1));
 			return t == typeof(GameObject) ? g : typeof(Component).IsAssignableFrom(t) ? (object)g.GetComponent(t) : null;
@@ -171,14 +190,26 @@ namespace UnityEngine.StandIn {
 			return l;
 		}
 
-		static void Click(GameObject g, string call, GameObject root) {
+		// "Comp.Method(a, b)", the parentheses left out when there are no arguments: Comp, Method and the arguments.
+		static string[] ParseCall(string call, out string comp, out string method) {
 			int dot = call.IndexOf('.'), par = call.IndexOf('(');
+			comp = call.Substring(0, dot).Trim();
+			method = (par < 0 ? call.Substring(dot + 1) : call.Substring(dot + 1, par - dot - 1)).Trim();
+			string args = par < 0 ? "" : call.Substring(par + 1, call.LastIndexOf(')') - par - 1).Trim();
+			return args == "" ? new string[0] : Split(args).ToArray();
+		}
+		// The method of that name taking n arguments (any access, static too), from the most derived class up.
+		internal static MethodInfo Method(Type t, string name, int n) {
+			MethodInfo m = null;
+			for (Type k = t; m == null && k != null; k = k.BaseType)
+				m = k.GetMethods(Frames.All | BindingFlags.Static).FirstOrDefault(x => x.Name == name && x.GetParameters().Length == n);
+			return m;
+		}
+
+		static void Click(GameObject g, string call, GameObject root) {
 			var k = (ViewClick)Frames.Add(g, typeof(ViewClick), false);
 			k.root = root;
-			k.comp = call.Substring(0, dot).Trim();
-			k.method = (par < 0 ? call.Substring(dot + 1) : call.Substring(dot + 1, par - dot - 1)).Trim();
-			string args = par < 0 ? "" : call.Substring(par + 1, call.LastIndexOf(')') - par - 1).Trim();
-			k.args = args == "" ? new string[0] : Split(args).ToArray();
+			k.args = ParseCall(call, out k.comp, out k.method);
 		}
 
 		// Component types by name (or full name), the game assembly's first.
@@ -215,14 +246,11 @@ namespace UnityEngine.StandIn {
 		object Lookup(string a) {
 			int sp = a.LastIndexOf(' ');
 			string path = sp < 0 || a.IndexOf('.', sp) < 0 ? a : a.Substring(0, sp);
-			string[] s = path.Split('/');
-			GameObject g = root ?? Frames.Roots().Find(r => r.name == s[0]);
-			foreach (string n in s.Skip(root != null ? 0 : 1)) if (n != ".") g = g.transform.Find(n).gameObject;
+			GameObject g = ViewIndex.At(path, root, n => Frames.Roots().Find(r => r.name == n));
 			if (path == a) return g;
 			string[] cm = a.Substring(sp + 1).Split('.');
 			object o = g.GetComponent(ViewIndex.FindType(cm[0]));
-			FieldInfo f = o.GetType().GetField(cm[1], Frames.All);
-			return f != null ? f.GetValue(o) : o.GetType().GetProperty(cm[1]).GetValue(o, null);
+			return ViewIndex.Get(o, ViewIndex.Member(o.GetType(), cm[1]));
 		}
 
 		void OnClick() {
@@ -230,9 +258,7 @@ namespace UnityEngine.StandIn {
 			Component c = null;
 			if (t != null) foreach (var g in root != null ? Frames.Tree(root, true) : Frames.Roots().SelectMany(r => Frames.Tree(r, true))) if ((c = g.Get(t)) != null) break;
 			if (c == null) { Debug.LogError("views.txt: no " + comp + " for " + method); return; }
-			MethodInfo m = null;
-			for (Type k = c.GetType(); m == null && k != null; k = k.BaseType)
-				m = k.GetMethods(Frames.All | BindingFlags.Static).FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+			MethodInfo m = ViewIndex.Method(c.GetType(), method, args.Length);
 			if (m == null) { Debug.LogError("views.txt: no " + comp + "." + method + " taking " + args.Length); return; }
 			try {
 				var ps = m.GetParameters();

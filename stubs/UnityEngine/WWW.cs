@@ -12,7 +12,6 @@ namespace UnityEngine {
 		volatile bool done;
 		byte[] data;
 		string err;
-		Texture2D tex;
 
 		public string url { get; private set; }
 		public WWW(string url) : this(url, null) { }
@@ -46,16 +45,9 @@ namespace UnityEngine {
 		}
 
 		public bool isDone { get { return done; } }
-		public float progress { get { return done ? 1f : 0f; } }
 		public string error { get { return done ? err : null; } }
 		public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
-		public Texture2D texture {
-			get {
-				if (tex == null) { tex = new Texture2D(2, 2); tex.LoadImage(bytes); }
-				return tex;
-			}
-		}
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
 	}
 
