@@ -1,14 +1,18 @@
 // Stands in for the game's web server (the PHP endpoints under sgHttpServerUrl): a plain
-// HttpListener that answers each known path with a file from data/, read at Start. "{name}" in a
-// file is replaced by the setting of that name, "{server}" by this server's own address and
-// "{host}" by its host.
+// HttpListener that answers each known path with a file from data/, read at Start, or with a
+// handler that works on the player's state (data/player.json, kept in memory). "{name}" in a file
+// is replaced by the setting of that name or the player's value of that name, "{server}" by this
+// server's own address and "{host}" by its host. An unknown path answers 404.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Server
 {
@@ -24,13 +28,41 @@ namespace Server
 		readonly HttpListener _listener = new HttpListener();
 		readonly Settings _settings;
 		readonly string _dataDir;
-		// Reply bodies by request path, filled in at Start.
-		readonly Dictionary<string, byte[]> _replies = new Dictionary<string, byte[]>();
+		// Data files by request path, read at Start.
+		readonly Dictionary<string, string> _replies = new Dictionary<string, string>();
+		// Request path, or path + "?ac=" + action, -> handler answering from the query: a string,
+		// bytes, or an object sent as JSON.
+		readonly Dictionary<string, Func<NameValueCollection, object>> _handlers = new Dictionary<string, Func<NameValueCollection, object>>();
+
+		// The player's state; handlers run one at a time under its lock.
+		public readonly JObject Player;
 
 		public WebServer(Settings settings, string dataDir)
 		{
 			_settings = settings;
 			_dataDir = dataDir;
+			Player = JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "player.json")));
+			Gifts.Serve(this);
+			Games.Serve(this);
+			Pages.Serve(this);
+		}
+
+		public void Handle(string path, Func<NameValueCollection, object> handler)
+		{
+			_handlers[path] = handler;
+		}
+
+		// A data file's text as JSON.
+		public JToken Data(string file)
+		{
+			return JToken.Parse(File.ReadAllText(Path.Combine(_dataDir, file)));
+		}
+
+		// Adds to one of the player's numbers and gives the new value.
+		public long Add(string name, long amount)
+		{
+			Player[name] = (long)Player[name] + amount;
+			return (long)Player[name];
 		}
 
 		public string BaseUrl { get { return _settings.HttpServer; } }
@@ -41,7 +73,7 @@ namespace Server
 		public void Start()
 		{
 			foreach (KeyValuePair<string, string> route in Routes) {
-				_replies[route.Key] = Encoding.UTF8.GetBytes(Fill(File.ReadAllText(Path.Combine(_dataDir, route.Value))));
+				_replies[route.Key] = File.ReadAllText(Path.Combine(_dataDir, route.Value));
 			}
 			_listener.Prefixes.Add(BaseUrl + "/");
 			_listener.Start();
@@ -76,12 +108,18 @@ namespace Server
 				Requests.Add(context.Request.Url.PathAndQuery);
 			}
 			string file;
-			byte[] body = new byte[0];
-			if (Routes.TryGetValue(path, out file)) {
-				body = _replies[path];
-			} else {
-				context.Response.StatusCode = 404;
+			Func<NameValueCollection, object> handler;
+			object reply = new byte[0];
+			lock (Player) {
+				if (Routes.TryGetValue(path, out file)) {
+					reply = Fill(_replies[path]);
+				} else if (_handlers.TryGetValue(path + "?ac=" + context.Request.QueryString["ac"], out handler) || _handlers.TryGetValue(path, out handler)) {
+					reply = handler(context.Request.QueryString);
+				} else {
+					context.Response.StatusCode = 404;
+				}
 			}
+			byte[] body = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? JsonConvert.SerializeObject(reply));
 			Console.WriteLine(context.Response.StatusCode + " " + context.Request.Url.PathAndQuery);
 			context.Response.ContentType = file != null && file.EndsWith(".xml") ? "text/xml; charset=utf-8" : "text/plain; charset=utf-8";
 			context.Response.ContentLength64 = body.Length;
@@ -99,7 +137,10 @@ namespace Server
 				if (m.Groups[1].Value == "host") {
 					return new Uri(BaseUrl).Host;
 				}
-				return _settings.TryGetValue(m.Groups[1].Value, out value) ? value : m.Value;
+				if (_settings.TryGetValue(m.Groups[1].Value, out value)) {
+					return value;
+				}
+				return Player[m.Groups[1].Value] != null ? Player[m.Groups[1].Value].ToString() : m.Value;
 			});
 		}
 	}

@@ -1,0 +1,9 @@
+namespace Server
+{
+	public static class Games
+	{
+		public static void Serve(WebServer web)
+		{
+		}
+	}
+}

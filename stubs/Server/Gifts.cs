@@ -1,0 +1,9 @@
+namespace Server
+{
+	public static class Gifts
+	{
+		public static void Serve(WebServer web)
+		{
+		}
+	}
+}

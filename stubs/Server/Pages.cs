@@ -1,0 +1,9 @@
+namespace Server
+{
+	public static class Pages
+	{
+		public static void Serve(WebServer web)
+		{
+		}
+	}
+}
