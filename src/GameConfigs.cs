@@ -23,6 +23,8 @@ public static class GameConfigs {
 
 	public static int sDebugLevel;
 	public static string sRateUrl;
+	// The help center's address (HelpFrame), from the settings asset.
+	public static string sHelpCenterUrl = LoadSettings()["help_center"];
 
 	public static string GetAvatarByUserName(string username) {
 		return sgCdnServerUrl + "/avatar/" + WWW.EscapeURL(username) + ".png";

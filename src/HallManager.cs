@@ -309,6 +309,9 @@ public class HallManager : MonoBehaviour
 
 		// Set last, so UIIsReady stays false until listeners and the room list are in place.
 		_hallUIIsReady = true;
+		// The daily bonus window fills in only once the hall is ready, and dismisses itself when
+		// today's bonus is already taken.
+		dailyBonus.Show();
 	}
 
     private void PromptBox()

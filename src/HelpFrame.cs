@@ -10,7 +10,7 @@ public class HelpFrame : UIFrame {
     public UIInput bugContent;
     public GameObject Loading;
 
-    private const string HELP_CENTER_URL = "http://www.gardevio.example/mobile/";
+    private static string HELP_CENTER_URL { get { return GameConfigs.sHelpCenterUrl; } }
 
     public void SendBugReport() {
         if (string.IsNullOrEmpty(this.bugContent.value)) {
@@ -35,7 +35,7 @@ public class HelpFrame : UIFrame {
     }
 
     IEnumerator PostBug() {
-        string url = "http://www.gardevio.example/mobile/feedback_post";
+        string url = HELP_CENTER_URL + "feedback_post";
         System.Text.StringBuilder paramBuilder = new System.Text.StringBuilder();
         // Body is form-encoded as key=value pairs joined by '&'; only uname and txtText are
         // escaped, so the other values must stay free of '&' and '='.

@@ -83,6 +83,7 @@ public class LoginManager : MonoBehaviour
 		{
 			GameApplication.CheckGameVersion();
 		}
+		loadAppPayInfoList();
 	}
 	
 	public void loadAppPayInfoList()

@@ -264,6 +264,9 @@ public class MailController : MonoBehaviour
 			return;
 		}
 		noMailHint.SetActive (false);
+		// A re-sort can hand the viewer's row to another mail, so the viewer follows its mail.
+		MailItem viewed = mailViewer.MailItem;
+		string viewedId = viewed != null ? viewed.MailInfo.mailId : null;
 		for(int i=0 ; i<mailList.Count ; i ++)
 		{
 			MailItem item = null;
@@ -284,6 +287,7 @@ public class MailController : MonoBehaviour
             item.mailController = this;
             item.MailInfo = mailList[i];
         }
+		if (viewed != null && viewed.MailInfo.mailId != viewedId) { mailViewer.MailItem = GetMailItemById(viewedId); }
         mailContainer.Reposition();
     }
 

@@ -88,6 +88,9 @@ public class MailViewPage : MonoBehaviour {
 				if(ret.Contains("usergolds")) {
 					PlayerManager.PlayerInfo.Golds = GameUtils.GetJsonLongSafely(ret, "usergolds", 0);
 				}
+				// The row keeps no chips now: no attachment icon, and the list may delete it.
+				_mailItem.MailInfo.glods = 0;
+				_mailItem.attachmentIcon.gameObject.SetActive(false);
 				AlertDialogBuilder.Builde(GameUtils.GetRootPanel().transform).SetContent(Localization.Get("email_accept_gold")).SetPositiveButton(true, delegate(GameObject go) {
 					mailGolds.gameObject.SetActive(false);
 					acceptBtn.SetActive(false);

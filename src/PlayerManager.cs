@@ -149,6 +149,7 @@ public class PlayerManager {
 	public static void Clean() {
 		_playerInfo = null;
 		_bonusData = null;
+		sDailyBonusConfig = null;
 		_cachedSession = null;
 		_playerInfoQueryParam = null;
 		friendList = null;
@@ -156,7 +157,8 @@ public class PlayerManager {
 	}
 
 	public static void LoadFriendList(VoidDelegate onFinish) {
-		_onFriendLoaded = onFinish;
+		// The lobby's preload passes none and must not drop the friend panel's while a load is on.
+		if(onFinish != null) { _onFriendLoaded = onFinish; }
 		if(inLoading) { return; }
 		inLoading = true;
 		string url = GameConfigs.sgServerFriendsUrl + 

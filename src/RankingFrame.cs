@@ -35,10 +35,10 @@ public class RankingFrame : UIFrame {
 
     public override void OnActive() {
         base.OnActive();
+        noDataHint.SetActive(false);
         if (_sRankingData == null)
         {
             loadingProgress.Show();
-            noDataHint.SetActive(false);
 
             LoadRankingData(SetupRankingList);
         }

@@ -89,8 +89,8 @@ public class SlotsFrame : UIFrame
     }
 
     /// <summary>
-    /// once == 1 means the free spin is used up. The paid cost is confirmed in a dialog, whose
-    /// confirm button calls SecondRequireData.
+    /// once == 1 (no spin yet) has the player confirm the cost in a dialog, whose confirm button
+    /// calls SecondRequireData; once == 0 spins straight away.
     /// </summary>
     public void StartSlots()
     {
@@ -253,7 +253,7 @@ public class SlotsFrame : UIFrame
             int state = GameUtils.GetJsonIntSafely(MessageInfo, "state", -1);
             if (state == 0)
             {
-                // A successful spin uses the free spin, so the next press goes straight to a
+                // After a successful spin once is 0, so the next press goes straight to a
                 // request. The spin cost is taken off the local gold before the profile is synced.
                 once = 0;
                 PlayerManager.PlayerInfo.Golds -= PlayerManager.PlayerInfo.OnceSloteGolds;
@@ -384,8 +384,8 @@ public class SlotsFrame : UIFrame
         ShowStyle style = mStyle;
         UIFrame.ShowFrame(p, base.transform.parent, style, 0, 0, errorNickname);
         errorNickname.GetComponent<ErrorChangeName>().label.text = message;
-        // Without the second button the dialog confirms a spin, by calling SecondRequireData; with
-        // it, confirm just enables the spin button again.
+        // With false the dialog shows Sure and Cancel, and Sure confirms a spin by calling
+        // SecondRequireData; with true it shows Sure alone, which just enables the spin button again.
         if(!isShowSureOrcancleBtn)
         {
             errorNickname.GetComponent<ErrorChangeName>().mRunSureBtn = SecondRequireData;

@@ -2,7 +2,8 @@
 // HttpListener that answers each known path with a file from data/, read at Start, or with a
 // handler that works on the player's state (data/player.json, kept in memory). "{name}" in a file
 // is replaced by the setting of that name or the player's value of that name, "{server}" by this
-// server's own address and "{host}" by its host. An unknown path answers 404.
+// server's own address and "{host}" by its host. A handler for a folder ("/cdn/avatar/") answers every
+// file in it; a POST's form fields reach a handler as the query does. An unknown path answers 404.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -11,6 +12,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -45,6 +47,8 @@ namespace Server
 			Gifts.Serve(this);
 			Games.Serve(this);
 			Pages.Serve(this);
+			Friends.Serve(this);
+			Mails.Serve(this);
 		}
 
 		public void Handle(string path, Func<NameValueCollection, object> handler)
@@ -110,11 +114,12 @@ namespace Server
 			string file;
 			Func<NameValueCollection, object> handler;
 			object reply = new byte[0];
+			NameValueCollection query = context.Request.HasEntityBody ? HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd()) : context.Request.QueryString;
 			lock (Player) {
 				if (Routes.TryGetValue(path, out file)) {
 					reply = Fill(_replies[path]);
-				} else if (_handlers.TryGetValue(path + "?ac=" + context.Request.QueryString["ac"], out handler) || _handlers.TryGetValue(path, out handler)) {
-					reply = handler(context.Request.QueryString);
+				} else if (_handlers.TryGetValue(path + "?ac=" + context.Request.QueryString["ac"], out handler) || _handlers.TryGetValue(path, out handler) || _handlers.TryGetValue(path.Substring(0, path.LastIndexOf('/') + 1), out handler)) {
+					reply = handler(query);
 				} else {
 					context.Response.StatusCode = 404;
 				}

@@ -18,6 +18,8 @@ public abstract class Lobby : IDisposable {
 		// Frames keep pace with the real HTTP replies.
 		Frames.RealSleepMs = 10;
 		GameApplication.Clean();
+		// The client's HTTP requests block pool threads while the stand-in answers on the same pool.
+		System.Threading.ThreadPool.SetMinThreads(16, 16);
 		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
 		Settings.SetPort(((IPEndPoint)listener.LocalEndpoint).Port);

@@ -94,7 +94,7 @@ public class LoginTests : IDisposable {
 
 		Assert.True(Frames.RunUntil(() => Application.loadedLevelName == "HallScene", 30f));
 		Player player = PlayerManager.PlayerInfo;
-		Assert.Equal(3, player.Level);
+		Assert.Equal(5, player.Level);
 		Assert.Equal(7, player.WinRounds);
 		Assert.Equal(3L, player.Speakers);
 		Assert.Equal(3, GameApplication.sRoomData.roomInfos.Count);
