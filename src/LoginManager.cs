@@ -379,6 +379,8 @@ public class LoginManager : MonoBehaviour
 								PlayerManager.LoadPlayerConfig(itemNode.InnerText);
 							} else if (key.Equals("RoomServices")) {
 								GameApplication.LoadRoomServerInfo(itemNode.InnerText, false);
+								// The room servers loaded are ranked by their ping, round after round.
+								PingMonitor.StartMonitor(GameApplication.sRoomData.roomAddrs);
 							} else if (key.Equals("Channels")) {
 								GameApplication.sRoomData.LoadRoomInfos(itemNode.InnerText);
 							} else if (key.Equals("pkey")) {

@@ -157,6 +157,8 @@ public class PingMonitor : MonoBehaviour
                         return;
                     }
                     _pendingPing = new Ping(_rawIPAddr);
+                    // Each ping has its own time-out.
+                    _timeOut = PING_TIME_OUT;
                     sCachedPing.Add(_rawIPAddr, this);
                 }
             }
@@ -172,7 +174,11 @@ public class PingMonitor : MonoBehaviour
 			} 
 			else if (_connectionTest.state == ConnectionTest.State.FINISHED)
 			{
-				if (!_connectionTest.isSuccess) OnPingComplete(new float[] { 0.0f, float.PositiveInfinity });
+				// A failed test reports once; the next round tests the connection again.
+				if (!_connectionTest.isSuccess) {
+					_connectionTest.state = ConnectionTest.State.IDEL;
+					OnPingComplete(new float[] { 0.0f, float.PositiveInfinity });
+				}
 				else SendPingAsync();
 				return;
 			}

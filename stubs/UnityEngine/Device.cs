@@ -105,7 +105,8 @@ namespace UnityEngine.StandIn {
 			Print("error: nothing to type into on " + Frames.PathOf(g));
 		}
 
-		// Prints each active object that shows a label, a sprite or a texture, or can be tapped, under its parents.
+		// Prints each active object that shows a label, a sprite, a texture or a part-filled sprite, or can be tapped,
+		// under its parents.
 		static void ShowScreen() {
 			var sb = new StringBuilder();
 			foreach (var r in Frames.Roots()) if (r.activeInHierarchy) Show(r, 0, sb);
@@ -121,6 +122,8 @@ namespace UnityEngine.StandIn {
 				if (!string.IsNullOrEmpty(text)) s.Append(" [label \"" + text.Replace("\n", "\\n") + "\"]");
 				if (!string.IsNullOrEmpty(sprite)) s.Append(" [sprite " + sprite + "]");
 				else if (Get(c, "mainTexture") as Texture != null) s.Append(" [texture]");
+				object fill = Get(c, "fillAmount");
+				if (fill is float && (float)fill < 1f) s.Append(" [fill " + ((float)fill).ToString("0.##", CultureInfo.InvariantCulture) + "]");
 			}
 			if (Tappable(g)) s.Append(" [tap]");
 			var sub = new StringBuilder();

@@ -6,12 +6,13 @@ using Server;
 using UnityEngine;
 using UnityEngine.StandIn;
 
-// The base of the lobby's tests: the web server stand-in on a free port (its player state may be
-// changed before EnterLobby), then a guest login that waits until the lobby is ready.
+// The base of the lobby's tests: the web and socket server stand-ins on free ports (the player state
+// may be changed before EnterLobby), then a guest login that waits until the lobby is ready.
 public abstract class Lobby : IDisposable {
 	static readonly string Home = AppDomain.CurrentDomain.BaseDirectory;
 	protected readonly Settings Settings = Settings.Load(Path.Combine(Home, "settings.txt"));
 	protected readonly WebServer Server;
+	protected readonly SocketServer Sockets;
 
 	protected Lobby() {
 		Frames.Reset();
@@ -20,16 +21,27 @@ public abstract class Lobby : IDisposable {
 		GameApplication.Clean();
 		// The client's HTTP requests block pool threads while the stand-in answers on the same pool.
 		System.Threading.ThreadPool.SetMinThreads(16, 16);
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		Settings.SetPort(((IPEndPoint)listener.LocalEndpoint).Port);
-		listener.Stop();
+		Settings.SetPort(FreePort());
+		Settings["game_port"] = FreePort().ToString();
 		GameConfigs.sgHttpServerUrl = Settings.HttpServer;
 		Server = new WebServer(Settings, Path.Combine(Home, "data"));
 		Server.Start();
+		Sockets = new SocketServer(Server, Settings);
+		Sockets.Start();
+	}
+
+	static int FreePort() {
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
 	}
 
 	public virtual void Dispose() {
+		// The client lets its chat go first, so that no late news of it reaches the next test.
+		GameApplication.Clean();
+		Sockets.Stop();
 		Server.Stop();
 		Frames.RealSleepMs = 0;
 	}
