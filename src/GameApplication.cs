@@ -31,10 +31,13 @@ public static class GameApplication {
 	public static bool IsInHall { get { return "HallScene".Equals(_curScene); } }
 	public static bool IsInGame { get { return "GameScene".Equals(_curScene); } }
 
+	// OFF_LINE is the debug mode (开发调试模式): the table is played on the local server over the pipe.
+	public static GameNativeProxy.Mode sGameMode = GameNativeProxy.Mode.ON_LINE;
+
 	public static GameNativeProxy sGameProxy {
 		get {
-			if (_gameProxy == null) {
-				_gameProxy = GameNativeProxy.CreateGameProxy(GameNativeProxy.Mode.ON_LINE);
+			if (_gameProxy == null || _gameProxy.ServerMode != sGameMode) {
+				_gameProxy = GameNativeProxy.CreateGameProxy(sGameMode);
 			}
 			return _gameProxy;
 		}
@@ -106,8 +109,8 @@ public static class GameApplication {
 			sChatServerNotifier.Clean();
 			sChatServerNotifier = null;
 		}
-		if (_gameProxy != null) {
-			SocketGameProxy proxy = (SocketGameProxy)_gameProxy;
+		SocketGameProxy proxy = _gameProxy as SocketGameProxy;
+		if (proxy != null) {
 			proxy.RegisterOnChatServerConnected(null);
 			proxy.RegisterOnChatServerDisconnected(null);
 			proxy.AbortChatConnection();

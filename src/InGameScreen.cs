@@ -220,10 +220,14 @@ public class InGameScreen : MonoBehaviour
         api.RegisterTableChatEvent(E_TAG_SEND_CHAT, HandleEvent);
         api.RegisterSendSpeakerMsg(E_TAG_SEND_SPEAKER, HandleEvent);
         api.RegisterReceiveSpeakerMsg(E_TAG_REC_SPEAKER, HandleEvent);
-        ((SocketGameProxy)api).onGameDisconnected = () =>
+        // The local server (offline proxy) never drops the connection.
+        if (api is SocketGameProxy)
         {
-            LeaveGame(true);
-        };
+            ((SocketGameProxy)api).onGameDisconnected = () =>
+            {
+                LeaveGame(true);
+            };
+        }
     }
 
     private void UnRegisterGameEvent()
@@ -242,7 +246,8 @@ public class InGameScreen : MonoBehaviour
         api.UnRegisterTableChatEvent(HandleEvent);
         api.UnRegisterSendSpeakerMsg (HandleEvent);
         api.UnRegisterReceiveSpeakerMsg (HandleEvent);
-        ((SocketGameProxy)api).onGameDisconnected = null;
+        if (api is SocketGameProxy)
+            ((SocketGameProxy)api).onGameDisconnected = null;
     }
 
     public void RegisterTouchEvent()
@@ -1554,16 +1559,17 @@ public class InGameScreen : MonoBehaviour
     }
 
     /// <summary>
-    /// If no one has gone all-in, the result is the smaller of ante and the cap, and the cap
-    /// doubles once the local cards are checked. For example, ante 500 and _maxAnte 200 give 200
-    /// unchecked or 400 checked. After an all-in, the result is ante raised to at least _refAnte.
+    /// If no one has gone all-in, the result is the smaller of ante and the cap; the local turn has
+    /// already doubled the cap once the local cards are checked, so it is not doubled again here. For
+    /// example, ante 500 and a maxbet of 200 give 200 unchecked or 400 checked. After an all-in, the
+    /// result is ante raised to at least _refAnte.
     /// </summary>
     private long ClampAnte(long ante)
     {
         long targetAnte = Math.Max(ante, _refAnte);
         if (!_hasAllIn)
         {
-            targetAnte = Math.Min(ante, playerWidgets[0].HasCheckedCard ? _maxAnte * 2 : _maxAnte);
+            targetAnte = Math.Min(ante, _maxAnte);
         }
         return targetAnte;
     }

@@ -16,7 +16,9 @@ public class LoadingScene : MonoBehaviour {
 
 	private bool _entered = false;
 
-	private SocketGameProxy _proxy { get { return (SocketGameProxy)GameApplication.sGameProxy; } }
+	private GameNativeProxy _proxy { get { return GameApplication.sGameProxy; } }
+	// The online proxy; null in the debug mode on the local server, whose pipe connects at once and never drops.
+	private SocketGameProxy _socket { get { return _proxy as SocketGameProxy; } }
 
 	void Awake() {
 		GameApplication.SetCurScene(Res.scenes.LOADING_SCENE);
@@ -26,8 +28,13 @@ public class LoadingScene : MonoBehaviour {
 		// The table's model gathers the room's data from the first message on.
 		GameApplication.sInGameNotifier = new InGameNotifier();
 		_proxy.RegisterEnterRoomEvent(E_TAG_ENTER_ROOM, HandleEvent);
-		_proxy.RegisterOnGameConnected(OnConnected);
-		_proxy.RegisterOnGameDisconnected(OnDisconnected);
+		if (_socket == null) {
+			_proxy.ConnectToServer();
+			Invoke("OnConnected", 0.1f);
+			return;
+		}
+		_socket.RegisterOnGameConnected(OnConnected);
+		_socket.RegisterOnGameDisconnected(OnDisconnected);
 		_proxy.ConnectToServer();
 	}
 
@@ -50,12 +57,16 @@ public class LoadingScene : MonoBehaviour {
 		}
 		_entered = true;
 		_proxy.UnRegisterEnterRoomEvent(HandleEvent);
-		_proxy.RegisterOnGameConnected(null);
-		_proxy.RegisterOnGameDisconnected(null);
+		if (_socket != null) {
+			_socket.RegisterOnGameConnected(null);
+			_socket.RegisterOnGameDisconnected(null);
+		}
 
 		if (res == ConnectResult.ENTER_OK) {
 			SessionRecorder.RecordString(SessionRecorder.ROOM_RECORD, roomId);
-			_proxy.StartHeartBeat();
+			if (_socket != null) {
+				_socket.StartHeartBeat();
+			}
 			GameApplication.GoToScene(nextScene);
 		} else {
 			Log.Error("Enter room " + roomId + " failed: " + res);

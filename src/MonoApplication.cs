@@ -123,7 +123,8 @@ public class MonoApplication : MonoBehaviour {
 	}
 	
 	public static void AddRunnable(WorkItem runnable) {
-		if(_workQueue == null) { _workQueue = new Queue(); }
+		// Socket and HTTP threads add work while the main thread takes it, so the queue is synchronized.
+		if(_workQueue == null) { _workQueue = Queue.Synchronized(new Queue()); }
 		_workQueue.Enqueue(runnable);
 	}
 	

@@ -32,6 +32,7 @@ namespace Server
 			Online = (JArray)web.Data("online.json");
 			_listener = new TcpListener(Dns.GetHostAddresses(new Uri(settings.HttpServer).Host)[0], int.Parse(settings["game_port"]));
 			Chat.Serve(this);
+			Table.Serve(this);
 		}
 
 		public void On(int command, Action<Client, string> handler)

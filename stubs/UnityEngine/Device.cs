@@ -46,12 +46,13 @@ namespace UnityEngine.StandIn {
 			case "tap": Tap(arg); break;
 			case "type": TypeText(arg); break;
 			case "back": Input.down.Add(KeyCode.Escape); Frames.Step(); break;
+			case "swipe": Swipe(arg); break;
 			case "wait":
 				if (float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out t)) Frames.Run(t); else Print("error: wait <seconds>");
 				return;
 			case "screen": ShowScreen(); return;
 			case "quit": Application.Quit(); return;
-			default: Print("error: unknown command " + cmd + " (tap, type, back, wait, screen, quit)"); return;
+			default: Print("error: unknown command " + cmd + " (tap, type, swipe, back, wait, screen, quit)"); return;
 			}
 			Frames.Run(0.1f);
 		}
@@ -83,6 +84,18 @@ namespace UnityEngine.StandIn {
 			Input.touch = TouchPhase.Ended;
 			g.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			g.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			Frames.Step();
+		}
+
+		// swipe up|down|left|right: a finger drawn 400 pixels across the middle of the screen.
+		static void Swipe(string direction) {
+			var d = direction == "up" ? Vector3.up : direction == "down" ? Vector3.down : direction == "left" ? Vector3.left : direction == "right" ? Vector3.right : Vector3.zero;
+			if (d == Vector3.zero) { Print("error: swipe up|down|left|right"); return; }
+			Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			Input.touch = TouchPhase.Began;
+			Frames.Step();
+			Input.mousePosition += d * 400f;
+			Input.touch = TouchPhase.Ended;
 			Frames.Step();
 		}
 

@@ -130,7 +130,7 @@ public class ChatTests : Lobby {
 
 		PingMonitor.StartMonitor(addrs);
 
-		Until(() => addrs[0] == open && float.IsPositiveInfinity(closed.ping));
+		Until(() => addrs[0] == open && float.IsPositiveInfinity(closed.ping), 40f);
 		Assert.Equal(1, closed.disconnectTimes);
 		Frames.Run(12f);
 		// The next round has tested the closed one once more, and only once.

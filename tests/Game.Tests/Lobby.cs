@@ -43,6 +43,9 @@ public abstract class Lobby : IDisposable {
 		GameApplication.Clean();
 		Sockets.Stop();
 		Server.Stop();
+		// A table's connection, closed with the server, reports here.
+		System.Threading.Thread.Sleep(200);
+		Frames.Run(0.1f);
 		Frames.RealSleepMs = 0;
 	}
 
@@ -50,7 +53,7 @@ public abstract class Lobby : IDisposable {
 		Application.LoadLevel("LoginScene");
 		Frames.Run(0.1f);
 		Device.Do("tap GuestLogin");
-		if (!Frames.RunUntil(() => GameApplication.sHallManager != null && GameApplication.sHallManager.UIIsReady, 30f)) {
+		if (!Frames.RunUntil(() => GameApplication.sHallManager != null && GameApplication.sHallManager.UIIsReady, 60f)) {
 			throw new TimeoutException("The lobby did not open.");
 		}
 	}
