@@ -47,12 +47,13 @@ namespace UnityEngine.StandIn {
 			case "type": TypeText(arg); break;
 			case "back": Input.down.Add(KeyCode.Escape); Frames.Step(); break;
 			case "swipe": Swipe(arg); break;
+			case "doubletap": DoubleTap(arg); break;
 			case "wait":
 				if (float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out t)) Frames.Run(t); else Print("error: wait <seconds>");
 				return;
 			case "screen": ShowScreen(); return;
 			case "quit": Application.Quit(); return;
-			default: Print("error: unknown command " + cmd + " (tap, type, swipe, back, wait, screen, quit)"); return;
+			default: Print("error: unknown command " + cmd + " (tap, doubletap, type, swipe, back, wait, screen, quit)"); return;
 			}
 			Frames.Run(0.1f);
 		}
@@ -84,6 +85,16 @@ namespace UnityEngine.StandIn {
 			Input.touch = TouchPhase.Ended;
 			g.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			g.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			Frames.Step();
+		}
+
+		// Two taps, the second also a double click, as NGUI's UICamera tells it.
+		static void DoubleTap(string what) {
+			Tap(what);
+			var g = Pick(what);
+			if (g == null) return;
+			Tap(what);
+			g.SendMessage("OnDoubleClick", SendMessageOptions.DontRequireReceiver);
 			Frames.Step();
 		}
 

@@ -69,7 +69,7 @@ namespace UnityEngine.StandIn {
 			var lines = views[name];
 			var added = new List<Component>();
 			foreach (var kv in lines) {
-				if (kv.Value.StartsWith("click ")) continue;
+				if (kv.Value.StartsWith("click ") || kv.Value.StartsWith("doubleclick ")) continue;
 				var g = at(kv.Key);
 				foreach (string item in kv.Value.Contains("=") ? new[] { kv.Value.Split('.')[0] } : kv.Value.Split(',')) {
 					string s = item.Trim();
@@ -84,7 +84,8 @@ namespace UnityEngine.StandIn {
 			}
 			foreach (var kv in lines) {
 				try {
-					if (kv.Value.StartsWith("click ")) Click(at(kv.Key), kv.Value.Substring(6).Trim(), scene ? null : roots[0]);
+					if (kv.Value.StartsWith("click ")) Click(at(kv.Key), kv.Value.Substring(6).Trim(), scene ? null : roots[0], false);
+					else if (kv.Value.StartsWith("doubleclick ")) Click(at(kv.Key), kv.Value.Substring(12).Trim(), scene ? null : roots[0], true);
 					else if (kv.Value.Contains("=")) Set(at(kv.Key), kv.Value, at);
 				} catch (Exception e) {
 					Debug.LogError("views.txt [" + name + "] " + kv.Key + ": " + kv.Value + ": " + e.Message);
@@ -206,9 +207,10 @@ namespace UnityEngine.StandIn {
 			return m;
 		}
 
-		static void Click(GameObject g, string call, GameObject root) {
+		static void Click(GameObject g, string call, GameObject root, bool twice) {
 			var k = (ViewClick)Frames.Add(g, typeof(ViewClick), false);
 			k.root = root;
+			k.twice = twice;
 			k.args = ParseCall(call, out k.comp, out k.method);
 		}
 
@@ -234,9 +236,11 @@ namespace UnityEngine.StandIn {
 		}
 	}
 
-	// The button wiring of a view: OnClick calls a method of the view's first component of a type, with constants.
+	// The button wiring of a view: OnClick (OnDoubleClick when twice) calls a method of the view's first component
+	// of a type, with constants.
 	sealed class ViewClick : MonoBehaviour {
 		internal GameObject root;
+		internal bool twice;
 		internal string comp, method;
 		internal string[] args;
 
@@ -253,7 +257,10 @@ namespace UnityEngine.StandIn {
 			return ViewIndex.Get(o, ViewIndex.Member(o.GetType(), cm[1]));
 		}
 
-		void OnClick() {
+		void OnClick() { if (!twice) Call(); }
+		void OnDoubleClick() { if (twice) Call(); }
+
+		void Call() {
 			Type t = ViewIndex.FindType(comp);
 			Component c = null;
 			if (t != null) foreach (var g in root != null ? Frames.Tree(root, true) : Frames.Roots().SelectMany(r => Frames.Tree(r, true))) if ((c = g.Get(t)) != null) break;

@@ -293,6 +293,19 @@ public class TableTests : Lobby {
 	}
 
 	[Fact]
+	public void ADoubleTapOnTheOwnCardsLooksWhenTheLookGestureIsOn() {
+		GameConfigs.GameSetting.GestureCheck = true;
+		EnterRoom();
+		MyTurn();
+
+		Device.Do("doubletap " + Me + "cardsSet");
+
+		Until(() => GameObject.Find(Me + "cardsSet/card0").GetComponent<UISprite>().spriteName != "card_back", 10f);
+		Assert.True(GameApplication.sInGameScreen.playerWidgets[0].HasCheckedCard);
+		Assert.Empty(Frames.Exceptions);
+	}
+
+	[Fact]
 	public void TableChatExpressionsSeatInfoIntroStoreAndSettingsOpenFromTheTable() {
 		EnterRoom();
 		Device.Do("tap " + Screen + "chat");
