@@ -2,7 +2,6 @@
 // is help_center in settings.txt, here this server's /mobile/) with the bug report form and the help
 // page, the rate code (RateFrame), the leaderboards (RankingFrame, from data/ranking.json) and the
 // players' avatars on the CDN (one blank image, data/avatar.png, for every name).
-using System;
 using System.IO;
 using Newtonsoft.Json.Linq;
 
@@ -24,7 +23,7 @@ namespace Server
 			// The code the player quotes in the store review, made from the session.
 			web.Handle("/mobile/rateapp.php", q => new { sign = "R-" + q["sk"].ToUpper() });
 			web.Handle("/main/activity_rank.php", q => web.Data("ranking.json"));
-			byte[] avatar = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "avatar.png"));
+			byte[] avatar = File.ReadAllBytes(web.DataFile("avatar.png"));
 			web.Handle("/cdn/avatar/", q => avatar);
 		}
 	}

@@ -261,9 +261,8 @@ namespace Server
 		// CMD_CALL from the player: the 4-digit action code, then the amount or the target seat.
 		public void Command(string content)
 		{
-			int seat = Array.FindIndex(_seats, s => s != null && s.Who == _me);
-			if (_state == GS_CALL && seat == _turn && content.Length >= 4) {
-				Act(seat, int.Parse(content.Substring(0, 4)), content.Substring(4));
+			if (_state == GS_CALL && MySeat == _turn && content.Length >= 4) {
+				Act(_turn, int.Parse(content.Substring(0, 4)), content.Substring(4));
 			}
 		}
 

@@ -43,7 +43,7 @@ namespace Server
 		{
 			_settings = settings;
 			_dataDir = dataDir;
-			Player = JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "player.json")));
+			Player = JObject.Parse(File.ReadAllText(DataFile("player.json")));
 			Gifts.Serve(this);
 			Games.Serve(this);
 			Pages.Serve(this);
@@ -59,7 +59,12 @@ namespace Server
 		// A data file's text as JSON.
 		public JToken Data(string file)
 		{
-			return JToken.Parse(File.ReadAllText(Path.Combine(_dataDir, file)));
+			return JToken.Parse(File.ReadAllText(DataFile(file)));
+		}
+
+		public string DataFile(string file)
+		{
+			return Path.Combine(_dataDir, file);
 		}
 
 		// Adds to one of the player's numbers and gives the new value.
@@ -77,7 +82,7 @@ namespace Server
 		public void Start()
 		{
 			foreach (KeyValuePair<string, string> route in Routes) {
-				_replies[route.Key] = File.ReadAllText(Path.Combine(_dataDir, route.Value));
+				_replies[route.Key] = File.ReadAllText(DataFile(route.Value));
 			}
 			_listener.Prefixes.Add(BaseUrl + "/");
 			_listener.Start();

@@ -30,7 +30,7 @@ public abstract class Lobby : IDisposable {
 		Sockets.Start();
 	}
 
-	static int FreePort() {
+	internal static int FreePort() {
 		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
 		int port = ((IPEndPoint)listener.LocalEndpoint).Port;

@@ -19,7 +19,7 @@ public class LoginTests : IDisposable {
 		// Frames keep pace with the real HTTP replies.
 		Frames.RealSleepMs = 10;
 		GameApplication.Clean();
-		_settings.SetPort(FreePort());
+		_settings.SetPort(Lobby.FreePort());
 		GameConfigs.sgHttpServerUrl = _settings.HttpServer;
 	}
 
@@ -31,14 +31,6 @@ public class LoginTests : IDisposable {
 			_silent.Stop();
 		}
 		Frames.RealSleepMs = 0;
-	}
-
-	static int FreePort() {
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
 	}
 
 	void StartServer(string dataDir) {
