@@ -31,8 +31,9 @@ public static class GameApplication {
 	public static bool IsInHall { get { return "HallScene".Equals(_curScene); } }
 	public static bool IsInGame { get { return "GameScene".Equals(_curScene); } }
 
-	// OFF_LINE is the debug mode (开发调试模式): the table is played on the local server over the pipe.
-	public static GameNativeProxy.Mode sGameMode = GameNativeProxy.Mode.ON_LINE;
+	// OFF_LINE is the debug mode (开发调试模式): the table is played on the local server over the pipe. game_mode in
+	// Resources/settings.txt chooses it.
+	public static GameNativeProxy.Mode sGameMode = (GameNativeProxy.Mode)System.Enum.Parse(typeof(GameNativeProxy.Mode), GameConfigs.LoadSettings()["game_mode"]);
 
 	public static GameNativeProxy sGameProxy {
 		get {

@@ -34,7 +34,7 @@ public static class GameConfigs {
 		return sgHttpServerUrl + "/main/clearcache.php?name=" + cacheName;
 	}
 
-	static Dictionary<string, string> LoadSettings() {
+	public static Dictionary<string, string> LoadSettings() {
 		return new ByteReader(Resources.Load("settings") as TextAsset).ReadDictionary();
 	}
 

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// The lobby's help, rate and ranking frames and the avatars, as a person uses them.
+// The lobby's help, rate, VIP and ranking frames and the avatars, as a person uses them.
 public class PageTests : Lobby {
 	public PageTests() {
 		GameConfigs.sHelpCenterUrl = Server.BaseUrl + "/mobile/";
@@ -84,6 +84,26 @@ public class PageTests : Lobby {
 		Device.Do("tap RatePanel(Clone)/Rate");
 
 		Assert.Equal(new[] { Server.BaseUrl + "/rate.html" }, Device.OpenedUrls);
+	}
+
+	[Fact]
+	public void TheVipButtonOpensItsPanelWhichCloseAndTheBackKeyClose() {
+		EnterLobby();
+		Frames.Run(1f);
+
+		Device.Do("tap vip");
+		Frames.Run(1f);
+		Assert.NotNull(GameObject.Find("VIPPanel(Clone)"));
+		Device.Do("tap VIPPanel(Clone)/Close");
+		Frames.Run(1f);
+		Assert.Null(GameObject.Find("VIPPanel(Clone)"));
+
+		Device.Do("tap vip");
+		Frames.Run(1f);
+		Device.Do("back");
+		Frames.Run(1f);
+		Assert.Null(GameObject.Find("VIPPanel(Clone)"));
+		Assert.NotNull(GameObject.Find("GiftPackPanel(Clone)"));
 	}
 
 	[Fact]
