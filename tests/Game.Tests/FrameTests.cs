@@ -18,9 +18,9 @@ public class FrameTests {
 		if(GameUtils.GetUIRoot() == null) {
 			new GameObject("UI Root").AddComponent<UIRoot>();
 		}
-		GameObject go = Res.LoadGameObject(Res.Prefabs.VIP_PANEL);
+		GameObject go = Res.LoadGameObject(Res.Prefabs.LOGIN_FOR_ALPHA_TEST);
 		go.AddComponent<ProbeFrame>();
-		return (ProbeFrame)UIFrame.ShowFrame(Res.Prefabs.VIP_PANEL, GameUtils.GetRootPanel().transform, style, 0, 0, go);
+		return (ProbeFrame)UIFrame.ShowFrame(Res.Prefabs.LOGIN_FOR_ALPHA_TEST, GameUtils.GetRootPanel().transform, style, 0, 0, go);
 	}
 
 	[Theory]
@@ -41,7 +41,7 @@ public class FrameTests {
 		Assert.True(dismissed);
 		Frames.Run(0.6f);
 		Assert.False(frame.gameObject.activeSelf);
-		Assert.DoesNotContain("Prefabs/VIP/VIPPanel", Res.PendingResources.Keys);
+		Assert.DoesNotContain("Prefabs/Login/Login4Test", Res.PendingResources.Keys);
 		Frames.Run(0.6f);
 		Assert.True(frame == null);
 	}
