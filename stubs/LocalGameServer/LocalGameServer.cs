@@ -71,16 +71,8 @@ public class LocalGameServer {
 			table.RoomInfoEvent = 13058;
 			table.PlayersEvent = 13059;
 			table.Enter(content, true);
-		} else if (_table == null) {
-			return;
-		} else if (cmd == CmdType.CMD_CALL) {
-			_table.Command(content);
-		} else if (cmd == CmdType.CMD_CHANGETABLE) {
-			_table.ChangeTable();
-		} else if (cmd == CmdType.CMD_TCHT) {
-			_table.TableChat(content);
-		} else if (cmd == CmdType.CMD_SMIL) {
-			_table.Expression(content);
+		} else if (_table != null) {
+			_table.Handle((int)cmd, content);
 		}
 	}
 }

@@ -27,6 +27,8 @@ namespace Server
 		const int GS_WAITFORSTART = 1, GS_DEAL = 2, GS_CALL = 3, GS_END = 5;
 		const int PA_NEWJOIN = 0, PA_FOLD = 1, PA_THAN = 2, PA_PLAY = 4, PA_ALLIN = 5;
 		const int ENTER_OK = 0, ENTER_WRONG_CHANNEL = 3, ENTER_WRONG_GOLDS = 4, ENTER_WRONG_ACCOUNT = 5;
+		// The client's commands that go to its table (CmdType values).
+		const int CHANGETABLE = 0x05, CMD_CALL = 0x08, SMIL = 0x0A, TCHT = 0x0B;
 		// Action bits: raise, call, look, compare, open, all-in, fold.
 		const int RAISE = 1, CALL = 2, LOOK = 4, COMPARE = 8, OPEN = 16, ALL_IN = 32, FOLD = 64;
 		// Seconds the client's animations take: the deal, a compare, the result before the next hand.
@@ -258,8 +260,19 @@ namespace Server
 			}
 		}
 
+		// A command of the player at this table: an action, change table, table chat or an expression.
+		public void Handle(int command, string content)
+		{
+			switch (command) {
+				case CMD_CALL: Command(content); break;
+				case CHANGETABLE: ChangeTable(); break;
+				case TCHT: TableChat(content); break;
+				case SMIL: Expression(content); break;
+			}
+		}
+
 		// CMD_CALL from the player: the 4-digit action code, then the amount or the target seat.
-		public void Command(string content)
+		void Command(string content)
 		{
 			if (_state == GS_CALL && MySeat == _turn && content.Length >= 4) {
 				Act(_turn, int.Parse(content.Substring(0, 4)), content.Substring(4));
@@ -359,7 +372,7 @@ namespace Server
 		}
 
 		// CMD_CHANGETABLE: the opponents leave, others sit down, and the next hand is waited for.
-		public void ChangeTable()
+		void ChangeTable()
 		{
 			Stand();
 			SitDown();
@@ -384,13 +397,13 @@ namespace Server
 		}
 
 		// CMD_TCHT: a predefined message's index, shown at the player's seat.
-		public void TableChat(string content)
+		void TableChat(string content)
 		{
 			Send(TABLE_CHAT, MySeat, int.Parse(content));
 		}
 
 		// CMD_SMIL: "category|id", an expression shown at the player's seat.
-		public void Expression(string content)
+		void Expression(string content)
 		{
 			string[] parts = content.Split('|');
 			Send(EXPRESSION, 0, MySeat, int.Parse(parts[0]), int.Parse(parts[1]));

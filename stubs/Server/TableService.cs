@@ -16,7 +16,7 @@ namespace Server
 {
 	internal partial class Table
 	{
-		const int CONN = 0x02, ENTER_ROOM = 0x04, CHANGETABLE = 0x05, CMD_CALL = 0x08, TCHT = 0x0B, SMIL = 0x0A;
+		const int CONN = 0x02, ENTER_ROOM = 0x04;
 
 		public static void Serve(SocketServer server)
 		{
@@ -38,21 +38,17 @@ namespace Server
 					};
 				}
 			});
-			server.On(CMD_CALL, (client, content) => At(tables, client, t => t.Command(content)));
-			server.On(CHANGETABLE, (client, content) => At(tables, client, t => t.ChangeTable()));
-			server.On(TCHT, (client, content) => At(tables, client, t => t.TableChat(content)));
-			server.On(SMIL, (client, content) => At(tables, client, t => t.Expression(content)));
+			foreach (int command in new[] { CMD_CALL, CHANGETABLE, TCHT, SMIL }) {
+				server.On(command, (client, content) => {
+					Table table;
+					if (tables.TryGetValue(client, out table)) {
+						table.Handle(command, content);
+					}
+				});
+			}
 			JArray users = (JArray)web.Data("users.json");
 			web.Handle("/main/request.php?ac=user_info", q => tables.Values.Select(t => t.Opponent(q["uid"])).FirstOrDefault(o => o != null)
 				?? users.FirstOrDefault(u => (string)u["uid"] == q["uid"]) ?? (object)new { });
-		}
-
-		static void At(Dictionary<SocketServer.Client, Table> tables, SocketServer.Client client, System.Action<Table> action)
-		{
-			Table table;
-			if (tables.TryGetValue(client, out table)) {
-				action(table);
-			}
 		}
 	}
 }
