@@ -261,9 +261,9 @@ public class HallManager : MonoBehaviour
 		GameApplication.sHallManager = this;
 		GameApplication.SetCurScene("HallScene");
 		ChangeHallLogoUI();
-		// Runs in Awake, before Start, so it reads _roomData.roomInfos and the player's chips
-		// before Start's null check on roomInfos; this method indexes the key "1" directly, so
-		// room "1" must exist whenever any room is loaded.
+		// Runs in Awake, before Start, so it reads _roomData.roomInfos and the player's chips;
+		// this method indexes the key "1" directly, so room "1" must exist whenever any room is
+		// loaded.
 		ShowGransUI();
 	}
 
@@ -546,7 +546,7 @@ public class HallManager : MonoBehaviour
 
 	private void ShowGransUI()
 	{
-		if(_roomData.roomInfos.Count > 0)
+		if(_roomData.roomInfos != null && _roomData.roomInfos.Count > 0)
 		{
 			Player mPlayer = PlayerManager.PlayerInfo;
 			// Only room "1"'s entry floor is compared, so a player who can afford room "1" is
@@ -556,6 +556,7 @@ public class HallManager : MonoBehaviour
 				string url = GameConfigs.sgHttpServerUrl + "/activity/new-user-free/free.php?&sk=" + PlayerManager.cachedSession;
 				GameUtils.ExecQuery(url, (data) =>
 				{
+					if (data == null) { return; }
 					UnityEngine.Debug.Log("GrantsUrl:" + data.ToString());
 					Hashtable responseData = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
 					if (responseData == null)

@@ -42,7 +42,8 @@ public class LoginAlphaTest : UIFrame {
 		}
 		
 		if(!session.ContainsKey(username.value)) {
-			session.Add(username.value, password.value);
+			// Only the name is kept; the password is typed at each login.
+			session.Add(username.value, string.Empty);
 			PlayerPrefs.SetString("alpha_test_login_session", session.toJson());
 		}
 		Close();

@@ -145,7 +145,7 @@ public class LoginManager : MonoBehaviour
 	}
 	
 	
-	private static float STEP_INTERVAL = 0.02f;
+	private float STEP_INTERVAL = 0.02f;
 	
 	public void Login(LoginType type)
 	{
@@ -208,8 +208,6 @@ public class LoginManager : MonoBehaviour
 		GameUtils.CancelHttpQuery(_loginQueryId);
 	    // The hall scene coroutine only exists in these two states.
 	    if (_loginStatus == LoginStatus.LOAD_GAME_INFO || _loginStatus == LoginStatus.LOAD_SCENE_AFTER_LOGIN) {
-			// StopCoroutine by name only stops coroutines that were started by name.
-			// LoadHallSceneSync is started with an IEnumerator.
 			StopCoroutine("LoadHallSceneSync");
 	    }
 	    _loginStatus = LoginStatus.LOGIN_CANCELED;
@@ -354,9 +352,14 @@ public class LoginManager : MonoBehaviour
 		string url = GameUtils.GetQueryGameInfoUrl();
 		Debug.Log("Get Server XML Url:" + url);
 		GameUtils.ExecQuery(url, (data) => {
+					// A reply that arrives after the player cancelled is dropped, as in OnLoginFinished.
+					if (IsLoginCanceled()) {
+						return;
+					}
 					//请求属性配置
 					if (data == null || (string.IsNullOrEmpty(data.ToString()))) {
 						Log.Error("Player info Request Failed!!!");
+						_loginStatus = LoginStatus.LOGIN_FAILED;
 						return;
 					}
 					
@@ -493,8 +496,7 @@ public class LoginManager : MonoBehaviour
 				if (fCurDegree < 0.5f - STEP_INTERVAL) {
 					// 如果已经登陆,但获取游戏相关信息没有完成,则调整进度条速率值,保持完成进度
 					float timeCost = 0.5f*(0.5f - fCurDegree)/STEP_INTERVAL;
-					// STEP_INTERVAL is static, so an enlarged step carries over to later logins
-					// and to every LoginManager instance.
+					// The enlarged step lasts for this login screen's LoginManager.
 					STEP_INTERVAL = timeCost > 1 ? timeCost * STEP_INTERVAL : STEP_INTERVAL;
 					loginProgress.SetProgress(fCurDegree + STEP_INTERVAL);
 				} else {

@@ -55,28 +55,34 @@ public class PingMonitor : MonoBehaviour
 		}
 
 		private void socketConnectTimeOut() {
-			if (state != State.FINISHED) {
-				state = State.FINISHED;
-				isSuccess = false;
-				_clientSocket.disconnect();
+			lock (this) {
+				if (state != State.FINISHED) {
+					state = State.FINISHED;
+					isSuccess = false;
+					_clientSocket.disconnect();
+				}
 			}
 		}
 
 		public void socketConnected() {
 			// The first result, whether connect, fail or time-out, wins. Later results are
 			// ignored.
-			if (state == State.FINISHED) return;
+			lock (this) {
+				if (state == State.FINISHED) return;
 			
-			state = State.FINISHED;
-			isSuccess = true;
-			_clientSocket.disconnect();
+				state = State.FINISHED;
+				isSuccess = true;
+				_clientSocket.disconnect();
+			}
 		}
 
 		public void socketConnectFail() {
-			if (state == State.FINISHED) return;
+			lock (this) {
+				if (state == State.FINISHED) return;
 
-			state = State.FINISHED;
-			isSuccess = false;
+				state = State.FINISHED;
+				isSuccess = false;
+			}
 		}
 
 		public void receiveData(byte[] receiveData) {
@@ -104,7 +110,7 @@ public class PingMonitor : MonoBehaviour
 		public PingSender(RoomData.RoomHostAddr addr, float timeOut) {
 			_hostAddr = addr;
 			// Hosts already marked dumped, or whose DNS lookup fails, skip the ping step and are
-			// never pinged.
+			// never pinged; they report a failed ping.
 			_isActive = !_hostAddr.isDumped;
             _timeOut = timeOut;
 
@@ -161,6 +167,7 @@ public class PingMonitor : MonoBehaviour
                     _timeOut = PING_TIME_OUT;
                     sCachedPing.Add(_rawIPAddr, this);
                 }
+                else OnPingComplete(new float[] { 0.0f, float.PositiveInfinity });
             }
 		}
 
@@ -187,9 +194,10 @@ public class PingMonitor : MonoBehaviour
 			
 			if (_pendingPing.isDone)
 			{
-                // Reports completion once the ping is done. The ping is then cleared, so the
+                // Reports completion once the ping is done. The ping is then cleared, and the
                 // time-out below does not fire as well.
                 OnPingComplete(new float[] { 1.0f, _pendingPing.time });
+                return;
 			}
             _timeOut -= RealTime.deltaTime;
 			if (_timeOut <= 0.0f)
@@ -303,7 +311,7 @@ public class PingMonitor : MonoBehaviour
 			// Only the last sender to finish sorts the list and schedules the next round.
 			if (_pendingPingCount > 0) return;
 
-			MonoApplication.RunOnNoneMonoThread (new WorkRunnable((object[] obj) => { 
+			MonoApplication.RunOnMonoThread (new WorkRunnable((object[] obj) => { 
 				addrs.Sort(Compare);
 			}), null);
 

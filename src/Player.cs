@@ -58,7 +58,7 @@ public class Player : DependencyBean {
 		get { return GET("nickname", string.Empty); }
 		set {
 			value = StringTools.urlDecode(value);
-			value = Regex.Replace(value, "/+/g", " ");
+			value = Regex.Replace(value, "\\+", " ");
 			SET("nickname", value);
 		}
 	}

@@ -51,8 +51,9 @@ public class RoomController : MonoBehaviour {
 
 	public void SetupTranditionalRooms (List<RoomInfo> roomList) {
 		// Children are detached before Destroy, because Destroy only takes effect at frame end and
-		// the grid would still count them.
-		foreach(Transform child in tradRoomList) {
+		// the grid would still count them; from the last, so that detaching skips none.
+		for (int i = tradRoomList.childCount - 1; i >= 0; i--) {
+			Transform child = tradRoomList.GetChild(i);
 			child.parent = null;
 			child.gameObject.SetActive(false);
 			GameObject.Destroy(child.gameObject);

@@ -36,8 +36,7 @@ public class RoomData {
 	}
 	
 	/// <summary>
-	/// Empty input is only logged; decoding still runs, and a non-array result makes the loop
-	/// throw.
+	/// Empty or non-array input is only logged, and the addresses loaded before are kept.
 	/// </summary>
 	public void LoadServerAddrs (string innerText, bool isRoomServer) {
 		if (string.IsNullOrEmpty (innerText)) {
@@ -50,12 +49,16 @@ public class RoomData {
 			_roomAddrs = new List<RoomHostAddr>();
 		}
 
+		// Decode it
+		ArrayList list = MiniJSON.jsonDecode (innerText) as ArrayList;
+		if (list == null) {
+			return;
+		}
+
 		if (isRoomServer && _roomAddrs.Count > 0) {
 			_roomAddrs.Clear();
 		}
 		
-		// Decode it
-		ArrayList list = MiniJSON.jsonDecode (innerText) as ArrayList;
 		foreach (object addr in list) {
 			Hashtable table = addr as Hashtable;
 			string host = table["host"] as string;
@@ -85,12 +88,16 @@ public class RoomData {
 			_roomInfos = new Dictionary<string, RoomInfo>();
 		}
 
+		// Decode it
+		ArrayList list = MiniJSON.jsonDecode (data) as ArrayList;
+		if (list == null) {
+			return;
+		}
+
 		if (_roomInfos.Count > 0) {
 			_roomInfos.Clear();
 		}
 		
-		// Decode it
-		ArrayList list = MiniJSON.jsonDecode (data) as ArrayList;
 		// Entries are keyed by roomid, which equals roomType, so rooms sharing a type overwrite
 		// each other and the last one wins.
 		foreach (object info in list) {
@@ -168,9 +175,8 @@ public class RoomData {
 
 		// Start form a random index
 		if (_pendingRoomAddrIndex == -100) {
-			// Random.Range with ints excludes its upper bound, so the last address is never the
-			// starting point.
-			_pendingRoomAddrIndex = Random.Range(0, count - 1);
+			// Random.Range with ints excludes its upper bound.
+			_pendingRoomAddrIndex = Random.Range(0, count);
 		}
 
 		RoomHostAddr addr = _roomAddrs[_pendingRoomAddrIndex % count];

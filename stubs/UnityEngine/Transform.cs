@@ -80,6 +80,7 @@ namespace UnityEngine {
 			return t;
 		}
 		public Transform FindChild(string name) { return Find(name); }
-		public IEnumerator GetEnumerator() { return new List<Transform>(kids).GetEnumerator(); }
+		// As Unity's, it walks the children by index, so a child detached on the way shifts the rest.
+		public IEnumerator GetEnumerator() { for (int i = 0; i < kids.Count; i++) yield return kids[i]; }
 	}
 }

@@ -126,16 +126,34 @@ public class ChatTests : Lobby {
 	public void ThePingMonitorRanksTheRoomServersRoundAfterRound() {
 		RoomData.RoomHostAddr closed = new RoomData.RoomHostAddr("127.0.0.1", 1);
 		RoomData.RoomHostAddr open = new RoomData.RoomHostAddr("localhost", int.Parse(Settings["game_port"]));
-		List<RoomData.RoomHostAddr> addrs = new List<RoomData.RoomHostAddr> { closed, open };
+		// Dumped after three failures, though it answers now: it reports a failed ping.
+		RoomData.RoomHostAddr dumped = new RoomData.RoomHostAddr("localhost", int.Parse(Settings["game_port"]));
+		dumped.disconnectTimes = RoomData.RoomHostAddr.CONNECT_RETRY_TIMES;
+		List<RoomData.RoomHostAddr> addrs = new List<RoomData.RoomHostAddr> { closed, open, dumped };
+		// At login, where the monitor starts, the main thread's queue runs.
+		Application.LoadLevel("LoginScene");
+		Frames.Run(0.1f);
 
 		PingMonitor.StartMonitor(addrs);
 
 		Until(() => addrs[0] == open && float.IsPositiveInfinity(closed.ping), 40f);
 		Assert.Equal(1, closed.disconnectTimes);
+		Assert.Equal(RoomData.RoomHostAddr.CONNECT_RETRY_TIMES + 1, dumped.disconnectTimes);
 		Frames.Run(12f);
 		// The next round has tested the closed one once more, and only once.
 		Assert.Equal(2, closed.disconnectTimes);
 		Assert.Same(open, addrs[0]);
+	}
+
+	[Fact]
+	public void TheRoomListBuiltAgainHoldsEachRoomOnce() {
+		EnterLobby();
+		RoomController rooms = UnityEngine.Object.FindObjectOfType<RoomController>();
+
+		rooms.SetupRoomList(new List<RoomInfo>(GameApplication.sRoomData.roomInfos.Values));
+		Frames.Run(0.1f);
+
+		Assert.Equal(3, rooms.tradRoomList.childCount);
 	}
 }
 

@@ -116,4 +116,17 @@ public class CoreTests {
 		Assert.True(ranOn.TryTake(out second, 5000));
 		Assert.Equal(first, second);
 	}
+
+	[Fact]
+	public void RoomDataKeepsItsRoomsAndAddressesWhenAReplyIsNoList() {
+		RoomData data = new RoomData();
+		data.LoadRoomInfos("[{\"roomtype\":\"1\",\"goldslimit\":\"1000\"}]");
+		data.LoadRoomAddrs("[{\"host\":\"127.0.0.1\",\"port\":\"8181\"}]");
+
+		data.LoadRoomInfos("");
+		data.LoadRoomAddrs("{}");
+
+		Assert.Equal(1000L, data.roomInfos["1"].lowGolds);
+		Assert.Equal(8181, Assert.Single(data.roomAddrs).port);
+	}
 }

@@ -38,6 +38,18 @@ public class LoginTests : IDisposable {
 		_server.Start();
 	}
 
+	// A copy of the stand-in's data with one file changed.
+	static string DataWith(string file, Func<string, string> change) {
+		string dataDir = Path.Combine(Path.GetTempPath(), "login-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataDir);
+		foreach (string data in Directory.GetFiles(Path.Combine(Home, "data"))) {
+			File.Copy(data, Path.Combine(dataDir, Path.GetFileName(data)));
+		}
+		string path = Path.Combine(dataDir, file);
+		File.WriteAllText(path, change(File.ReadAllText(path)));
+		return dataDir;
+	}
+
 	static LoginManager OpenLoginScreen() {
 		Application.LoadLevel("LoginScene");
 		Frames.Run(0.1f);
@@ -69,13 +81,7 @@ public class LoginTests : IDisposable {
 
 	[Fact]
 	public void GameInfoAppliesItsItemsInOrderUntilOneFailsToParse() {
-		string dataDir = Path.Combine(Path.GetTempPath(), "login-tests-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dataDir);
-		foreach (string file in Directory.GetFiles(Path.Combine(Home, "data"))) {
-			File.Copy(file, Path.Combine(dataDir, Path.GetFileName(file)));
-		}
-		string xml = Path.Combine(dataDir, "gameinfo.xml");
-		File.WriteAllText(xml, File.ReadAllText(xml).Replace("<item key=\"debugLevel\">2</item>", "<item key=\"debugLevel\">high</item>"));
+		string dataDir = DataWith("gameinfo.xml", xml => xml.Replace("<item key=\"debugLevel\">2</item>", "<item key=\"debugLevel\">high</item>"));
 		StartServer(dataDir);
 		GameConfigs.sRateUrl = null;
 		PlayerManager.sMobileNotice = null;
@@ -101,6 +107,48 @@ public class LoginTests : IDisposable {
 		Assert.Null(PlayerManager.sMobileNotice);
 		Assert.Equal(5, player.isAgent);
 		Directory.Delete(dataDir, true);
+	}
+
+	[Fact]
+	public void GameInfoWithoutRoomsStillOpensTheHall() {
+		StartServer(DataWith("gameinfo.xml", xml => System.Text.RegularExpressions.Regex.Replace(xml, "<item key=\"Channels\">.*</item>", "")));
+		// No room loaded yet, as at the program's start.
+		typeof(GameApplication).GetField("_roomData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new RoomData());
+		OpenLoginScreen();
+
+		Device.Do("tap GuestLogin");
+
+		Assert.True(Frames.RunUntil(() => GameApplication.sHallManager != null && GameApplication.sHallManager.UIIsReady, 30f));
+		Assert.Null(GameApplication.sRoomData.roomInfos);
+		Assert.Empty(Frames.Exceptions);
+	}
+
+	[Fact]
+	public void AFailedGameInfoClosesTheProgressDialog() {
+		StartServer(DataWith("gameinfo.xml", xml => ""));
+		ProgressDialog progress = OpenLoginScreen().loginProgress;
+
+		Device.Do("tap GuestLogin");
+
+		Assert.True(Frames.RunUntil(() => !progress.IsShowing(), 10f));
+		Assert.Equal("LoginScene", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void CancelWhileTheGameInfoLoadsKeepsTheLoginScreen() {
+		StartServer(DataWith("login.json", json => json.Replace("/main/userinfo.php", "/main/slowinfo.php")));
+		System.Threading.ManualResetEvent cancelled = new System.Threading.ManualResetEvent(false);
+		_server.Handle("/main/slowinfo.php", query => { cancelled.WaitOne(); return "<config/>"; });
+		LoginManager login = OpenLoginScreen();
+		Device.Do("tap GuestLogin");
+		Assert.True(Frames.RunUntil(() => _server.Requests.Exists(request => request.StartsWith("/main/slowinfo.php")), 10f));
+
+		Device.Do("tap Cancel");
+		cancelled.Set();
+
+		Frames.Run(3f);
+		Assert.Equal("LoginScene", Application.loadedLevelName);
+		Assert.False(login.loginProgress.IsShowing());
 	}
 
 	[Fact]

@@ -199,7 +199,8 @@ public class AlphaLoginTests : Lobby {
 		Device.Do("tap AlphaLogin/loginBtn");
 
 		Assert.Null(GameObject.Find("UI Root/AlphaLogin"));
-		Assert.Equal("secret", (string)JObject.Parse(PlayerPrefs.GetString("alpha_test_login_session"))["tester1"]);
+		// The name is kept, the password is not.
+		Assert.Equal("", (string)JObject.Parse(PlayerPrefs.GetString("alpha_test_login_session"))["tester1"]);
 		Device.Do("tap GuestLogin");
 		Until(() => GameApplication.sHallManager != null && GameApplication.sHallManager.UIIsReady, 30f);
 
@@ -207,6 +208,6 @@ public class AlphaLoginTests : Lobby {
 		Frames.Run(0.1f);
 		Device.Do("tap AlphaLogin/username");
 		Assert.Equal("tester1", GameObject.Find("AlphaLogin/username").GetComponent<UIInput>().value);
-		Assert.Equal("secret", GameObject.Find("AlphaLogin/password").GetComponent<UIInput>().value);
+		Assert.Equal("", GameObject.Find("AlphaLogin/password").GetComponent<UIInput>().value);
 	}
 }
