@@ -79,10 +79,9 @@ public class FriendFrame : UIFrame
         _isFrameActive = true;
         // Init and OnActive can run in either order relative to the list load, so whichever
         // finishes last selects the first friend.
-        if (_hasSetupList)
+        // Friends all deleted before this leave no item to select (the no-friend hint shows).
+        if (_hasSetupList && friendsContainer.transform.childCount >= 1)
         {
-            // This assumes at least one child; with an empty friend list the items were never
-            // built and GetChild(0) has nothing to return.
             FriendItem fItem = friendsContainer.GetChild(0).GetComponent<FriendItem>();
             SetCurSelectFriend(fItem);
         }
@@ -244,8 +243,8 @@ public class FriendFrame : UIFrame
             return;
         }
         searchLoading.Show();
-        // The key and the session go into the query string as they are, without URL encoding.
-        string url = GameConfigs.sgServerFriendsUrl + "?ac=search&item=" + searchKey + "&sk=" + PlayerManager.cachedSession;
+        // The key is URL encoded, so characters such as "&" or "=" stay part of the key.
+        string url = GameConfigs.sgServerFriendsUrl + "?ac=search&item=" + System.Uri.EscapeDataString(searchKey) + "&sk=" + PlayerManager.cachedSession;
         GameUtils.ExecQuery(url, delegate(object data)
         {
             if (searchLoading.IsShowing())
@@ -253,6 +252,8 @@ public class FriendFrame : UIFrame
                 searchLoading.Dismiss(false);
             }
             Assertor.Assert(data != null);
+            if (data == null)
+                return;
             Hashtable result = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
             ArrayList list = GameUtils.GetJsonValueSafely(result, "list") as ArrayList;
             ShowFriendSearchList(list);
@@ -300,6 +301,8 @@ public class FriendFrame : UIFrame
         string url = GameConfigs.sgServerFriendsUrl + "?ac=addfriend&uid=" + uid + "&sk=" + PlayerManager.cachedSession;
         GameUtils.ExecQuery(url, delegate(object data)
         {
+            if (data == null)
+                return;
             Hashtable result = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
             int state = GameUtils.GetJsonIntSafely(result, "state");
             if (state == 0)
@@ -336,20 +339,22 @@ public class FriendFrame : UIFrame
         if (_curSelectFriend == null)
             return;
         
-        string url = GameConfigs.sgServerFriendsUrl + "?ac=delinfriend&uid=" + _curSelectFriend.PlayerInfo.Uid + "&sk=" + PlayerManager.cachedSession;
+        FriendItem deleted = _curSelectFriend;
+        string url = GameConfigs.sgServerFriendsUrl + "?ac=delinfriend&uid=" + deleted.PlayerInfo.Uid + "&sk=" + PlayerManager.cachedSession;
         GameUtils.ExecQuery(url, delegate(object data)
         {
+            if (data == null)
+                return;
             Hashtable result = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
             int state = GameUtils.GetJsonIntSafely(result, "state");
             if (state == 0)
             {
-                // The callback reads _curSelectFriend when it runs, so it removes whichever friend
-                // is selected at that moment.
-                PlayerManager.friendList.Remove(_curSelectFriend.PlayerInfo);
+                // The friend asked for is removed, even if another one was selected meanwhile.
+                PlayerManager.friendList.Remove(deleted.PlayerInfo);
                 //Recyle
-                _curSelectFriend.transform.parent = null;
-                _curSelectFriend.gameObject.SetActive(false);
-                DestroyImmediate(_curSelectFriend.gameObject);
+                deleted.transform.parent = null;
+                deleted.gameObject.SetActive(false);
+                DestroyImmediate(deleted.gameObject);
                 friendsContainer.Reposition();
                 // After a delete, the first remaining friend is selected; if none remain, the
                 // no-friend hint is shown.
@@ -370,7 +375,7 @@ public class FriendFrame : UIFrame
         string url = GameConfigs.sgServerFriendsUrl + "?ac=follow&uid=" + uid + "&sk=" + PlayerManager.cachedSession;
         GameUtils.ExecQuery(url, delegate(object data)
         {
-            Log.Error("Follow Friend:" + data.ToString());
+            Log.Error("Follow Friend:" + data);
         }, BGHttpRequest.RequestType.TEXT);
     }
     private static HttpRequestCallBack hw = null;

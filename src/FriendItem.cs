@@ -27,13 +27,16 @@ public class FriendItem : MonoBehaviour
                 friendSex.spriteName = isMale ? "img_male" : "img_female";
                 friendSex.MakePixelPerfect();
                 // The avatar is fetched only once for each Player; after that the cached texture
-                // is reused.
+                // is reused. It is cached on the Player it was asked for, and shown only while
+                // the row still shows that Player.
                 if (_playerInfo.cachedAvatar == null)
                 {
-                    GameUtils.GetAvatarByName(_playerInfo.Username, delegate(Texture data)
+                    Player player = _playerInfo;
+                    GameUtils.GetAvatarByName(player.Username, delegate(Texture data)
                         {
-                            friendAvatar.mainTexture = data;
-                            _playerInfo.cachedAvatar = data;
+                            if (_playerInfo == player)
+                                friendAvatar.mainTexture = data;
+                            player.cachedAvatar = data;
                         }, false);
                 }
                 else

@@ -168,8 +168,10 @@ public class PlayerManager {
 			Log.Error("Friend data:" + data);
 			if(data == null) { inLoading = false; return; }
 			Hashtable resultData = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
-			if(resultData == null) { inLoading = false; return; }
-			if(friendList == null) { friendList = new List<Player>(); }
+			// A reply without its list loads nothing, so the next caller asks again.
+			if(resultData == null || !(resultData["list"] is ArrayList)) { inLoading = false; return; }
+			// Each load replaces the list, so loading again adds no friend twice.
+			friendList = new List<Player>();
 			ArrayList contactArr = GameUtils.GetJsonValueSafely(resultData, "list") as ArrayList;
 			foreach(var o in contactArr) {
 				Hashtable visitor = o as Hashtable;

@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -106,6 +107,58 @@ public class FriendTests : Lobby {
 		Assert.NotNull(GameObject.Find(Panel + "noFriendHint"));
 		Assert.Null(GameObject.Find(Panel + "friendDetail"));
 		Assert.Empty(FriendUids());
+		Assert.Empty(Frames.Exceptions);
+	}
+
+	[Fact]
+	public void TheFriendDeletedIsTheOneAskedForThoughAnotherIsTappedBeforeTheReply() {
+		OpenFriends();
+
+		// The server holds its reply (it waits for this lock) until the other friend is tapped.
+		lock (Server.Player) {
+			Device.Do("tap " + Panel + "optButtons/Delete");
+			// The last row made is Ace Chen's.
+			Device.Do("tap " + Panel + "friendsContainer/FriendItem(Clone)");
+		}
+		Until(() => Friends().Length == 1);
+
+		Assert.Equal(new[] { "Ace Chen" }, Friends());
+		Assert.Equal(new[] { "1003" }, FriendUids());
+	}
+
+	[Fact]
+	public void TheLastFriendDeletedWhileThePanelOpensLeavesTheNoFriendHint() {
+		Server.Player["friends"] = new JArray("1002");
+		EnterLobby();
+		// The lobby's own load (at 2 s) is in, so the panel builds the row at once.
+		Frames.Run(2.5f);
+
+		// Still opening: the row and Delete are tapped, and the reply is in, before the panel is fully shown.
+		Device.Do("tap friendPanel");
+		GameObject.Find(Panel + "friendsContainer/FriendItem(Clone)").SendMessage("OnClick");
+		GameObject.Find(Panel + "optButtons/Delete").SendMessage("OnClick");
+		System.Threading.Thread.Sleep(500);
+		Frames.Run(1f);
+
+		Assert.Empty(Friends());
+		Assert.NotNull(GameObject.Find(Panel + "noFriendHint"));
+		Assert.Empty(Frames.Exceptions);
+	}
+
+	[Fact]
+	public void AListReplyWithoutItsListIsAskedForAgainWhenThePanelOpensAgain() {
+		Server.Handle("/main/friend.php?ac=list", q => new { state = 1 });
+		EnterLobby();
+		Device.Do("tap friendPanel");
+		Frames.Run(3f);
+		Device.Do("tap " + Panel + "Close");
+		Frames.Run(1f);
+		global::Server.Friends.Serve(Server);
+
+		Device.Do("tap friendPanel");
+
+		Until(() => GameObject.Find(Panel + "friendDetail/name") != null);
+		Assert.Equal(new[] { "Lucky Lin", "Ace Chen" }, Friends());
 		Assert.Empty(Frames.Exceptions);
 	}
 
