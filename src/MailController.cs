@@ -258,6 +258,11 @@ public class MailController : MonoBehaviour
 			loadingProgress.Dismiss(false);
 		}
 
+		// Rows beyond a shorter list are hidden, so no stale mail stays in view.
+		for (int i = mailList.Count; i < mailItemList.Count; i++)
+		{
+			mailItemList[i].gameObject.SetActive(false);
+		}
 		if (mailList.Count <= 0) 
 		{
 			noMailHint.SetActive(true);
@@ -271,17 +276,20 @@ public class MailController : MonoBehaviour
 		{
 			MailItem item = null;
             // Item objects are reused by index and only created when the list grows. Extra items
-            // from a longer earlier list are left as they are.
+            // from a longer earlier list were hidden above and show again when reused.
             if (mailItemList.Count < i + 1)
             {
                 GameObject itemObj = Res.LoadGameObject(Res.Prefabs.MAIL_ITEM);
                 GameUtils.InitTransform(itemObj.transform, mailContainer.transform, 0f, 0f);
                 item = itemObj.GetComponent<MailItem>();
 				mailItemList.Add(item);
+				// A row made in edit mode shows its delete button like the others.
+				if (isEditMode) { item.ShowDeleteButton(true); }
             }
             else
             {
 				item = mailItemList[i];
+				item.gameObject.SetActive(true);
             }
 
             item.mailController = this;
@@ -354,9 +362,9 @@ public class MailController : MonoBehaviour
         string url = GetActionUrl(EmailAction.AC_READ, "pid=" + mail.mailId);
         GameUtils.ExecQuery(url, delegate(object data)
         {
-			Debug.Log("On Read Mail:" + data.ToString());
-			Hashtable hash = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
-			if(hash != null)
+			Debug.Log("On Read Mail:" + data);
+			Hashtable hash = MiniJSON.jsonDecode(data as string) as Hashtable;
+			if(hash != null && hash["read"] is Hashtable)
 			{
                 Hashtable readDetail = GameUtils.GetJsonValueSafely(hash, "read") as Hashtable;
                 foreach (string k in readDetail.Keys)
@@ -382,11 +390,16 @@ public class MailController : MonoBehaviour
                     loadingProgress.Dismiss(false);
                 }
 			}
+			else
+			{
+				// A failed read (no reply, or no mail read) leaves the list as it was.
+				loadingProgress.Dismiss(false);
+				enditObj.SetActive(true);
+			}
             
         },BGHttpRequest.RequestType.TEXT);
 
-        // The spinner starts right after the request is issued. The success path in the callback
-        // hides it again.
+        // The spinner starts right after the request is issued. The callback hides it again.
         if (!loadingProgress.IsShowing())
         {
             loadingProgress.Show();
@@ -439,7 +452,7 @@ public class MailController : MonoBehaviour
         string url = GetActionUrl(EmailAction.AC_DELETE, "pids=" + MiniJSON.jsonEncode(args));
         
         GameUtils.ExecQuery(url, delegate(object data) {
-            Log.Debug("On Delete Email:" + data.ToString());
+            Log.Debug("On Delete Email:" + data);
         },BGHttpRequest.RequestType.TEXT);
     }
     
@@ -456,6 +469,8 @@ public class MailController : MonoBehaviour
 
 		GameUtils.ExecQuery(url, delegate(object data)
 		{
+			if (data == null)
+				return;
 			Hashtable jsonH = MiniJSON.jsonDecode (data.ToString ()) as Hashtable;
 			int err = GameUtils.GetJsonIntSafely (jsonH, "status", 0);
 			Debug.Log ("sendEmail==>" + url + "//////===>" + jsonH.toJson ());

@@ -58,12 +58,14 @@ public class MailSendPage : MonoBehaviour {
 				bool val = mPlayer.Sex.Equals("m");
 				FindSex.spriteName= val ? "img_male":"img_female";//true 男   false 女
 				// The avatar is fetched once per Player object and cached on it, so the callback
-				// writes both the texture and the cache.
+				// writes the cache of the Player it was asked for, and the texture while that
+				// Player is still the one shown.
 				if(mPlayer.cachedAvatar == null)
 				{
-					GameUtils.GetAvatarByName(mPlayer.Username, delegate(Texture data) {
-						FindAvator.mainTexture = data;
-						mPlayer.cachedAvatar = data;
+					Player player = mPlayer;
+					GameUtils.GetAvatarByName(player.Username, delegate(Texture data) {
+						if(mPlayer == player) FindAvator.mainTexture = data;
+						player.cachedAvatar = data;
 					});
 				}
 				else
@@ -167,6 +169,7 @@ public class MailSendPage : MonoBehaviour {
 		if (loading.IsShowing ())
 			loading.Dismiss (false);
 
+		mCachedSenderList.Clear();
 		int childCount = receiverList.transform.childCount;
 		// Children are destroyed back to front so removing one does not shift the indexes still to
 		// visit.
@@ -291,8 +294,8 @@ public class MailSendPage : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// On failure the server's message is shown as is; the form is cleared only after the dialog is
-	/// confirmed.
+	/// On failure the server's message is shown as is and the form is kept; on success the form is
+	/// cleared only after the dialog is confirmed.
 	/// </summary>
 	public void OnSendMailSuccess(bool result, string message = null) { 
 		string hintMessage = string.Empty;
@@ -303,6 +306,7 @@ public class MailSendPage : MonoBehaviour {
 		}
 		AlertDialogBuilder.Builde (GameUtils.GetRootPanel ().transform).SetContent(hintMessage).SetNegativeButton(false, null)
 			.SetPositiveButton(true, delegate(GameObject go) {
+			if(!result) return;
 			title.value = string.Empty;
 			content.value = string.Empty;
 		}).Show();
@@ -340,7 +344,7 @@ public class MailSendPage : MonoBehaviour {
 		{
 			GameUtils.GetAvatarByName(player.Username, delegate(Texture data) {
 				player.cachedAvatar = data;
-				toAvatar.mainTexture = player.cachedAvatar;
+				if(curReceiverId == player.Uid) toAvatar.mainTexture = player.cachedAvatar;
 			});
 		} else
 			toAvatar.mainTexture = player.cachedAvatar;
@@ -375,14 +379,13 @@ public class MailSendPage : MonoBehaviour {
 			loading.transform.localPosition = new Vector3(0,0,0);
 			loading.Show();
 			GameUtils.ExecQuery(url , new HttpRequestCallBack(delegate (object data){
-				// Early returns on a null or non-JSON reply happen before Dismiss, so the spinner
-				// stays visible in those cases.
+				// The spinner goes before the early returns on a null or non-JSON reply.
+				if(loading.IsShowing())
+					loading.Dismiss(false);
 				if(data == null){ return;}
 				Hashtable ret = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
 				if(ret == null) {return;}
 				Debug.LogError("FindID data:"+ data.ToString());
-				if(loading.IsShowing())
-					loading.Dismiss(false);
 				// A missing "rel" reads as -1, which matches neither branch, so nothing is shown.
 				int status = GameUtils.GetJsonIntSafely(ret, "rel", -1);
 				//通过用户名或者ID搜索,成功，则显示用户的昵称，用户ID，头像，邮箱

@@ -79,6 +79,8 @@ public class MailViewPage : MonoBehaviour {
 	public void AcceptGolds() {
 		string url = MailController.GetActionUrl(MailController.EmailAction.AC_ACCEPT_GOLD, "pid=" + _mailItem.MailInfo.mailId);
 		GameUtils.ExecQuery(url, new HttpRequestCallBack(delegate(object data) {
+			// No reply collects nothing, and a later collect does not delete the mail.
+			if(data == null) { isDeleteMail = false; return; }
 			Log.Debug("On Get Gold From Email:" + data.ToString());
 			Hashtable ret = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
 			// A missing "status" reads as 0, which counts as success. Status 1 and every other
@@ -105,6 +107,7 @@ public class MailViewPage : MonoBehaviour {
 				PlayerManager.AsyncUserInfoIfNeed(null);
 			}else {
 				Log.Error("Get Golds from Email Failed(" + status + ")");
+				isDeleteMail = false;
 				AlertDialogBuilder.Builde(GameUtils.GetRootPanel().transform).SetContent(
 					Localization.Get(status == 1 ? "email_accept_failed1" : "email_accept_failed2"))
 					.SetNegativeButton(false,null).SetPositiveButton(true,null).Show();

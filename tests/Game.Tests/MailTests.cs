@@ -162,6 +162,51 @@ public class MailTests : Lobby {
 	}
 
 	[Fact]
+	public void MailsGoneFromTheServerLeaveTheListInTheNextPoll() {
+		OpenMail();
+		// Deleted on another phone.
+		lock (Server.Player) {
+			Mail("103").Remove();
+			Mail("104").Remove();
+		}
+
+		Frames.Run(31f);
+
+		Until(() => Rows().Length == 2);
+		Assert.Equal(new[] { "Welcome to the tables", "Chips for you" }, Titles());
+		lock (Server.Player) {
+			((JArray)Server.Player["mails"]).Clear();
+		}
+		Frames.Run(31f);
+		Until(() => Rows().Length == 0);
+		Assert.True(Shown(Panel + "noMailHint"));
+	}
+
+	[Fact]
+	public void AMailThatCannotBeReadLeavesTheListAsItWas() {
+		OpenMail();
+		string server = GameConfigs.sgHttpServerUrl;
+		// The server cannot be reached.
+		GameConfigs.sgHttpServerUrl = "http://127.0.0.1:" + FreePort();
+
+		Tap(Row("Rematch?").gameObject);
+
+		Until(() => !Shown(Panel + "loadingProgress"));
+		Assert.True(Shown(Panel + "Edit"));
+		Assert.False(Shown(Panel + "mailViewer"));
+		// Reached again, but the mail was deleted on another phone.
+		GameConfigs.sgHttpServerUrl = server;
+		lock (Server.Player) {
+			Mail("103").Remove();
+		}
+		Tap(Row("Rematch?").gameObject);
+		Until(() => !Shown(Panel + "loadingProgress"));
+		Assert.True(Shown(Panel + "Edit"));
+		Assert.False(Shown(Panel + "mailViewer"));
+		Assert.Empty(Frames.Exceptions);
+	}
+
+	[Fact]
 	public void InEditModeARowsDeleteButtonRemovesTheMail() {
 		OpenMail();
 
@@ -235,6 +280,40 @@ public class MailTests : Lobby {
 		Assert.Equal("Tonight", (string)sent["title"]);
 		Assert.Equal("1001", (string)sent["fromid"]);
 		Assert.Empty(Frames.Exceptions);
+	}
+
+	[Fact]
+	public void AMailTheServerRefusesKeepsItsText() {
+		Server.Player["isAgent"] = 1;
+		OpenMail();
+		Device.Do("tap " + Panel + "Tabs/Tab_Send");
+		Device.Do("type FindPlayerID/putId 1004");
+		Device.Do("tap FindPlayerID/Find");
+		Until(() => Shown(Panel + "sendPage/FindPlayer/FindNickName"));
+		Device.Do("type sendPage/title For you");
+		Device.Do("type sendPage/content Have fun");
+		Device.Do("type AgentChips/InputGolds 90000");
+
+		Device.Do("tap sendPage/sendBtn");
+
+		Assert.Equal("You do not have that many chips.", Dialog());
+		Device.Do("tap PositiveButton");
+		Assert.Equal("For you", GameObject.Find(Panel + "sendPage/title").GetComponent<UIInput>().value);
+		Assert.Equal("Have fun", GameObject.Find(Panel + "sendPage/content").GetComponent<UIInput>().value);
+		Assert.Empty(Server.Player["outbox"]);
+	}
+
+	[Fact]
+	public void AFailedPlayerSearchTakesItsSpinnerAway() {
+		Server.Player["isAgent"] = 1;
+		Server.Handle("/main/mail.php?ac=getuid", q => "Busy, try later.");
+		OpenMail();
+		Device.Do("tap " + Panel + "Tabs/Tab_Send");
+		Device.Do("type FindPlayerID/putId 1004");
+
+		Device.Do("tap FindPlayerID/Find");
+
+		Until(() => Server.Requests.ToArray().Any(r => r.Contains("ac=getuid")) && !Shown(Panel + "sendPage/loading"));
 	}
 
 	[Fact]
