@@ -353,6 +353,7 @@ public class InGameNotifier
 			if(args == null || args.Length <= 0 )
 			{
 				Log.Error("Maybe no player in this room.");
+				return;
 			}
 			Log.Debug("Load Player Infos");
 			ArrayList arrInfos = args[0] as ArrayList;

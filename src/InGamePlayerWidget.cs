@@ -165,10 +165,11 @@ public class InGamePlayerWidget : MonoBehaviour
                 rough -= BettorHelper.MANTISSA_FIVE;
             }
 
-            // When the leading digit was exactly 5 this returns early, before the recursive call
-            // on the lower digits. Those digits get no chips.
+            // When the leading digit was exactly 5 nothing is left of it; the lower digits still
+            // go to the recursive call.
             if (rough < BettorHelper.MANTISSA_ONE)
             {
+                result.AddRange(CreateJettonForGolds(remained));
                 return result;
             }
 
@@ -296,15 +297,19 @@ public class InGamePlayerWidget : MonoBehaviour
             playerInfoWidget.SetGolds(_player.goldInGame);
             // The avatar is loaded once per player and then kept in cachedAvatar. A null texture
             // leaves the old picture in place and is not cached, so a later assignment tries
-            // again.
+            // again. A picture that arrives after the seat got another player is only cached.
             if (_player.cachedAvatar == null)
             {
-                GameUtils.GetAvatarByName(_player.Username, delegate(Texture data)
+                InGameNotifier.InGamePlayerInfo loading = _player;
+                GameUtils.GetAvatarByName(loading.Username, delegate(Texture data)
                 {
                     if (data != null)
                     {
-                        playerInfoWidget.SetAvatar(data);
-                        _player.cachedAvatar = data;
+                        if (loading == _player)
+                        {
+                            playerInfoWidget.SetAvatar(data);
+                        }
+                        loading.cachedAvatar = data;
                     }
                 });
             }

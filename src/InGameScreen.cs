@@ -391,7 +391,12 @@ public class InGameScreen : MonoBehaviour
                         {
                             dealer.StartGameCountDown(leftTime);
                         }
-                        _gState = State.STATE_PREPARE;
+                        // A round end whose cleanup is still pending keeps its state, so the deal
+                        // below still finds it and runs the cleanup first.
+                        if ((_gState & State.STATE_GAME_END) <= 0 || (_gState & State.DONE) > 0)
+                        {
+                            _gState = State.STATE_PREPARE;
+                        }
                         break;
                     case GameState.GS_DEAL:
                         if ((_gState & State.STATE_GAME_END) > 0 && (_gState & State.DONE) <= 0)
@@ -591,9 +596,11 @@ public class InGameScreen : MonoBehaviour
                                     }
                                     isCompOrOpening = false;
                                 });
-                        } catch (Exception)
+                        } catch (Exception e)
                         {
-                            
+                            // A malformed open holds no later result back.
+                            Log.Exception(e);
+                            isCompOrOpening = false;
                         }
                     }
                     else
@@ -1303,14 +1310,16 @@ public class InGameScreen : MonoBehaviour
         InGamePlayerWidget localplayer = playerWidgets [0];
         if (player.IsLocalUser)
         {
-            // After the local player checks cards, "base" is not read again. This keeps an amount
+            // On the turn that follows checking cards, "base" is not read again. This keeps an amount
             // the player has already raised with DOUBLE/LESS, and the checked-card doubling below
-            // still applies.
+            // still applies. Only that turn: later turns (after a compare, or in the next round)
+            // read "base" again.
             if (!Is_lookcard)
             {
                 _refAnte = long.Parse(GameUtils.GetJsonStringSafely(data, "base", string.Empty));
                 Is_doubleBet = false;
             }
+            Is_lookcard = false;
             // Once the player has checked cards, the stake and the cap are doubled. For example, a
             // base of 100 becomes 200 and a maxbet of 1000 becomes 2000. MinRefAnte keeps this
             // doubled value as the floor for LESS.
@@ -1386,14 +1395,18 @@ public class InGameScreen : MonoBehaviour
         if (CheckIfLeavedGame())
             return;
         // Compare, double and less do not end the turn at this point, so the buttons stay enabled.
-        // Compare waits for a target to be chosen. Double and less only change the local stake.
+        // Compare waits for a target to be chosen. Double and less only change the local stake, so
+        // the gestures stay on as well.
         if (action != OptButton.Action.ACT_COMPARE &&
             action != OptButton.Action.ACT_DOUBLE &&
             action != OptButton.Action.ACT_LESS)
         {
             OptButton.DisableOptButtons();
         }
-        _canOperate = false;
+        if (action != OptButton.Action.ACT_DOUBLE && action != OptButton.Action.ACT_LESS)
+        {
+            _canOperate = false;
+        }
         string content = string.Empty;
         // The action code is sent as four digits, and any amount or seat follows it directly. For
         // example, action 2 with ante 200 is sent as "0002200".

@@ -44,8 +44,9 @@ public class OfflineGameProxy  : GameNativeProxy{
 						Log.Error("Exception when handle Server message:" + msg + "\n" + ex.ToString());
 						if(MonoApplication.IsApplicationRunning){
 							// On a failed message a new connection thread is started while the app
-							// is still running, and this loop keeps reading as well.
+							// is still running, and it reads on in place of this loop.
 							ConnectToServer();
+							break;
 						}
 					}
 				}

@@ -1,4 +1,8 @@
 using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
 using Server;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -60,6 +64,16 @@ public class TableTests : Lobby {
 
 	static bool HandOver() {
 		return Notifier != null && Notifier.ServerGameState == GameState.GS_END;
+	}
+
+	// The table's connection, to send it what the server may send.
+	SocketServer.Client TableClient() {
+		return Sockets.Clients.Last(c => !c.InChat);
+	}
+
+	static JObject Turn(int seat, int sign = 0) {
+		return new JObject { { "turn", seat }, { "time", 15 }, { "costtime", 0 }, { "sign", sign }, { "actions", 2 | 64 },
+			{ "maxbet", 1600 }, { "maxallin", 100 }, { "base", 50 } };
 	}
 
 	[Fact]
@@ -212,7 +226,9 @@ public class TableTests : Lobby {
 		global::Server.Table.TurnTime = 2;
 		EnterRoom();
 		MyTurn();
-		Until(() => !CanDo(OptButton.Action.ACT_FOLD), 10f);
+		// The client's own ticker ends the turn, before the server folds the player a second later.
+		Frames.Run(2.2f);
+		Assert.False(CanDo(OptButton.Action.ACT_FOLD));
 		Assert.False(Active(Me + "ticker"));
 		Until(() => !GameApplication.sInGameScreen.playerWidgets[0].IsAlive, 10f);
 		Assert.Empty(Frames.Exceptions);
@@ -271,6 +287,60 @@ public class TableTests : Lobby {
 		Assert.Empty(Frames.Exceptions);
 	}
 
+	// A later turn of the player (as after a won compare) reads the stake again: the looked stake, not
+	// the last one doubled once more.
+	[Fact]
+	public void OnlyTheTurnRightAfterLookingKeepsTheStake() {
+		EnterRoom();
+		MyTurn();
+		Device.Do("tap Look");
+		MyTurn();
+		Assert.Equal("100", Text(Screen + "selfGold"));
+
+		TableClient().Send(12312, Turn(Notifier.UserMeSeat));
+
+		Frames.Run(0.5f);
+		Assert.Equal("100", Text(Screen + "selfGold"));
+		Assert.Empty(Frames.Exceptions);
+	}
+
+	// A turn held back by "sign" and overtaken by a newer one runs at once, and not again later.
+	[Fact]
+	public void ATurnHeldBackBySignDoesNotComeBackAfterANewerTurn() {
+		EnterRoom();
+		MyTurn();
+		int other = Notifier.GamePlayers.Skip(1).First(p => p != null).seat;
+
+		TableClient().Send(12312, Turn(Notifier.UserMeSeat, 2));
+		TableClient().Send(12312, Turn(other));
+
+		Frames.Run(3f);
+		Assert.False(CanDo(OptButton.Action.ACT_FOLD));
+		Assert.Empty(Frames.Exceptions);
+	}
+
+	// The next countdown and deal come before the result's 3.5 s cleanup: it runs at the deal, and not
+	// later in the middle of the new hand.
+	[Fact]
+	public void ADealSoonAfterTheResultIsNotResetByTheResultsCleanup() {
+		EnterRoom();
+		MyTurn();
+		Device.Do("tap Fold");
+		Until(() => Active(Screen + "dealer/winAnim"), 60f);
+		JObject states = new JObject();
+		foreach (InGameNotifier.InGamePlayerInfo player in Notifier.GamePlayers.Where(p => p != null)) {
+			states[player.Uid] = 4;
+		}
+
+		TableClient().Send(12314, 1, 1);
+		TableClient().Send(12314, 2, Notifier.UserMeSeat, 0, 3, states);
+
+		Frames.Run(4f);
+		Assert.False(Active(Screen + "switchRoomBtn"));
+		Assert.True(Active(Me + "cardsSet/card0"));
+		Assert.Empty(Frames.Exceptions);
+	}
+
 	[Fact]
 	public void AutoCallCallsOnThePlayersTurn() {
 		EnterRoom();
@@ -281,14 +351,15 @@ public class TableTests : Lobby {
 	}
 
 	[Fact]
-	public void ASwipeUpCallsWhenTheCallGestureIsOn() {
+	public void ASwipeUpCallsWhenTheCallGestureIsOnAlsoAfterARaise() {
 		GameConfigs.GameSetting.GestureCall = true;
 		EnterRoom();
 		MyTurn();
+		Device.Do("tap Raise");
 
 		Device.Do("swipe up");
 
-		Until(() => (long)Server.Player["golds"] == 52000 - 100, 10f);
+		Until(() => (long)Server.Player["golds"] == 52000 - 50 - 100, 10f);
 		Assert.Empty(Frames.Exceptions);
 	}
 
@@ -341,7 +412,7 @@ public class TableTests : Lobby {
 	}
 
 	[Fact]
-	public void TheDebugModePlaysTheTableOnTheLocalServer() {
+	public void TheDebugModePlaysTheTableOnTheLocalServerAndReadsOnPastAMalformedMessage() {
 		EnterLobby();
 		CloseRatePanel();
 		Until(() => GameApplication.sHasLoginToChatServer);
@@ -350,6 +421,14 @@ public class TableTests : Lobby {
 		Until(() => GameApplication.sInGameScreen != null && GameObject.Find(Me + "playerInfoWidget/playerName") != null, 15f);
 		Assert.IsType<OfflineGameProxy>(GameApplication.sGameProxy);
 		Assert.True(LocalGameServer.IsRunning);
+
+		// A malformed message: the connection is made again, and its reader takes over from the first.
+		FieldInfo readerField = typeof(OfflineGameProxy).GetField("clientThread", BindingFlags.NonPublic | BindingFlags.Instance);
+		Thread reader = (Thread)readerField.GetValue(GameApplication.sGameProxy);
+		((NamedPipes.FakePipe)typeof(LocalGameServer).GetField("_pipe", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+			.Write(Encoding.Default.GetBytes("bad"));
+		Until(() => readerField.GetValue(GameApplication.sGameProxy) != reader);
+		Assert.True(reader.Join(2000));
 
 		MyTurn();
 		Device.Do("tap Look");
