@@ -27,11 +27,11 @@ public class DependencyBean : Dictionary<string, string> {
 			} else if (typeof(long) == srcType) {
 				return (T)System.Convert.ChangeType(long.Parse(valStr), srcType);
 			} else if (typeof(bool) == srcType) {
-				// Only "1", "true", "0" and "false" are read as booleans; "True" falls back to the
-				// default.
-				if (valStr.Equals ("1") || valStr.Equals("true")) {
+				// "1", "0" and "true"/"false" in any case ("True" is what SET stores) are read as
+				// booleans; any other text falls back to the default.
+				if (valStr.Equals ("1") || valStr.Equals("true", System.StringComparison.OrdinalIgnoreCase)) {
 					return (T)System.Convert.ChangeType (true, srcType);
-				} else if (valStr.Equals("0") || valStr.Equals("false")) {
+				} else if (valStr.Equals("0") || valStr.Equals("false", System.StringComparison.OrdinalIgnoreCase)) {
 					return (T)System.Convert.ChangeType (false, srcType);
 				} else {
 					return defaultValue;

@@ -51,9 +51,9 @@ public class GameUtils : BaseTools
             Log.Error("showProgress => unknow style");
             return dialog;
         }
-        GameUtils.InitTransform(go.transform, popPanel.transform);
         if (go != null)
         {
+            GameUtils.InitTransform(go.transform, popPanel.transform);
             dialog = go.GetComponent<ProgressDialog>();
             dialog.SetOnCancelListener(onCancel);
             dialog.Show();
@@ -283,13 +283,13 @@ public class GameUtils : BaseTools
             object vl = data[key];
             if (vl is Hashtable)
             {
-                ExtractJsonToTable(vl as string, dest);
+                ExtractJsonToTable(MiniJSON.jsonEncode(vl), dest);
             }
             else if (vl is ArrayList)
             {
                 for (int i = 0; i < (vl as ArrayList).Count; i++)
                 {
-                    ExtractJsonToTable((vl as ArrayList)[i] as string, dest);
+                    ExtractJsonToTable((vl as ArrayList)[i] as string ?? MiniJSON.jsonEncode((vl as ArrayList)[i]), dest);
                 }
             }
             else
@@ -384,7 +384,6 @@ public class GameUtils : BaseTools
         string retStr = string.Empty;
         string kStr = string.Empty;
         string mStr = string.Empty;
-        int fen = 10000;
         int kong = 1000;
         long m = 100000000;
         if (golds >= m)
@@ -393,7 +392,6 @@ public class GameUtils : BaseTools
             mStr = (golds - golds % m) / m + "M";
         }
         golds %= m;
-        golds %= fen;
         float kongTmp = golds / kong;
         if (kongTmp > 0)
         {

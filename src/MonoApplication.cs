@@ -98,7 +98,7 @@ public class MonoApplication : MonoBehaviour {
 				VoidDelegate callback = _confChangedRegistrantList[i];
 				if(callback == null || callback.Target == null) {
 					_confChangedRegistrantList.RemoveAt(i);
-					break;
+					continue;
 				}
 				callback();
 			}

@@ -44,7 +44,7 @@ public static class NumberUtil
                 longnumber = longnumber.Substring(0, longnumber.Length - 3);
                 str = formatAddDou(longnumber) + "K";
             }
-            if (str.Length > lenghLimit)
+            if (str.Length > lenghLimit && longnumber.Length > 3)
             {
                 longnumber = longnumber.Substring(0, longnumber.Length - 3);
                 str = formatAddDou(longnumber) + "M";

@@ -7,17 +7,21 @@ public class ThreadHelper {
 	private Queue _workQueue;
 	
 	private bool _canStopAfterFinishQueue = false;
+	// Set under the queue's lock when the worker finds the queue empty; the next AddWorkItem clears it and resumes the worker.
+	private bool _sleeping = false;
 	
 	public ThreadHelper() {
 		_thread = new Thread(Run);
-		_workQueue = new Queue();
+		_workQueue = Queue.Synchronized(new Queue());
 	}
 	
 	private void Run() {
 		while(true) {
 			if(_workQueue.Count == 0) {
 				if(!_canStopAfterFinishQueue) {
-					_thread.Suspend();
+					bool sleep;
+					lock(_workQueue.SyncRoot) { sleep = _sleeping = _workQueue.Count == 0; }
+					if(sleep) { _thread.Suspend(); }
 				} else {
 					_thread.Abort();
 					return;
@@ -48,14 +52,21 @@ public class ThreadHelper {
 	}
 	
 	public void AddWorkItem(WorkItem workItem) {
-		if(_thread.ThreadState == ThreadState.Stopped || _thread.ThreadState == ThreadState.StopRequested) {
+		if((_thread.ThreadState & (ThreadState.Stopped | ThreadState.StopRequested | ThreadState.AbortRequested)) != 0) {
 			Log.Error("Thread should be Stoped, You can not add more WorkItem");
 			return;
 		}
-		_workQueue.Enqueue(workItem);
+		bool wake;
+		lock(_workQueue.SyncRoot) {
+			_workQueue.Enqueue(workItem);
+			wake = _sleeping;
+			_sleeping = false;
+		}
 		if(_thread.ThreadState == ThreadState.Unstarted) {
 			_thread.Start();
-		} else if(_thread.ThreadState == ThreadState.Suspended) {
+		} else if(wake) {
+			// The worker may not have reached Suspend yet.
+			while((_thread.ThreadState & ThreadState.Suspended) == 0) { Thread.Sleep(0); }
 			_thread.Resume();
 		}
 	}

@@ -8,7 +8,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The small parts every job rests on: the resource cache, the main-thread queue, the worker thread, the back key.
+// The small parts every job rests on: the resource cache, the main-thread queue, the worker thread, the back key,
+// the data beans and their JSON, the amounts as text.
 public class CoreTests {
 	internal static string Console(Action action) {
 		var was = System.Console.Out;
@@ -115,5 +116,56 @@ public class CoreTests {
 		int second;
 		Assert.True(ranOn.TryTake(out second, 5000));
 		Assert.Equal(first, second);
+	}
+
+	[Fact]
+	public void WorkAddedJustAsTheHelperRunsOutOfWorkStillRuns() {
+		var ran = new AutoResetEvent(false);
+		for(int i = 0; i < 2000; i++) {
+			MonoApplication.RunOnNoneMonoThread(args => ran.Set());
+			Assert.True(ran.WaitOne(5000), "item " + i + " never ran");
+		}
+	}
+
+	[Fact]
+	public void WorkAddedFromSeveralThreadsAtOnceAllRuns() {
+		int ran = 0;
+		var adders = new List<Thread>();
+		for(int t = 0; t < 4; t++) {
+			adders.Add(new Thread(() => { for(int i = 0; i < 20000; i++) { MonoApplication.RunOnNoneMonoThread(args => Interlocked.Increment(ref ran)); } }));
+		}
+		adders.ForEach(t => t.Start());
+		adders.ForEach(t => t.Join());
+
+		var until = DateTime.Now.AddSeconds(10);
+		while(ran < 80000 && DateTime.Now < until) { Thread.Sleep(10); }
+		Assert.Equal(80000, ran);
+	}
+
+	[Fact]
+	public void ABooleanStoredInABeanReadsBack() {
+		var bean = new DependencyBean();
+		bean.SET("sound", true);
+		Assert.True(bean.GET("sound", false));
+	}
+
+	[Fact]
+	public void ValuesInNestedObjectsAndInArraysOfObjectsReachThePlayer() {
+		var player = new Player();
+		player.FromJson("{\"uid\":\"7\",\"info\":{\"nickname\":\"Lin\"},\"stats\":[{\"level\":3},{\"charms\":\"12\"}]}");
+		Assert.Equal("7", player.Uid);
+		Assert.Equal("Lin", player.nickname);
+		Assert.Equal(3, player.Level);
+		Assert.Equal(12, player.Charms);
+	}
+
+	[Fact]
+	public void GoldBetweenTenThousandAndAHundredMillionShowsInThousands() {
+		Assert.Equal("50K", GameUtils.NormalizeGoldStr(50000));
+	}
+
+	[Fact]
+	public void ASixDigitAmountFitsALengthLimitOfThree() {
+		Assert.Equal("123K", NumberUtil.formatLongNumber("123456", 3));
 	}
 }
