@@ -172,11 +172,10 @@ public class AgentInfoFrame : UIFrame
 				
 				AgentItem setAgentItemInfo = agentPrefab.GetComponent<AgentItem>();
 				setAgentItemInfo.PlayerInfo = PlayerInfos;
-				// The id is the index in the source list, but entries that are not tables are
-				// skipped without adding detail rows, so ids can run ahead of mAgentInfoDetail
-				// indices.
-				setAgentItemInfo.AgentItemID = i;
-				if(i == 0)
+				// The id is the index of the detail row added below; entries that are not tables
+				// add no row.
+				setAgentItemInfo.AgentItemID = mAgentInfoDetail.Count;
+				if(mAgentInfoDetail.Count == 0)
 				{
 					mAgentItems = setAgentItemInfo;
 				}

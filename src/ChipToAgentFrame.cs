@@ -35,7 +35,7 @@ public class ChipToAgentFrame : UIFrame {
 
     /// <summary>
     /// The send button is disabled first so that repeated taps cannot send twice. Every path must
-    /// re-enable it, either by timer or by the dialog's confirm button.
+    /// re-enable it, by timer, by the dialog's confirm button or, without a reply to show, at once.
     /// </summary>
     public void SendRequireChipUrl()
     {
@@ -71,25 +71,26 @@ public class ChipToAgentFrame : UIFrame {
         GameUtils.ExecQuery(url, (data) =>{
 
             if (data == null) {
-
+                ShowButtBox();
                 return;
             }
 			
             Hashtable result = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
             
             if (result == null) {
+                ShowButtBox();
                 return; }
 			// A missing status reads as 0, which is taken as success. Negative values show nothing
-			// and leave the button disabled.
+			// and only enable the button again.
 			int     repNum = GameUtils.GetJsonIntSafely(result, "status", 0);
 			if (repNum == 0)
 			{
                 Close();
-				// Balances are adjusted locally instead of being reloaded. The agent's label adds
-				// to AgentGold, which does not change, so repeated sends each display from the
-				// same base.
+				// Balances are adjusted locally instead of being reloaded. AgentGold keeps each
+				// send, so repeated sends add up on the agent's label.
 				PlayerManager.PlayerInfo.Golds -= Convert.ToInt64(golds);
-                long golds1 = AgentInfoFrame.intance.AgentGold + Convert.ToInt64(golds);
+                AgentInfoFrame.intance.AgentGold += Convert.ToInt64(golds);
+                long golds1 = AgentInfoFrame.intance.AgentGold;
 				AgentInfoFrame.intance.chip.text = "$ " + NumberUtil.formatAddDou(Convert.ToString(golds1));
                 GameApplication.sHallManager.RefreshUserInfo();
 			    string tempInformation = Localization.Get("mail_send_suc");					
@@ -99,6 +100,10 @@ public class ChipToAgentFrame : UIFrame {
 			{
 					string tempInformation = GameUtils.GetJsonStringSafely(result, "error", string.Empty);
 					ShowDialogBox(tempInformation, true, ShowStyle.STYLE_DROP_DOWN_UP);
+			}
+			else
+			{
+				ShowButtBox();
 			}
             
         },BGHttpRequest.RequestType.TEXT);

@@ -86,8 +86,10 @@ public class LevelBonusFrame : UIFrame
 		else
 		{
 
-			// This needs at least one child in the grid. After the template is destroyed, a second
-			// call would take an item row from the earlier run as its template.
+			// This needs at least one child in the grid. The rows of an earlier run go first; after
+			// the template is destroyed, the first of them serves as the template and goes too.
+			for (int i = giftList.transform.childCount - 1; i > 0; i--)
+				DestroyImmediate(giftList.transform.GetChild(i).gameObject);
 			GameObject template = giftList.transform.GetChild(0).gameObject;
 			foreach (var item in bonusList)
 			{
@@ -202,8 +204,7 @@ public class LevelBonusFrame : UIFrame
 			if(response==null)
 				return;
 			
-			// Turned off as soon as any JSON reply arrives, before ret is checked, so a failed
-			// claim also leaves the button unclickable.
+			// Turned off as soon as any JSON reply arrives; a failed claim turns it on again below.
 			Receive_Butt.enabled=false;//點擊完後先取消碰撞碟，以免一直按到結果
 			
 			int ret = GameUtils.GetJsonIntSafely(response, "ret", 0);
@@ -256,6 +257,10 @@ public class LevelBonusFrame : UIFrame
 					PlayerManager.AsyncUserInfoIfNeed(null);
 					GameApplication.sHallManager.RefreshUserInfo();
 				}
+			}
+			else
+			{
+				Receive_Butt.enabled=true;
 			}
 		}), BGHttpRequest.RequestType.TEXT, false);
 	}
@@ -351,8 +356,8 @@ public class LevelBonusFrame : UIFrame
         }
 
         const string file = "activity/exchange/index.php";
-        // The code is put into the query string as typed.
-        string url = GameConfigs.sgHttpServerUrl + "/" + file + "?ac=exchange&code=" + cdKey + "&sk=" + PlayerManager.cachedSession;
+        // The code is escaped for the query string.
+        string url = GameConfigs.sgHttpServerUrl + "/" + file + "?ac=exchange&code=" + WWW.EscapeURL(cdKey) + "&sk=" + PlayerManager.cachedSession;
 
         Log.Error("CDKey Exchange Url:" + GameConfigs.sgHttpServerUrl + "/" + file);
 

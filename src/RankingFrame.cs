@@ -55,14 +55,15 @@ public class RankingFrame : UIFrame {
 
 		if (_sIsLoading) return;
 
-        // The flag is never set to true, so every call sends a request.
-        _sIsLoading = false;
+        // Cleared when the reply arrives, so only one request runs at a time.
+        _sIsLoading = true;
 
         string url = RANK_URL + "?sk=" + PlayerManager.cachedSession;
 
         GameUtils.ExecQuery(url, new HttpRequestCallBack((object data) =>
         {
-            // A failed or unparseable reply leaves the spinner showing and gives no callback.
+            _sIsLoading = false;
+            // A failed reply leaves the spinner showing and gives no callback.
             if (data == null) return;
             
             try 
@@ -72,8 +73,9 @@ public class RankingFrame : UIFrame {
 
                 if (_sOnLoaded != null) _sOnLoaded();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Log.Exception(ex);
             }
         }), BGHttpRequest.RequestType.TEXT, false);
     }
@@ -156,6 +158,8 @@ public class RankingFrame : UIFrame {
         charmRanking.Reposition();
 
         Object.DestroyImmediate(template);
+        // The tracked load is given back, so the entry leaves Res's in-use table.
+        Res.Dump(Res.Prefabs.RANKING_ITEM, null);
     }
 
     public void OnTabChanged()

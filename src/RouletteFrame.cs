@@ -207,6 +207,7 @@ public class RouletteFrame : UIFrame {
 
             // 转不到，提示连接超时
             if (isFinished && !hasQueryEnd) {
+                startBtn.enabled = true;
                 AlertDialogBuilder.Builde(transform)
                     .SetNegativeButton(true, null)
                     .SetPositiveButton(false, null)

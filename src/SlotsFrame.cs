@@ -284,6 +284,7 @@ public class SlotsFrame : UIFrame
             else if (state == 1)
             {
                 print("玩家没有登录!");
+                ShowSpinBtn();
             }
             else if (state == 2)
             {
@@ -360,9 +361,8 @@ public class SlotsFrame : UIFrame
             if (isFinished)
             {
                 print("我中奖了");
-                // Rows at y <= -200 are removed. Remove inside this forward loop skips the element
-                // after each removed one.
-                for (int i = 0; i < RewardNameList.Count; i++)
+                // Rows at y <= -200 are removed, going backwards so that no row is skipped.
+                for (int i = RewardNameList.Count - 1; i >= 0; i--)
                 {
                     Vector3 pos = RewardNameList[i].transform.localPosition;
                     if (pos.y <= -200)

@@ -71,7 +71,7 @@ public class StoreFrame : UIFrame
         base.OnActive();
         mIsShowing = true;
         // The product list is asked for each time the store opens. The loading dialog is dismissed
-        // in SetupStoreList only when the callback arrives with data.
+        // when the callback arrives, with data (in SetupStoreList) or without.
         PlatformTools.instance.GetProductList(Configs.currPlatform, null, OnGetProductList);
         loadingDialog.Show();
     }
@@ -81,6 +81,7 @@ public class StoreFrame : UIFrame
         if (data == null)
         {
 			Log.Error("Product list is null");
+            loadingDialog.Dismiss();
             return;
         }
 		

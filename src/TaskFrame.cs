@@ -99,9 +99,10 @@ public class TaskFrame : UIFrame {
 	/// <param name="hashData">Hash data.</param>
 	static void ParseTaskList (Hashtable hashData)
 	{
-		// A count of zero or less leaves both the cached list and the badge count unchanged.
+		// A negative count leaves both the cached list and the badge count unchanged. Zero tasks
+		// go on like any list, so a waiting frame is answered and shows its no-task hint.
 		int taskCount = GameUtils.GetJsonIntSafely (hashData, "count", 0);
-		if (taskCount <= 0)
+		if (taskCount < 0)
 			return;
 
 		// The count is rebuilt only from the web progress reply. If that reply fails, the badge
@@ -232,7 +233,7 @@ public class TaskFrame : UIFrame {
 
 	/// <summary>
 	/// Builds one item per cached task: type 1 goes under the daily grid, everything else under the
-	/// other grid. Items are added, not reused, so calling this twice duplicates the rows.
+	/// other grid. The items of an earlier call are destroyed first, so a list pushed again replaces them.
 	/// </summary>
 	private void SetupTaskList()
 	{
@@ -252,6 +253,9 @@ public class TaskFrame : UIFrame {
 
 		if (mTaskItems == null)
 			mTaskItems = new Dictionary<int, TaskItem> ();
+		foreach (TaskItem old in mTaskItems.Values)
+			DestroyImmediate(old.gameObject);
+		mTaskItems.Clear();
 		foreach (int key in msTaskList.Keys) {
 			TaskBean bean = msTaskList[key];
 
@@ -429,9 +433,9 @@ public class TaskFrame : UIFrame {
 		public bool IsDone
 		{
 			get{
-				// A task is done if the server says so, or if current progress is strictly above
-				// the target. Equal progress alone does not count.
-				return state >= 1 || curScore > targetScore;
+				// A task is done if the server says so, or if current progress has reached the
+				// target.
+				return state >= 1 || curScore >= targetScore;
 			}
 		}
 

@@ -58,7 +58,8 @@ public class ToggleButton : UIWidgetContainer
 
         UIWidget wid = indicator.GetComponent<UIWidget>();
 
-        // Shifts each end position inward by the indicator's pivot so it stays inside the track.
+        // Shifts each end position inward by the indicator's pivot so it stays inside the track:
+        // the off end by the part left of the pivot, the on end by the part right of it.
         // For example, with a centre pivot (0.5, 0.5) and width 40, the off position moves right
         // by 20, the on position moves left by 20, and y is unchanged.
         if (null != wid)
@@ -69,7 +70,7 @@ public class ToggleButton : UIWidgetContainer
 
             this._off_indecator_pos.y += (pivotFactor.y - 0.5f) * wid.height;
 
-            this._on_indecator_pos.x -= pivotFactor.x * wid.width;
+            this._on_indecator_pos.x -= (1f - pivotFactor.x) * wid.width;
 
             this._on_indecator_pos.y += (pivotFactor.y - 0.5f) * wid.height;
         }
@@ -199,6 +200,8 @@ public class ToggleButton : UIWidgetContainer
         {
             this.mDragStard = false;
 
+            State oldState = this.state;
+
             bool needJump = true;
 
             // A drag that reached either end commits at once and needs no tween. mDragValue is
@@ -222,7 +225,7 @@ public class ToggleButton : UIWidgetContainer
 
                 this.isProcessing = false;
 
-                if (null != this.onToggled)
+                if (null != this.onToggled && oldState != this.state)
                 {
                     this.onToggled();
                 }
@@ -248,7 +251,7 @@ public class ToggleButton : UIWidgetContainer
                 toV = 0.0f;
             }
 
-            if (null != this.onToggled)
+            if (null != this.onToggled && oldState != this.state)
             {
                 this.onToggled();
             }

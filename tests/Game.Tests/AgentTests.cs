@@ -106,6 +106,17 @@ public class AgentTests : Lobby {
 	}
 
 	[Fact]
+	public void ChipsThatFindNoServerCanBeSentAgain() {
+		OpenAgents();
+		Server.Stop();
+
+		SendChips("2000");
+
+		Until(() => SendTappable());
+		Assert.Equal("$ 1,200,000", Text(Frame + "chip"));
+	}
+
+	[Fact]
 	public void AMailToAnAgentGoesToTheAgentShown() {
 		OpenAgents();
 		Device.Do("tap " + Frame + "Grid/AgentItem(Clone)");

@@ -16,6 +16,8 @@ public class ChatTests : Lobby {
 		Server.Player["daily_claimed"] = 1;
 		// Fixed when the class is first used, maybe with an earlier test's address.
 		TaskFrame.TASK_QUERY_URL = Settings.HttpServer + "/main/task.php";
+		// The task list is kept for the session: each test's frame asks for it anew.
+		TaskFrame.ShouldAsyncTask = true;
 	}
 
 	static bool Shows(string path, string text) {
@@ -120,6 +122,38 @@ public class ChatTests : Lobby {
 		Frames.Run(10.5f);
 
 		Assert.Equal(Localization.Get("network_unreachable"), Text("AlertDialog(Clone)/Content"));
+	}
+
+	[Fact]
+	public void ATaskListPushedAgainReplacesTheRowsShown() {
+		EnterLobby();
+		Until(() => GameApplication.sHasLoginToChatServer);
+		Device.Do("tap task");
+		Until(() => Shows("sysTask/TaskItem(Clone)(Clone)/progressLabel", "1/1"));
+
+		lock (Server.Player) {
+			Sockets.Broadcast(10241, new { count = 3, task = Server.Data("tasks.json") });
+		}
+
+		Until(() => Server.Requests.Count(r => r.StartsWith("/main/task.php")) == 2);
+		Frames.Run(1f);
+		Assert.Equal(2, GameObject.Find("TaskPanel(Clone)/dailyTask").transform.childCount);
+		Assert.Equal(1, GameObject.Find("TaskPanel(Clone)/sysTask").transform.childCount);
+	}
+
+	[Fact]
+	public void WithNoTasksTheFrameShowsTheNoTaskHint() {
+		EnterLobby();
+		Until(() => GameApplication.sHasLoginToChatServer);
+		lock (Server.Player) {
+			Sockets.On(0x14, (client, content) => client.Send(10241, new { count = 0, task = new object[0] }));
+		}
+
+		Device.Do("tap task");
+		Frames.Run(10.5f);
+
+		Assert.NotNull(GameObject.Find("TaskPanel(Clone)/noTaskHint"));
+		Assert.Null(GameObject.Find("AlertDialog(Clone)"));
 	}
 
 	[Fact]

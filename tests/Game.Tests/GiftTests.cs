@@ -62,6 +62,25 @@ public class GiftTests : Lobby {
 	}
 
 	[Fact]
+	public void EachOpenedGiftBagListsOnlyTheNextGifts() {
+		Server.Player["level"] = 20;
+		Server.Handle("/main/request.php?ac=level_bonus", q => new { ret = 0, levelBonus = new { level = "5", list = new[] { "Chips", "A speaker" } } });
+		EnterLobby();
+		OpenedGiftPanel();
+
+		for (int i = 0; i < 2; i++) {
+			Device.Do("tap unpackGiftBtn");
+			Until(() => GameObject.Find("AlertDialog(Clone)/Content") != null);
+			Device.Do("tap AlertDialog(Clone)/PositiveButton");
+			Frames.Run(1f);
+		}
+
+		Transform gifts = GameObject.Find("GiftPackPanel(Clone)/giftList").transform;
+		Assert.Equal(2, gifts.childCount);
+		Assert.Equal("A speaker", gifts.GetChild(1).GetComponent<UILabel>().text);
+	}
+
+	[Fact]
 	public void BelowTheGiftsLevelTheGiftBagStaysShut() {
 		Server.Player["level"] = 3;
 		EnterLobby();

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// The lobby's help, rate, VIP and ranking frames and the avatars, as a person uses them.
+// The lobby's help, rate, VIP, store and ranking frames and the avatars, as a person uses them.
 public class PageTests : Lobby {
 	public PageTests() {
 		GameConfigs.sHelpCenterUrl = Server.BaseUrl + "/mobile/";
@@ -115,6 +115,23 @@ public class PageTests : Lobby {
 		Device.Do("tap userInfo");
 		Assert.NotNull(GameObject.Find("UserInfoPanel(Clone)/avatar").GetComponent<UITexture>().mainTexture);
 		Assert.Contains("/cdn/avatar/guest_1001.png", Server.Requests);
+	}
+
+	[Fact]
+	public void AStoreWithoutTheProductListTakesItsSpinnerAway() {
+		string products = PhoneNative.Answers[Constants.CMDID_UCA_GET_PRODUCT.ToString()];
+		PhoneNative.Answers.Remove(Constants.CMDID_UCA_GET_PRODUCT.ToString());
+		try {
+			EnterLobby();
+
+			Device.Do("tap store");
+			Frames.Run(1f);
+
+			Assert.NotNull(GameObject.Find("StorePanel(Clone)"));
+			Assert.Null(GameObject.Find("StorePanel(Clone)/loadingDialog"));
+		} finally {
+			PhoneNative.Answers[Constants.CMDID_UCA_GET_PRODUCT.ToString()] = products;
+		}
 	}
 
 	void OpenRanking() {

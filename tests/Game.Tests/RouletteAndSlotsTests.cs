@@ -94,7 +94,7 @@ public class RouletteAndSlotsTests : Lobby {
 		Assert.Equal("Network Error!", Text("AlertDialog(Clone)/Content"));
 		Assert.Equal(52000L, (long)Server.Player["golds"]);
 		Assert.Equal("$52,000", Text("Hall/playerInfo/playerGolds"));
-		Assert.False(Tappable("Roulette(Clone)/startBtn"));
+		Assert.True(Tappable("Roulette(Clone)/startBtn"));
 		Assert.Empty(Frames.Exceptions);
 	}
 
@@ -154,6 +154,22 @@ public class RouletteAndSlotsTests : Lobby {
 		Assert.Equal(1500L, (long)Server.Player["golds"]);
 		Assert.Equal("$1,500", Text("SlotsPanel(Clone)/playerGolds"));
 		Assert.Empty(Frames.Exceptions);
+	}
+
+	[Fact]
+	public void ASlotsSpinRefusedForTheSessionLeavesTheSpinButtonForAnother() {
+		Server.Player["slots_once"] = 0;
+		Server.Handle("/activity/one-arm-bandit/index.php", q => new { state = 1 });
+		EnterLobby();
+		Device.Do("tap slots");
+		Until(() => Shown("SlotsPanel(Clone)/NumText2") && Text("SlotsPanel(Clone)/NumText2") == "4");
+
+		Device.Do("tap SlotsPanel(Clone)/Spin");
+
+		Until(() => Server.Requests.Any(r => r.StartsWith("/activity/one-arm-bandit/index.php")));
+		Frames.Run(1f);
+		Assert.True(Tappable("SlotsPanel(Clone)/Spin"));
+		Assert.Equal(52000L, (long)Server.Player["golds"]);
 	}
 
 	[Fact]
