@@ -189,9 +189,9 @@ public class LoginManager : MonoBehaviour
 		string status = loginResult["status"].ToString();
 		if(loginResult.Contains("token"))
 		{
-			string toekn = loginResult["token"].ToString();
+			string token = loginResult["token"].ToString();
 			//使用Token登录WebServer
-			FBLogin(toekn);
+			FBLogin(token);
 		}
     }
     
