@@ -641,9 +641,9 @@ public class HallManager : MonoBehaviour
 		Dictionary<string, List<string>> roomOnlinesData = GameApplication.sChatServerNotifier.RoomOnLineData;
 		Dictionary<string, int> counts = new Dictionary<string, int>();
 		// Each room's online count is the length of its member list.
-		foreach (string i in roomOnlinesData.Keys)
+		foreach (string roomId in roomOnlinesData.Keys)
 		{
-			counts.Add(i, roomOnlinesData[i].Count);
+			counts.Add(roomId, roomOnlinesData[roomId].Count);
 		}
 
 		roomCtrl.RefreshRoomOnlinesData(counts);
