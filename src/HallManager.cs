@@ -593,7 +593,7 @@ public class HallManager : MonoBehaviour
 	{
 		// The last room played is tried first; otherwise the first enterable room in dictionary
 		// order is taken, and that order is not guaranteed.
-		string lastEnterRoom = SessionRecorder.GetStringRecord("room_record");
+		string lastEnterRoom = SessionRecorder.GetStringRecord(SessionRecorder.ROOM_RECORD);
 		if (!string.IsNullOrEmpty(lastEnterRoom) && _roomData.CanEnterRoom(lastEnterRoom))
 		{
 			PlaceEnterRoom(lastEnterRoom);
