@@ -9,7 +9,7 @@ public class RoomInfo : DependencyBean {
     }
 
     public void FromJson(string jsonStr) {
-        GameUtils.ExtractJsonToTable(jsonStr, (Dictionary<string, string>)this);
+        GameUtils.ExtractJsonToTable(jsonStr, this);
     }
 
     public long MaxAnte {
