@@ -37,13 +37,13 @@ public class SetupLocalization : MonoBehaviour
             {
 
                 Hashtable tabel = MiniJSON.jsonDecode(data) as Hashtable;
-                string temp = tabel["appleLang"].ToString();
-                Debug.Log("=============locallanguage==================" + temp);
-                if ("zh-Hans".Equals(temp))
+                string deviceLanguage = tabel["appleLang"].ToString();
+                Debug.Log("=============locallanguage==================" + deviceLanguage);
+                if ("zh-Hans".Equals(deviceLanguage))
                 {
                     curruntLanguage = "zh_CN";
                 }
-                else if ("zh-Hant".Equals(temp) || "zh-HK".Equals(temp))
+                else if ("zh-Hant".Equals(deviceLanguage) || "zh-HK".Equals(deviceLanguage))
                 {
                     curruntLanguage = "zh_TW";
                     Debug.Log("================zh_TW=======================");
