@@ -77,14 +77,14 @@ public class AvatarItem : MonoBehaviour {
 			j = 0;
 			while(j<radius)
 			{
-				Vector2 temp = new Vector2(startX + i, startY - j);
-				float dis = Vector2.Distance(origin, temp);
+				Vector2 pixel = new Vector2(startX + i, startY - j);
+				float dis = Vector2.Distance(origin, pixel);
 				if(dis > radius)
 				{
 					color.a = (byte)Mathf.Lerp(1,0,(dis - radius)/(maxSquareR - radius));
 					// Pixels outside the arc are written straight into the shared atlas, so every
 					// sprite that uses the atlas is affected.
-					mainTexture.SetPixel((int)temp.x, (int)temp.y, new Color32(0,0,0,0));
+					mainTexture.SetPixel((int)pixel.x, (int)pixel.y, new Color32(0,0,0,0));
 				}
 				j ++;
 			}
@@ -101,12 +101,12 @@ public class AvatarItem : MonoBehaviour {
 			j=0;
 			while(j<radius)
 			{
-				Vector2 temp = new Vector2(startX - i, startY - j);
-				float dis = Vector2.Distance(origin, temp);
+				Vector2 pixel = new Vector2(startX - i, startY - j);
+				float dis = Vector2.Distance(origin, pixel);
 				if(dis > radius)
 				{
 					color.a = (byte)Mathf.Lerp(1,0,(dis - radius)/(maxSquareR - radius));
-					mainTexture.SetPixel((int)temp.x, (int)temp.y, new Color32(0,0,0,0));
+					mainTexture.SetPixel((int)pixel.x, (int)pixel.y, new Color32(0,0,0,0));
 				}
 				j ++;
 			}
@@ -123,12 +123,12 @@ public class AvatarItem : MonoBehaviour {
 			j = 0;
 			while(j<radius)
 			{
-				Vector2 temp = new Vector2(startX + i, startY + j);
-				float dis = Vector2.Distance(origin, temp);
+				Vector2 pixel = new Vector2(startX + i, startY + j);
+				float dis = Vector2.Distance(origin, pixel);
 				if(dis > radius)
 				{
 					color.a = (byte)Mathf.Lerp(1,0,(dis - radius)/(maxSquareR - radius));
-					mainTexture.SetPixel((int)temp.x, (int)temp.y, new Color32(0,0,0,0));
+					mainTexture.SetPixel((int)pixel.x, (int)pixel.y, new Color32(0,0,0,0));
 				}
 				j ++;
 			}
@@ -145,12 +145,12 @@ public class AvatarItem : MonoBehaviour {
 			j=0;
 			while(j<radius)
 			{
-				Vector2 temp = new Vector2(startX - i, startY + j);
-				float dis = Vector2.Distance(origin, temp);
+				Vector2 pixel = new Vector2(startX - i, startY + j);
+				float dis = Vector2.Distance(origin, pixel);
 				if(dis > radius)
 				{
 					color.a = (byte)Mathf.Lerp(1,0,(dis - radius)/(maxSquareR - radius));
-					mainTexture.SetPixel((int)temp.x, (int)temp.y, new Color32(0,0,0,0));
+					mainTexture.SetPixel((int)pixel.x, (int)pixel.y, new Color32(0,0,0,0));
 				}
 				j ++;
 			}
