@@ -245,10 +245,10 @@ public class RoomController : MonoBehaviour {
 	/// </summary>
 	public void RefreshRoomOnlinesData(Dictionary<string, int> onlineData) {
 		RoomWidget[] roomsWidget = tradRoomList.GetComponentsInChildren<RoomWidget> (true);
-		foreach (RoomWidget w in roomsWidget) {
-			string rId = w.roomInfo.roomid.ToString();
+		foreach (RoomWidget widget in roomsWidget) {
+			string rId = widget.roomInfo.roomid.ToString();
 			if (onlineData.ContainsKey(rId)) {
-				w.OnlineCount = onlineData[rId];
+				widget.OnlineCount = onlineData[rId];
 			}
 		}
 	}
