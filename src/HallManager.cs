@@ -593,7 +593,7 @@ public class HallManager : MonoBehaviour
 	{
 		// The last room played is tried first; otherwise the first enterable room in dictionary
 		// order is taken, and that order is not guaranteed.
-		string lastEnterRoom = SessionRecorder.GetStringRecord("room_record");
+		string lastEnterRoom = SessionRecorder.GetStringRecord(SessionRecorder.ROOM_RECORD);
 		if (!string.IsNullOrEmpty(lastEnterRoom) && _roomData.CanEnterRoom(lastEnterRoom))
 		{
 			PlaceEnterRoom(lastEnterRoom);
@@ -641,9 +641,9 @@ public class HallManager : MonoBehaviour
 		Dictionary<string, List<string>> roomOnlinesData = GameApplication.sChatServerNotifier.RoomOnLineData;
 		Dictionary<string, int> counts = new Dictionary<string, int>();
 		// Each room's online count is the length of its member list.
-		foreach (string i in roomOnlinesData.Keys)
+		foreach (string roomId in roomOnlinesData.Keys)
 		{
-			counts.Add(i, roomOnlinesData[i].Count);
+			counts.Add(roomId, roomOnlinesData[roomId].Count);
 		}
 
 		roomCtrl.RefreshRoomOnlinesData(counts);
