@@ -62,8 +62,8 @@ public class PlayerManager {
 		if(resultInfo.Contains("amount")) {
 			ArrayList arr = GameUtils.GetJsonValueSafely(resultInfo, "amount") as ArrayList;
 			if(arr != null) {
-				foreach(var data1 in arr) {
-					Hashtable propsItemInfo = data1 as Hashtable;
+				foreach(var propsItem in arr) {
+					Hashtable propsItemInfo = propsItem as Hashtable;
 					int pid = GameUtils.GetJsonIntSafely(propsItemInfo, "pid", 0);
 					int amount = GameUtils.GetJsonIntSafely(propsItemInfo, "amount", 0);
 					if(pid == 16) { _playerInfo.Speakers = amount; }
@@ -174,10 +174,10 @@ public class PlayerManager {
 			friendList = new List<Player>();
 			ArrayList contactArr = GameUtils.GetJsonValueSafely(resultData, "list") as ArrayList;
 			foreach(var o in contactArr) {
-				Hashtable visitor = o as Hashtable;
+				Hashtable friendInfo = o as Hashtable;
 				Player tmpPlayer = new Player();
-				tmpPlayer.FromJson(visitor.toJson());
-				tmpPlayer.nickname = GameUtils.GetJsonStringSafely(visitor, "name", string.Empty);
+				tmpPlayer.FromJson(friendInfo.toJson());
+				tmpPlayer.nickname = GameUtils.GetJsonStringSafely(friendInfo, "name", string.Empty);
 				friendList.Add(tmpPlayer);
 			}
 			if(_onFriendLoaded != null) { _onFriendLoaded(); }
