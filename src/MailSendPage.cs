@@ -55,8 +55,8 @@ public class MailSendPage : MonoBehaviour {
 				FindNickName.text = mPlayer.nickname;
 				// Any gender value other than "m", including an empty one from a failed lookup,
 				// shows the female icon.
-				bool val = mPlayer.Sex.Equals("m");
-				FindSex.spriteName= val ? "img_male":"img_female";//true 男   false 女
+				bool isMale = mPlayer.Sex.Equals("m");
+				FindSex.spriteName= isMale ? "img_male":"img_female";//true 男   false 女
 				// The avatar is fetched once per Player object and cached on it, so the callback
 				// writes the cache of the Player it was asked for, and the texture while that
 				// Player is still the one shown.
@@ -418,8 +418,7 @@ public class MailSendPage : MonoBehaviour {
 		// Reuses the change-name error prefab as a general message box under this page's parent.
 		Res.Prefabs prefab = Res.Prefabs.CHANGE_NAME_ERROR;
 		GameObject errorPreFab = Res.LoadGameObject(prefab, true);
-		UIFrame.ShowStyle showStyle =mStyle;
-		UIFrame.ShowFrame(prefab, this.transform.parent, showStyle,0,0, errorPreFab);
+		UIFrame.ShowFrame(prefab, this.transform.parent, mStyle,0,0, errorPreFab);
 		errorPreFab.GetComponent<ErrorChangeName>().label.text = message;
 		errorPreFab.GetComponent<ErrorChangeName>().showSureOrcancleBtn(isShowSureOrcancleBtn);
 	}
@@ -436,11 +435,11 @@ public class MailSendPage : MonoBehaviour {
 		
 		// Copies the fields of the player selected in the agent frame into a new Player, which
 		// goes through the playerInfo setter to fill the panel.
-		AgentItem mAgentiItem = AgentInfoFrame.intance.mAgentItems;
-		player.Uid = mAgentiItem.PlayerInfo.Uid;
-		player.Username = mAgentiItem.PlayerInfo.Username;
-		player.nickname = mAgentiItem.PlayerInfo.nickname;
-		player.Sex = mAgentiItem.PlayerInfo.Sex;
+		AgentItem agentItem = AgentInfoFrame.intance.mAgentItems;
+		player.Uid = agentItem.PlayerInfo.Uid;
+		player.Username = agentItem.PlayerInfo.Username;
+		player.nickname = agentItem.PlayerInfo.nickname;
+		player.Sex = agentItem.PlayerInfo.Sex;
 		playerInfo = player;
 	}
 
