@@ -99,8 +99,8 @@ public class AgentInfoFrame : UIFrame
 			// Any ret value other than 0 or 1 leaves the info panel visible and empty.
 			if (repNum == 0)
 			{
-				ArrayList chatting = result["list"] as ArrayList;
-				CloneAgentItem(chatting);
+				ArrayList agentList = result["list"] as ArrayList;
+				CloneAgentItem(agentList);
 			}
 			else if (repNum == 1)
 			{
@@ -144,18 +144,18 @@ public class AgentInfoFrame : UIFrame
 	/// <summary>
 	/// An empty list returns before Clear, so the details from the previous load stay in place.
 	/// </summary>
-	void CloneAgentItem(ArrayList mlsit)
+	void CloneAgentItem(ArrayList agentList)
 	{
-		if(mlsit.Count <= 0)
+		if(agentList.Count <= 0)
 		{
 			return;
 		}
 		
-		float Num = 0;
+		float posY = 0;
 		mAgentInfoDetail.Clear ();
-		for(int i = 0; i < mlsit.Count; i++)
+		for(int i = 0; i < agentList.Count; i++)
 		{
-			Hashtable Item = mlsit[i] as Hashtable;
+			Hashtable Item = agentList[i] as Hashtable;
 			if(Item != null){
 				Player PlayerInfos = new Player();
 				
@@ -168,16 +168,16 @@ public class AgentInfoFrame : UIFrame
 
 				agentPrefab.transform.parent = this.Grid.transform;
 				agentPrefab.transform.localScale = new Vector3(1,1,1);
-				agentPrefab.transform.localPosition = new Vector3(0,Num,0);
+				agentPrefab.transform.localPosition = new Vector3(0,posY,0);
 				
-				AgentItem setAgentItemInfo = agentPrefab.GetComponent<AgentItem>();
-				setAgentItemInfo.PlayerInfo = PlayerInfos;
+				AgentItem agentItem = agentPrefab.GetComponent<AgentItem>();
+				agentItem.PlayerInfo = PlayerInfos;
 				// The id is the index of the detail row added below; entries that are not tables
 				// add no row.
-				setAgentItemInfo.AgentItemID = mAgentInfoDetail.Count;
+				agentItem.AgentItemID = mAgentInfoDetail.Count;
 				if(mAgentInfoDetail.Count == 0)
 				{
-					mAgentItems = setAgentItemInfo;
+					mAgentItems = agentItem;
 				}
 				AgentInfoDetail detaiInfo = new AgentInfoDetail();
 				detaiInfo.area = GameUtils.GetJsonStringSafely(Item, "region", string.Empty);
@@ -188,7 +188,7 @@ public class AgentInfoFrame : UIFrame
 				detaiInfo.sign = GameUtils.GetJsonStringSafely(Item, "sign", string.Empty);
 				detaiInfo.uid = PlayerInfos.Uid;
 				mAgentInfoDetail.Add(detaiInfo);
-				Num -= 95;
+				posY -= 95;
 			}
 		}
 
@@ -216,7 +216,7 @@ public class AgentInfoFrame : UIFrame
             frame = Res.Prefabs.AgentChipsPanel;
 			mShowStyle =  ShowStyle.STYLE_FADE_IN_OUT;
         }
-		UIFrame subFrame = ShowFrame(frame, transform,mShowStyle,0,0);
+		ShowFrame(frame, transform,mShowStyle,0,0);
     }
 
     public void ToShowEmailFrame(GameObject gObj)
@@ -235,8 +235,7 @@ public class AgentInfoFrame : UIFrame
         Res.Prefabs framePrefab = Res.Prefabs.CHANGE_NAME_ERROR;
         GameObject gamePrefab = Res.LoadGameObject(framePrefab, true);
 
-        ShowStyle style = mStyle;
-        ShowFrame(framePrefab, transform.parent, style, 0, 0, gamePrefab);
+        ShowFrame(framePrefab, transform.parent, mStyle, 0, 0, gamePrefab);
         gamePrefab.GetComponent<ErrorChangeName>().label.text = message;
         gamePrefab.GetComponent<ErrorChangeName>().showSureOrcancleBtn(isShowSureOrcancleBtn);
     }
