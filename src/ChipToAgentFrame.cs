@@ -71,14 +71,14 @@ public class ChipToAgentFrame : UIFrame {
         GameUtils.ExecQuery(url, (data) =>{
 
             if (data == null) {
-                ShowButtBox();
+                EnableSendButton();
                 return;
             }
 			
             Hashtable result = MiniJSON.jsonDecode(data.ToString()) as Hashtable;
             
             if (result == null) {
-                ShowButtBox();
+                EnableSendButton();
                 return; }
 			// A missing status reads as 0, which is taken as success. Negative values show nothing
 			// and only enable the button again.
@@ -90,8 +90,7 @@ public class ChipToAgentFrame : UIFrame {
 				// send, so repeated sends add up on the agent's label.
 				PlayerManager.PlayerInfo.Golds -= Convert.ToInt64(golds);
                 AgentInfoFrame.intance.AgentGold += Convert.ToInt64(golds);
-                long golds1 = AgentInfoFrame.intance.AgentGold;
-				AgentInfoFrame.intance.chip.text = "$ " + NumberUtil.formatAddDou(Convert.ToString(golds1));
+				AgentInfoFrame.intance.chip.text = "$ " + NumberUtil.formatAddDou(Convert.ToString(AgentInfoFrame.intance.AgentGold));
                 GameApplication.sHallManager.RefreshUserInfo();
 			    string tempInformation = Localization.Get("mail_send_suc");					
 				ShowDialogBox(tempInformation, true, ShowStyle.STYLE_FADE_IN_OUT);
@@ -103,7 +102,7 @@ public class ChipToAgentFrame : UIFrame {
 			}
 			else
 			{
-				ShowButtBox();
+				EnableSendButton();
 			}
             
         },BGHttpRequest.RequestType.TEXT);
@@ -118,15 +117,14 @@ public class ChipToAgentFrame : UIFrame {
         Res.Prefabs framePrefab = Res.Prefabs.CHANGE_NAME_ERROR;
         GameObject gamePrefab = Res.LoadGameObject(framePrefab, true);
 
-        ShowStyle style = mStyle;
-        ShowFrame(framePrefab, transform.parent, style, 0, 0, gamePrefab);
+        ShowFrame(framePrefab, transform.parent, mStyle, 0, 0, gamePrefab);
         gamePrefab.GetComponent<ErrorChangeName>().label.text = message;
         gamePrefab.GetComponent<ErrorChangeName>().showSureOrcancleBtn(isShowSureOrcancleBtn);
-        gamePrefab.GetComponent<ErrorChangeName>().mRunSureBtn += ShowButtBox;
+        gamePrefab.GetComponent<ErrorChangeName>().mRunSureBtn += EnableSendButton;
 
     }
 
-    void ShowButtBox() {
+    void EnableSendButton() {
 
         if (null != sendButt)
         {
