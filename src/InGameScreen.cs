@@ -669,7 +669,7 @@ public class InGameScreen : MonoBehaviour
                 break;
             case E_TAG_USE_PROP:
                 {
-                    int uiSendSeat = int.Parse(args[0].ToString());
+                    int propId = int.Parse(args[0].ToString());
                     string senderID = args[1].ToString();
                     string reciverID = args[2].ToString();
                     InGamePlayerWidget senderPlayer = null;
@@ -689,10 +689,10 @@ public class InGameScreen : MonoBehaviour
                             reciverPlayer = player;
                         }
                     }
-                    long layerID = long.Parse(args[5].ToString());
+                    long costChip = long.Parse(args[5].ToString());
                     if (senderPlayer != null)
                     {
-                        senderPlayer.UserProp(uiSendSeat, reciverPlayer, layerID);
+                        senderPlayer.UserProp(propId, reciverPlayer, costChip);
                     }
 
                     if (reciverPlayer != null)
