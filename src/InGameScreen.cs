@@ -648,20 +648,20 @@ public class InGameScreen : MonoBehaviour
                 {
                     //sendtype, pos, type, id
                     int sendType = int.Parse(args[0].ToString());
-                    int uipos = int.Parse(args[1].ToString());
+                    int seat = int.Parse(args[1].ToString());
                     if (sendType == 0)
                     {
                         int type = int.Parse(args[2].ToString());
                         int id = int.Parse(args[3].ToString());
-                        Debug.Log(sendType + "/" + uipos + "/" + type + "/" + id);
+                        Debug.Log(sendType + "/" + seat + "/" + type + "/" + id);
                         // The expression is shown on the sender's widget. For other send types,
                         // only the matching local player sees a toast.
-                        if (GetGamePlayerBySeat(uipos).gameObject != null)
-                            Messager.ShowExpression(GetGamePlayerBySeat(uipos).transform,
+                        if (GetGamePlayerBySeat(seat).gameObject != null)
+                            Messager.ShowExpression(GetGamePlayerBySeat(seat).transform,
                                 (type == 0 ? ExpressionItem.Category.Emoji : ExpressionItem.Category.Expression), id);
                     } else
                     {
-                        if (uipos == _gameNotifier.UserMe.seat)
+                        if (seat == _gameNotifier.UserMe.seat)
                             Toast.Build().SetContent(Localization.Get("expression_toast")).Show(3f);
                     }
                 }
