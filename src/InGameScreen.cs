@@ -862,10 +862,10 @@ public class InGameScreen : MonoBehaviour
 
                 if (_gameNotifier.cachedGameInfo.ContainsKey(12312))
                 {
-                    object[] k = _gameNotifier.cachedGameInfo[12312] as object[];
-                    if (k != null)
+                    object[] turnArgs = _gameNotifier.cachedGameInfo[12312] as object[];
+                    if (turnArgs != null)
                     {
-                        Hashtable data = k [0] as Hashtable;
+                        Hashtable data = turnArgs [0] as Hashtable;
                         if (data != null)
                         {
                             int turnSeat = GameUtils.GetJsonIntSafely(data, "turn", 0);
