@@ -725,9 +725,9 @@ public class InGameScreen : MonoBehaviour
                         Debug.Log("SpeakerChat.cachedChatHistoryTyp=0==>" + SpeakerChat.cachedChatHistory.size);
                     } else if (type == 1)
                     {
-                        string nn = StringTools.urlDecode(GameUtils.GetJsonStringSafely(chatInfo, "nn"));
-                        dealer.UpdateBoard(type, info, nn);
-                        SpeakerChat.cachedChatHistory.Add(nn + ": " + info);
+                        string nickName = StringTools.urlDecode(GameUtils.GetJsonStringSafely(chatInfo, "nn"));
+                        dealer.UpdateBoard(type, info, nickName);
+                        SpeakerChat.cachedChatHistory.Add(nickName + ": " + info);
                     }
                 }
                 break;
