@@ -1027,7 +1027,7 @@ public class InGameScreen : MonoBehaviour
     void DelayCleanGameState()
     {
         // Marks the round end as done.
-        _gState = (_gState = State.STATE_GAME_END | State.DONE);
+        _gState = State.STATE_GAME_END | State.DONE;
         // When the game is no longer active, the state is still marked done but nothing is reset.
         if (!GameApplication.IsInGame)
         {
