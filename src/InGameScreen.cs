@@ -1164,9 +1164,9 @@ public class InGameScreen : MonoBehaviour
             // Any deferred turn still waiting is run at once, before the new turn is handled. The
             // loop bound is read once at the start, because each call removes its own entry from
             // the list.
-            for (int i = _delayHandleTurn.size, len = 0; len < i; len++)
+            for (int count = _delayHandleTurn.size, i = 0; i < count; i++)
             {
-                FrameDelayCall.CallTimeObj callObj = _delayHandleTurn[len];
+                FrameDelayCall.CallTimeObj callObj = _delayHandleTurn[i];
                 if (callObj != null)
                 {
                     try
