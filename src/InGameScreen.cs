@@ -781,27 +781,27 @@ public class InGameScreen : MonoBehaviour
                     {
                         if (curPlayerState == PlayerState.PA_INVALID)
                         {
-                            playerWidget.State = 0;
+                            playerWidget.State = InGamePlayerWidget.PState.IDEL;
                         }
                         else if (curPlayerState == PlayerState.PA_PLAY)
                         {
                             playerWidget.OnReadyToGame();
-                            playerWidget.State = 2;
+                            playerWidget.State = InGamePlayerWidget.PState.DEALED;
                         }
                         else if (curPlayerState == PlayerState.PA_THAN)
                         {
                             playerWidget.OnReadyToGame();
-                            playerWidget.State |= 8448;
+                            playerWidget.State |= InGamePlayerWidget.PState.COMPARING | InGamePlayerWidget.PState.LOST;
                         }
                         else if (curPlayerState == PlayerState.PA_ALLIN)
                         {
                             playerWidget.OnReadyToGame();
-                            playerWidget.State = 514;
+                            playerWidget.State = InGamePlayerWidget.PState.DEALED | InGamePlayerWidget.PState.ALL_IN;
                         }
                         else if (curPlayerState == PlayerState.PA_FOLD)
                         {
                             playerWidget.OnReadyToGame();
-                            playerWidget.State |= 4096;
+                            playerWidget.State |= InGamePlayerWidget.PState.FOLD;
                         }
                         Debug.Log("player:"+playerWidget.State+"|"+playerWidget.Player.serverState);
                     }
