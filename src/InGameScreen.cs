@@ -476,11 +476,11 @@ public class InGameScreen : MonoBehaviour
                     {
                         Log.Error("The player is not in game, something should be wrong(State:" + player.State + ")");
                     }
-                    if (action == 64)
+                    if (action == (int)OptButton.Action.ACT_FOLD)
                     {
                         player.DoFold();
                         InGameAudioHelper.PlayFoldAudio(player.Player.IsMale);
-                    } else if (action == 2)
+                    } else if (action == (int)OptButton.Action.ACT_CALL)
                     {
                         long bet = long.Parse(GameUtils.GetJsonStringSafely(data, "bet", string.Empty));
                         if (player != null)
@@ -495,7 +495,7 @@ public class InGameScreen : MonoBehaviour
                             dealer.ShowAllinNotifier(()=>{ isPendingAllIn = false;});
                         }
                         InGameAudioHelper.PlayCallAudio(player.Player.IsMale);
-                    } else if (action == 1)
+                    } else if (action == (int)OptButton.Action.ACT_DOUBLE)
                     {
                         // Double Ante
                         long doubleAnte = long.Parse(GameUtils.GetJsonStringSafely(data, "bet", string.Empty));
@@ -504,7 +504,7 @@ public class InGameScreen : MonoBehaviour
                             player.DoRaiseAnte(doubleAnte);
                             InGameAudioHelper.PlayRaseCallAudio(player.Player.IsMale);
                         }
-                    } else if (action == 4)
+                    } else if (action == (int)OptButton.Action.ACT_CHECK)
                     {
                         // Look card
                         InGameAudioHelper.PlayCheckAudio(player.Player.IsMale);
@@ -516,7 +516,7 @@ public class InGameScreen : MonoBehaviour
                         {
                             player.CheckCards(null);
                         }
-                    } else if (action == 8)
+                    } else if (action == (int)OptButton.Action.ACT_COMPARE)
                     {
                         if (data.Contains("coins"))
                         {
@@ -546,7 +546,7 @@ public class InGameScreen : MonoBehaviour
                             isCompOrOpening = false;
                         });
                         InGameAudioHelper.PlayCompAudio(fromPlayer.Player.IsMale);
-                    } else if (action == 32)
+                    } else if (action == (int)OptButton.Action.ACT_ALL_IN)
                     {
                         _hasAllIn = true;
                         isPendingAllIn = true;
@@ -558,7 +558,7 @@ public class InGameScreen : MonoBehaviour
                             player.DoAll_In(player.HasCheckedCard ? _maxAllin * 2 : _maxAllin);
                         }
                     }
-                    else if (action == 16)
+                    else if (action == (int)OptButton.Action.ACT_SHOW)
                     {
                         try
                         {
@@ -1256,7 +1256,7 @@ public class InGameScreen : MonoBehaviour
             // explicitly, so nothing stays enabled from the last turn.
             for (int i = 1; i <= 64; i <<= 1)
             {
-                if (i == 1 && (availableActions & i) > 0)
+                if (i == (int)OptButton.Action.ACT_DOUBLE && (availableActions & i) > 0)
                 {
                     if (OptButton.sOptButtons.ContainsKey(OptButton.Action.ACT_DOUBLE))
                     {
@@ -1274,11 +1274,11 @@ public class InGameScreen : MonoBehaviour
                         OptButton.EnableOptButton((OptButton.Action)i);
                         // The flag with value 16 also shows the card hint, and the flag with value
                         // 2 marks that calling is allowed, which auto-call needs.
-                        if (i == 16)
+                        if (i == (int)OptButton.Action.ACT_SHOW)
                         {
                             ShowCardHint();
                         }
-                        if (i == 2)
+                        if (i == (int)OptButton.Action.ACT_CALL)
                         {
                             canExplicitlyBet = true;
                         }
