@@ -353,7 +353,7 @@ public class InGameScreen : MonoBehaviour
                     Log.Error("Send Chat:" + seat + "|" + messageId + "|" + content);
                     int uiSeat = _gameNotifier.GetPlayerLocalSeat(seat);
                     // Only seats 0 to 4 have widgets.
-                    if (uiSeat >= 0 && uiSeat < 5)
+                    if (uiSeat >= 0 && uiSeat < InGameNotifier.PLAYER_MAX_NUM)
                     {
                         InGamePlayerWidget player = playerWidgets [uiSeat];
                         if (player != null)
@@ -415,7 +415,7 @@ public class InGameScreen : MonoBehaviour
                         foreach (string uid in ready.Keys)
                         {
                             int _localseat = _gameNotifier.GetPlayerLocalSeat(uid);
-                            if (_localseat >= 0 && _localseat < 5)
+                            if (_localseat >= 0 && _localseat < InGameNotifier.PLAYER_MAX_NUM)
                             {
                                 InGamePlayerWidget _player = playerWidgets[_localseat];
                                 _player.OnReadyToGame();
@@ -911,7 +911,7 @@ public class InGameScreen : MonoBehaviour
     {
         Log.Debug("PostUpdate Player Info.");
         InGamePlayerWidget.PDirection direction = InGamePlayerWidget.PDirection.BOTTOM_CENTER;
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < InGameNotifier.PLAYER_MAX_NUM; i++)
         {
             InGameNotifier.InGamePlayerInfo info = _gameNotifier.GamePlayers [i];
             InGamePlayerWidget playerWidget = playerWidgets [i];
@@ -1211,7 +1211,7 @@ public class InGameScreen : MonoBehaviour
         int seat = GameUtils.GetJsonIntSafely(data, "turn", 0);
         int localSeat = _gameNotifier.GetPlayerLocalSeat(seat);
         // Turns for seats that are not mapped to a local position (0 to 4) are ignored.
-        if (localSeat < 0 || localSeat >= 5)
+        if (localSeat < 0 || localSeat >= InGameNotifier.PLAYER_MAX_NUM)
         {
             return;
         }
@@ -1232,7 +1232,7 @@ public class InGameScreen : MonoBehaviour
                 // no command can be sent late.
                 _canOperate = false;
                 // Dismiss comp choie panel.
-                for (int seatIndex = 1; seatIndex < 5; seatIndex++)
+                for (int seatIndex = 1; seatIndex < InGameNotifier.PLAYER_MAX_NUM; seatIndex++)
                 {
                     InGamePlayerWidget compPlayer = playerWidgets [seatIndex];
                     if (compPlayer != null && compPlayer.IsAlive)
@@ -1479,7 +1479,7 @@ public class InGameScreen : MonoBehaviour
             case OptButton.Action.ACT_COMPARE:
                 int cnt = GetAlivePlayerCount();
                 Log.Error("Alives Count:" + cnt);
-                for (int seatIndex = 1; seatIndex < 5; seatIndex++)
+                for (int seatIndex = 1; seatIndex < InGameNotifier.PLAYER_MAX_NUM; seatIndex++)
                 {
                     InGamePlayerWidget compPlayer = playerWidgets [seatIndex];
                     if (compPlayer != null && compPlayer.IsAlive)
@@ -1590,7 +1590,7 @@ public class InGameScreen : MonoBehaviour
     private InGamePlayerWidget GetGamePlayerBySeat(int seat)
     {
         int local = _gameNotifier.GetPlayerLocalSeat(seat);
-        if (local >= 0 && local < 5)
+        if (local >= 0 && local < InGameNotifier.PLAYER_MAX_NUM)
         {
             return playerWidgets[local];
         }
