@@ -67,8 +67,8 @@ public class GameStartCountDown : MonoBehaviour {
 
 		// Fades the number out over 0.3 s, then shows the start hint for 1 s.
 		TweenFunc.Begin(gameObject, 0.3f, delegate(float factor, bool isFinished) {
-			float scale = Mathf.Lerp(1, 0, factor);
-			countNum.alpha = scale;
+			float alpha = Mathf.Lerp(1, 0, factor);
+			countNum.alpha = alpha;
 			if (isFinished){
 				background.gameObject.SetActive(false);
 				startHint.gameObject.SetActive(true);
