@@ -104,8 +104,8 @@ public class InGameAudioHelper {
     public static void PlayCompAudio() {
         // This overload loads its clip from Resources each time it is called instead of going
         // through a clip name.
-        AudioClip c = Resources.Load("Audio/Comp_Bg") as AudioClip;
-        audioManager.PlayAudioEffect(c);
+        AudioClip clip = Resources.Load("Audio/Comp_Bg") as AudioClip;
+        audioManager.PlayAudioEffect(clip);
     }
     /// <summary>
     /// Plays comp audio effect
