@@ -67,7 +67,7 @@ public class SimpleTouchDetector : MonoBehaviour
             bool began = touch.phase == TouchPhase.Began;
             // Only the first finger is followed; a cancelled touch ends the swipe the same way as
             // lifting the finger.
-            bool swiping = (touch.phase == TouchPhase.Canceled || touch.phase == TouchPhase.Ended);
+            bool ended = (touch.phase == TouchPhase.Canceled || touch.phase == TouchPhase.Ended);
 
             if (began)
             {
@@ -84,7 +84,7 @@ public class SimpleTouchDetector : MonoBehaviour
                     ProcessTouch(UICamera.mainCamera.ScreenToWorldPoint(Input.mousePosition));
                 }
             }
-            else if (swiping && onSwipe != null && mStartTouch)
+            else if (ended && onSwipe != null && mStartTouch)
             {
                 ProcessSwipe(beginTouchOrClickPos, touch.position);
                 mStartTouch = false;
