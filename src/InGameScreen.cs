@@ -353,7 +353,7 @@ public class InGameScreen : MonoBehaviour
                     Log.Error("Send Chat:" + seat + "|" + messageId + "|" + content);
                     int uiSeat = _gameNotifier.GetPlayerLocalSeat(seat);
                     // Only seats 0 to 4 have widgets.
-                    if (uiSeat >= 0 && uiSeat < 5)
+                    if (uiSeat >= 0 && uiSeat < InGameNotifier.PLAYER_MAX_NUM)
                     {
                         InGamePlayerWidget player = playerWidgets [uiSeat];
                         if (player != null)
@@ -415,7 +415,7 @@ public class InGameScreen : MonoBehaviour
                         foreach (string uid in ready.Keys)
                         {
                             int _localseat = _gameNotifier.GetPlayerLocalSeat(uid);
-                            if (_localseat >= 0 && _localseat < 5)
+                            if (_localseat >= 0 && _localseat < InGameNotifier.PLAYER_MAX_NUM)
                             {
                                 InGamePlayerWidget _player = playerWidgets[_localseat];
                                 _player.OnReadyToGame();
@@ -476,11 +476,11 @@ public class InGameScreen : MonoBehaviour
                     {
                         Log.Error("The player is not in game, something should be wrong(State:" + player.State + ")");
                     }
-                    if (action == 64)
+                    if (action == (int)OptButton.Action.ACT_FOLD)
                     {
                         player.DoFold();
                         InGameAudioHelper.PlayFoldAudio(player.Player.IsMale);
-                    } else if (action == 2)
+                    } else if (action == (int)OptButton.Action.ACT_CALL)
                     {
                         long bet = long.Parse(GameUtils.GetJsonStringSafely(data, "bet", string.Empty));
                         if (player != null)
@@ -495,7 +495,7 @@ public class InGameScreen : MonoBehaviour
                             dealer.ShowAllinNotifier(()=>{ isPendingAllIn = false;});
                         }
                         InGameAudioHelper.PlayCallAudio(player.Player.IsMale);
-                    } else if (action == 1)
+                    } else if (action == (int)OptButton.Action.ACT_DOUBLE)
                     {
                         // Double Ante
                         long doubleAnte = long.Parse(GameUtils.GetJsonStringSafely(data, "bet", string.Empty));
@@ -504,7 +504,7 @@ public class InGameScreen : MonoBehaviour
                             player.DoRaiseAnte(doubleAnte);
                             InGameAudioHelper.PlayRaseCallAudio(player.Player.IsMale);
                         }
-                    } else if (action == 4)
+                    } else if (action == (int)OptButton.Action.ACT_CHECK)
                     {
                         // Look card
                         InGameAudioHelper.PlayCheckAudio(player.Player.IsMale);
@@ -516,7 +516,7 @@ public class InGameScreen : MonoBehaviour
                         {
                             player.CheckCards(null);
                         }
-                    } else if (action == 8)
+                    } else if (action == (int)OptButton.Action.ACT_COMPARE)
                     {
                         if (data.Contains("coins"))
                         {
@@ -546,7 +546,7 @@ public class InGameScreen : MonoBehaviour
                             isCompOrOpening = false;
                         });
                         InGameAudioHelper.PlayCompAudio(fromPlayer.Player.IsMale);
-                    } else if (action == 32)
+                    } else if (action == (int)OptButton.Action.ACT_ALL_IN)
                     {
                         _hasAllIn = true;
                         isPendingAllIn = true;
@@ -558,7 +558,7 @@ public class InGameScreen : MonoBehaviour
                             player.DoAll_In(player.HasCheckedCard ? _maxAllin * 2 : _maxAllin);
                         }
                     }
-                    else if (action == 16)
+                    else if (action == (int)OptButton.Action.ACT_SHOW)
                     {
                         try
                         {
@@ -648,20 +648,20 @@ public class InGameScreen : MonoBehaviour
                 {
                     //sendtype, pos, type, id
                     int sendType = int.Parse(args[0].ToString());
-                    int uipos = int.Parse(args[1].ToString());
+                    int seat = int.Parse(args[1].ToString());
                     if (sendType == 0)
                     {
                         int type = int.Parse(args[2].ToString());
                         int id = int.Parse(args[3].ToString());
-                        Debug.Log(sendType + "/" + uipos + "/" + type + "/" + id);
+                        Debug.Log(sendType + "/" + seat + "/" + type + "/" + id);
                         // The expression is shown on the sender's widget. For other send types,
                         // only the matching local player sees a toast.
-                        if (GetGamePlayerBySeat(uipos).gameObject != null)
-                            Messager.ShowExpression(GetGamePlayerBySeat(uipos).transform,
+                        if (GetGamePlayerBySeat(seat).gameObject != null)
+                            Messager.ShowExpression(GetGamePlayerBySeat(seat).transform,
                                 (type == 0 ? ExpressionItem.Category.Emoji : ExpressionItem.Category.Expression), id);
                     } else
                     {
-                        if (uipos == _gameNotifier.UserMe.seat)
+                        if (seat == _gameNotifier.UserMe.seat)
                             Toast.Build().SetContent(Localization.Get("expression_toast")).Show(3f);
                     }
                 }
@@ -669,7 +669,7 @@ public class InGameScreen : MonoBehaviour
                 break;
             case E_TAG_USE_PROP:
                 {
-                    int uiSendSeat = int.Parse(args[0].ToString());
+                    int propId = int.Parse(args[0].ToString());
                     string senderID = args[1].ToString();
                     string reciverID = args[2].ToString();
                     InGamePlayerWidget senderPlayer = null;
@@ -689,10 +689,10 @@ public class InGameScreen : MonoBehaviour
                             reciverPlayer = player;
                         }
                     }
-                    long layerID = long.Parse(args[5].ToString());
+                    long costChip = long.Parse(args[5].ToString());
                     if (senderPlayer != null)
                     {
-                        senderPlayer.UserProp(uiSendSeat, reciverPlayer, layerID);
+                        senderPlayer.UserProp(propId, reciverPlayer, costChip);
                     }
 
                     if (reciverPlayer != null)
@@ -725,9 +725,9 @@ public class InGameScreen : MonoBehaviour
                         Debug.Log("SpeakerChat.cachedChatHistoryTyp=0==>" + SpeakerChat.cachedChatHistory.size);
                     } else if (type == 1)
                     {
-                        string nn = StringTools.urlDecode(GameUtils.GetJsonStringSafely(chatInfo, "nn"));
-                        dealer.UpdateBoard(type, info, nn);
-                        SpeakerChat.cachedChatHistory.Add(nn + ": " + info);
+                        string nickName = StringTools.urlDecode(GameUtils.GetJsonStringSafely(chatInfo, "nn"));
+                        dealer.UpdateBoard(type, info, nickName);
+                        SpeakerChat.cachedChatHistory.Add(nickName + ": " + info);
                     }
                 }
                 break;
@@ -781,27 +781,27 @@ public class InGameScreen : MonoBehaviour
                     {
                         if (curPlayerState == PlayerState.PA_INVALID)
                         {
-                            playerWidget.State = 0;
+                            playerWidget.State = InGamePlayerWidget.PState.IDEL;
                         }
                         else if (curPlayerState == PlayerState.PA_PLAY)
                         {
                             playerWidget.OnReadyToGame();
-                            playerWidget.State = 2;
+                            playerWidget.State = InGamePlayerWidget.PState.DEALED;
                         }
                         else if (curPlayerState == PlayerState.PA_THAN)
                         {
                             playerWidget.OnReadyToGame();
-                            playerWidget.State |= 8448;
+                            playerWidget.State |= InGamePlayerWidget.PState.COMPARING | InGamePlayerWidget.PState.LOST;
                         }
                         else if (curPlayerState == PlayerState.PA_ALLIN)
                         {
                             playerWidget.OnReadyToGame();
-                            playerWidget.State = 514;
+                            playerWidget.State = InGamePlayerWidget.PState.DEALED | InGamePlayerWidget.PState.ALL_IN;
                         }
                         else if (curPlayerState == PlayerState.PA_FOLD)
                         {
                             playerWidget.OnReadyToGame();
-                            playerWidget.State |= 4096;
+                            playerWidget.State |= InGamePlayerWidget.PState.FOLD;
                         }
                         Debug.Log("player:"+playerWidget.State+"|"+playerWidget.Player.serverState);
                     }
@@ -862,10 +862,10 @@ public class InGameScreen : MonoBehaviour
 
                 if (_gameNotifier.cachedGameInfo.ContainsKey(12312))
                 {
-                    object[] k = _gameNotifier.cachedGameInfo[12312] as object[];
-                    if (k != null)
+                    object[] turnArgs = _gameNotifier.cachedGameInfo[12312] as object[];
+                    if (turnArgs != null)
                     {
-                        Hashtable data = k [0] as Hashtable;
+                        Hashtable data = turnArgs [0] as Hashtable;
                         if (data != null)
                         {
                             int turnSeat = GameUtils.GetJsonIntSafely(data, "turn", 0);
@@ -911,7 +911,7 @@ public class InGameScreen : MonoBehaviour
     {
         Log.Debug("PostUpdate Player Info.");
         InGamePlayerWidget.PDirection direction = InGamePlayerWidget.PDirection.BOTTOM_CENTER;
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < InGameNotifier.PLAYER_MAX_NUM; i++)
         {
             InGameNotifier.InGamePlayerInfo info = _gameNotifier.GamePlayers [i];
             InGamePlayerWidget playerWidget = playerWidgets [i];
@@ -1027,7 +1027,7 @@ public class InGameScreen : MonoBehaviour
     void DelayCleanGameState()
     {
         // Marks the round end as done.
-        _gState = (_gState = State.STATE_GAME_END | State.DONE);
+        _gState = State.STATE_GAME_END | State.DONE;
         // When the game is no longer active, the state is still marked done but nothing is reset.
         if (!GameApplication.IsInGame)
         {
@@ -1164,9 +1164,9 @@ public class InGameScreen : MonoBehaviour
             // Any deferred turn still waiting is run at once, before the new turn is handled. The
             // loop bound is read once at the start, because each call removes its own entry from
             // the list.
-            for (int i = _delayHandleTurn.size, len = 0; len < i; len++)
+            for (int count = _delayHandleTurn.size, i = 0; i < count; i++)
             {
-                FrameDelayCall.CallTimeObj callObj = _delayHandleTurn[len];
+                FrameDelayCall.CallTimeObj callObj = _delayHandleTurn[i];
                 if (callObj != null)
                 {
                     try
@@ -1211,7 +1211,7 @@ public class InGameScreen : MonoBehaviour
         int seat = GameUtils.GetJsonIntSafely(data, "turn", 0);
         int localSeat = _gameNotifier.GetPlayerLocalSeat(seat);
         // Turns for seats that are not mapped to a local position (0 to 4) are ignored.
-        if (localSeat < 0 || localSeat >= 5)
+        if (localSeat < 0 || localSeat >= InGameNotifier.PLAYER_MAX_NUM)
         {
             return;
         }
@@ -1232,7 +1232,7 @@ public class InGameScreen : MonoBehaviour
                 // no command can be sent late.
                 _canOperate = false;
                 // Dismiss comp choie panel.
-                for (int seatIndex = 1; seatIndex < 5; seatIndex++)
+                for (int seatIndex = 1; seatIndex < InGameNotifier.PLAYER_MAX_NUM; seatIndex++)
                 {
                     InGamePlayerWidget compPlayer = playerWidgets [seatIndex];
                     if (compPlayer != null && compPlayer.IsAlive)
@@ -1256,7 +1256,7 @@ public class InGameScreen : MonoBehaviour
             // explicitly, so nothing stays enabled from the last turn.
             for (int i = 1; i <= 64; i <<= 1)
             {
-                if (i == 1 && (availableActions & i) > 0)
+                if (i == (int)OptButton.Action.ACT_DOUBLE && (availableActions & i) > 0)
                 {
                     if (OptButton.sOptButtons.ContainsKey(OptButton.Action.ACT_DOUBLE))
                     {
@@ -1274,11 +1274,11 @@ public class InGameScreen : MonoBehaviour
                         OptButton.EnableOptButton((OptButton.Action)i);
                         // The flag with value 16 also shows the card hint, and the flag with value
                         // 2 marks that calling is allowed, which auto-call needs.
-                        if (i == 16)
+                        if (i == (int)OptButton.Action.ACT_SHOW)
                         {
                             ShowCardHint();
                         }
-                        if (i == 2)
+                        if (i == (int)OptButton.Action.ACT_CALL)
                         {
                             canExplicitlyBet = true;
                         }
@@ -1479,7 +1479,7 @@ public class InGameScreen : MonoBehaviour
             case OptButton.Action.ACT_COMPARE:
                 int cnt = GetAlivePlayerCount();
                 Log.Error("Alives Count:" + cnt);
-                for (int seatIndex = 1; seatIndex < 5; seatIndex++)
+                for (int seatIndex = 1; seatIndex < InGameNotifier.PLAYER_MAX_NUM; seatIndex++)
                 {
                     InGamePlayerWidget compPlayer = playerWidgets [seatIndex];
                     if (compPlayer != null && compPlayer.IsAlive)
@@ -1590,7 +1590,7 @@ public class InGameScreen : MonoBehaviour
     private InGamePlayerWidget GetGamePlayerBySeat(int seat)
     {
         int local = _gameNotifier.GetPlayerLocalSeat(seat);
-        if (local >= 0 && local < 5)
+        if (local >= 0 && local < InGameNotifier.PLAYER_MAX_NUM)
         {
             return playerWidgets[local];
         }
