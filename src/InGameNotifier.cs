@@ -688,7 +688,7 @@ public class InGameNotifier
                 this.PokerCache[playerWidget.Player] = (string[])cardsIDs.Clone();
             }
 
-            if ((playerWidget.State & 16384) > 0)
+            if ((playerWidget.State & InGamePlayerWidget.PState.WIN) > 0)
             {
                 wonPlayer = playerWidget.Player;
             }
