@@ -408,9 +408,9 @@ public class InGameNotifier
 
 			// Slots beyond the last listed opponent are cleared so players missing from the new
 			// list do not stay on the table.
-			if(anotherIndex < 5)
+			if(anotherIndex < PLAYER_MAX_NUM)
 			{
-				for(; anotherIndex < 5; anotherIndex++)
+				for(; anotherIndex < PLAYER_MAX_NUM; anotherIndex++)
 				{
 					_players[anotherIndex] = null;
 				}
@@ -737,7 +737,7 @@ public class InGameNotifier
 		int localSeat = GetPlayerLocalSeat(seat);
 		// Index 0 is the local user, so this lookup returns null for the local user as well as for
 		// seats it cannot find.
-		if(localSeat <= 0 || localSeat >= 5)
+		if(localSeat <= 0 || localSeat >= PLAYER_MAX_NUM)
 			return null;
 		return _players[localSeat];
 	}
@@ -745,7 +745,7 @@ public class InGameNotifier
 	public InGamePlayerInfo GetInGamePlayer(string uid)
 	{
 		int localSeat= GetPlayerLocalSeat(uid);
-		if(localSeat <= 0 || localSeat >= 5)
+		if(localSeat <= 0 || localSeat >= PLAYER_MAX_NUM)
 			return null;
 		return _players[localSeat];
 	}
