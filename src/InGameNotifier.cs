@@ -366,9 +366,9 @@ public class InGameNotifier
 			// The local user always goes to index 0; everyone else fills indexes 1 and up in the
 			// order the server lists them, before InternalReSeating moves them to seat-relative
 			// slots.
-			foreach(object oo in arrInfos)
+			foreach(object entry in arrInfos)
 			{
-				Hashtable tmpInfo = oo as Hashtable;
+				Hashtable tmpInfo = entry as Hashtable;
 				if(tmpInfo == null) 
 				{
 					Log.Error("Can not parse this playerInfo, something should be wrong.");
@@ -459,11 +459,11 @@ public class InGameNotifier
 				case GameMessageType.LEAVE_ROOM:
 				{
 
-					string leaveUname = GameUtils.GetJsonStringSafely(jsPlayerInfo, "uid", string.Empty);
+					string leaveUid = GameUtils.GetJsonStringSafely(jsPlayerInfo, "uid", string.Empty);
 
 					for(int index = 0; index < PLAYER_MAX_NUM; index++)
 					{
-						if(_players[index] != null && _players[index].Uid.Equals(leaveUname))
+						if(_players[index] != null && _players[index].Uid.Equals(leaveUid))
 						{
 							_players[index] = null;
 						}
@@ -481,8 +481,8 @@ public class InGameNotifier
 		}
 		else if(tag == E_TAG_PLAYER_TURN)
 		{
-			Hashtable hso = args[0] as Hashtable;
-			CurTurnSeat = GameUtils.GetJsonIntSafely(hso, "turn", 0);
+			Hashtable turnInfo = args[0] as Hashtable;
+			CurTurnSeat = GameUtils.GetJsonIntSafely(turnInfo, "turn", 0);
 
 			// While the screen is closed only the latest turn arguments are kept; each new event
 			// overwrites the earlier one under the same key.
