@@ -143,10 +143,10 @@ public class InGamePlayerWidget : MonoBehaviour
                 // precision before the cast back to long.
                 long remainder = Mathf.FloorToInt(gold % Mathf.Pow(10, EXPOENT_MAX + EXPOENT_MIN));
                 // Two "5 × 10^6" chips stand for each whole 10^7. For example, gold = 23,000,000
-                // gives remainder 3,000,000 and spriteIdx = 4, so four chips are passed as the
+                // gives remainder 3,000,000 and topChipCount = 4, so four chips are passed as the
                 // count.
-                int spriteIdx = (int)((gold - remainder) / Mathf.Pow(10, EXPOENT_MAX + EXPOENT_MIN) * 2);
-                CreateJetton(result, BettorHelper.MANTISSA_FIVE, EXPOENT_MAX, spriteIdx);
+                int topChipCount = (int)((gold - remainder) / Mathf.Pow(10, EXPOENT_MAX + EXPOENT_MIN) * 2);
+                CreateJetton(result, BettorHelper.MANTISSA_FIVE, EXPOENT_MAX, topChipCount);
                 result.AddRange(CreateJettonForGolds(remainder));
                 return result;
             }
@@ -175,12 +175,12 @@ public class InGamePlayerWidget : MonoBehaviour
 
             // The rest (0..4) is split into as many "2" chips as fit, then at most one "1" chip.
             // For example, 4 → two 2s, and 3 → one 2 plus one 1.
-            int exFivePsiton = Mathf.FloorToInt(rough / 2);
-            if (exFivePsiton > 0)
+            int twoChipCount = Mathf.FloorToInt(rough / 2);
+            if (twoChipCount > 0)
             {
-                CreateJetton(result, BettorHelper.MANTISSA_TWO, expoent, exFivePsiton);
+                CreateJetton(result, BettorHelper.MANTISSA_TWO, expoent, twoChipCount);
             }
-            CreateJetton(result, BettorHelper.MANTISSA_ONE, expoent, rough - exFivePsiton * 2);
+            CreateJetton(result, BettorHelper.MANTISSA_ONE, expoent, rough - twoChipCount * 2);
 
 
             result.AddRange(CreateJettonForGolds(remained));
