@@ -460,7 +460,7 @@ public class InGamePlayerWidget : MonoBehaviour
 
             // These are only the bits newly turned on by this assignment. The branches below react
             // to those new bits, not to bits already set.
-            int oldStatus = ((~_state) & (value));
+            int newBits = ((~_state) & (value));
             _state = value;
 
             if (_state == PState.IDEL)
@@ -474,12 +474,12 @@ public class InGamePlayerWidget : MonoBehaviour
 
             // The branches are exclusive and checked in this order. If DEALED and FOLD turn on in
             // the same assignment, only the DEALED reaction runs.
-            if ((oldStatus & PState.DEALED) > 0)
+            if ((newBits & PState.DEALED) > 0)
             {
                 anteCounter.transform.parent.gameObject.SetActive(true);
 
             }
-            else if ((oldStatus & PState.FOLD) > 0)
+            else if ((newBits & PState.FOLD) > 0)
             {
                 disableShadow.SetActive(true);
                 cardsSet.FoldCards();
@@ -498,7 +498,7 @@ public class InGamePlayerWidget : MonoBehaviour
                 }
 
             }
-            else if ((oldStatus & PState.CHECKED) > 0)
+            else if ((newBits & PState.CHECKED) > 0)
             {
                 // The local player sees their own cards, so only other seats get the "checked"
                 // badge.
@@ -507,7 +507,7 @@ public class InGamePlayerWidget : MonoBehaviour
                     SetCardIndicator();
                 }
             }
-            else if ((oldStatus & PState.LOST) > 0)
+            else if ((newBits & PState.LOST) > 0)
             {
                 disableShadow.SetActive(true);
             }
