@@ -664,15 +664,15 @@ public class InGamePlayerWidget : MonoBehaviour
 
     public CompIndicator compIndicator;
 
-    public void ShowCompChooser(IntDelegate l)
+    public void ShowCompChooser(IntDelegate listener)
     {
         compIndicator.ShowCompChooser();
         compIndicator.onChoose = delegate()
         {
-            if (l != null)
+            if (listener != null)
             {
                 // Reports this seat's number to the caller. 0 is used when no player is bound.
-                l(Player != null ? Player.seat : 0);
+                listener(Player != null ? Player.seat : 0);
             }
             ShowActionHint(Localization.Get("act_compare"));
         };
