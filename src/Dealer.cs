@@ -477,8 +477,8 @@ public class Dealer : MonoBehaviour
 			});
 		}
 		
-		Transform light      = winAnim.FindChild("Inner_light");
-		Transform light2     = winAnim.FindChild("Outer_light");
+		Transform innerLight = winAnim.FindChild("Inner_light");
+		Transform outerLight = winAnim.FindChild("Outer_light");
 		Transform winNum     = winAnim.FindChild("Win_Num");
 		UILabel numLabel = winNum.GetComponent<UILabel>();
 		
@@ -486,7 +486,7 @@ public class Dealer : MonoBehaviour
 		Vector3 originPos = winNum.localPosition;
 		Vector3 targetPos = GameUtils.MoveBy(originPos, Vector3.up, 200);
 		
-		TweenFunc.Begin(light.gameObject, 2.5f, (float factor, bool isFinished)=> {
+		TweenFunc.Begin(innerLight.gameObject, 2.5f, (float factor, bool isFinished)=> {
 			if(isFinished) {
 				winAnim.gameObject.SetActive(false);
 				winNum.localPosition = originPos;
@@ -513,16 +513,16 @@ public class Dealer : MonoBehaviour
 			// The cosine starts at its minimum, so the inner light scale runs 0.5, then 1.0 at
 			// mid-tween, then back to 0.5, over one full cycle.
 			float scale    = Mathf.Cos(factor * 1f * 2 * Mathf.PI + Mathf.PI) * r + (0.5f - (-1*r));
-			light.localScale  = new Vector3(scale, scale, 1);
+			innerLight.localScale = new Vector3(scale, scale, 1);
 			
 			// The outer light follows the inner one on a smaller range, from 1.0 up to 1.1 and
 			// back.
-			float scale2 = scale / 5 + 0.9f;
-			light2.localScale = new Vector3(scale2, scale2, 1);
+			float outerScale = scale / 5 + 0.9f;
+			outerLight.localScale = new Vector3(outerScale, outerScale, 1);
 			
 			float rotaDegree = 180 * factor;
-			light.localRotation  = Quaternion.Euler(0f, 0f, rotaDegree);
-			light2.localRotation = Quaternion.Euler(0f, 0f, rotaDegree);
+			innerLight.localRotation = Quaternion.Euler(0f, 0f, rotaDegree);
+			outerLight.localRotation = Quaternion.Euler(0f, 0f, rotaDegree);
 			
 			winNum.localPosition = Vector3.Lerp(originPos, targetPos, factor);
 			numLabel.alpha     = Mathf.Lerp(1.0f, 0.0f, factor);
