@@ -366,9 +366,9 @@ public class InGameNotifier
 			// The local user always goes to index 0; everyone else fills indexes 1 and up in the
 			// order the server lists them, before InternalReSeating moves them to seat-relative
 			// slots.
-			foreach(object oo in arrInfos)
+			foreach(object entry in arrInfos)
 			{
-				Hashtable tmpInfo = oo as Hashtable;
+				Hashtable tmpInfo = entry as Hashtable;
 				if(tmpInfo == null) 
 				{
 					Log.Error("Can not parse this playerInfo, something should be wrong.");
@@ -408,9 +408,9 @@ public class InGameNotifier
 
 			// Slots beyond the last listed opponent are cleared so players missing from the new
 			// list do not stay on the table.
-			if(anotherIndex < 5)
+			if(anotherIndex < PLAYER_MAX_NUM)
 			{
-				for(; anotherIndex < 5; anotherIndex++)
+				for(; anotherIndex < PLAYER_MAX_NUM; anotherIndex++)
 				{
 					_players[anotherIndex] = null;
 				}
@@ -459,11 +459,11 @@ public class InGameNotifier
 				case GameMessageType.LEAVE_ROOM:
 				{
 
-					string leaveUname = GameUtils.GetJsonStringSafely(jsPlayerInfo, "uid", string.Empty);
+					string leaveUid = GameUtils.GetJsonStringSafely(jsPlayerInfo, "uid", string.Empty);
 
 					for(int index = 0; index < PLAYER_MAX_NUM; index++)
 					{
-						if(_players[index] != null && _players[index].Uid.Equals(leaveUname))
+						if(_players[index] != null && _players[index].Uid.Equals(leaveUid))
 						{
 							_players[index] = null;
 						}
@@ -481,8 +481,8 @@ public class InGameNotifier
 		}
 		else if(tag == E_TAG_PLAYER_TURN)
 		{
-			Hashtable hso = args[0] as Hashtable;
-			CurTurnSeat = GameUtils.GetJsonIntSafely(hso, "turn", 0);
+			Hashtable turnInfo = args[0] as Hashtable;
+			CurTurnSeat = GameUtils.GetJsonIntSafely(turnInfo, "turn", 0);
 
 			// While the screen is closed only the latest turn arguments are kept; each new event
 			// overwrites the earlier one under the same key.
@@ -688,7 +688,7 @@ public class InGameNotifier
                 this.PokerCache[playerWidget.Player] = (string[])cardsIDs.Clone();
             }
 
-            if ((playerWidget.State & 16384) > 0)
+            if ((playerWidget.State & InGamePlayerWidget.PState.WIN) > 0)
             {
                 wonPlayer = playerWidget.Player;
             }
@@ -737,7 +737,7 @@ public class InGameNotifier
 		int localSeat = GetPlayerLocalSeat(seat);
 		// Index 0 is the local user, so this lookup returns null for the local user as well as for
 		// seats it cannot find.
-		if(localSeat <= 0 || localSeat >= 5)
+		if(localSeat <= 0 || localSeat >= PLAYER_MAX_NUM)
 			return null;
 		return _players[localSeat];
 	}
@@ -745,7 +745,7 @@ public class InGameNotifier
 	public InGamePlayerInfo GetInGamePlayer(string uid)
 	{
 		int localSeat= GetPlayerLocalSeat(uid);
-		if(localSeat <= 0 || localSeat >= 5)
+		if(localSeat <= 0 || localSeat >= PLAYER_MAX_NUM)
 			return null;
 		return _players[localSeat];
 	}

@@ -143,10 +143,10 @@ public class InGamePlayerWidget : MonoBehaviour
                 // precision before the cast back to long.
                 long remainder = Mathf.FloorToInt(gold % Mathf.Pow(10, EXPOENT_MAX + EXPOENT_MIN));
                 // Two "5 × 10^6" chips stand for each whole 10^7. For example, gold = 23,000,000
-                // gives remainder 3,000,000 and spriteIdx = 4, so four chips are passed as the
+                // gives remainder 3,000,000 and topChipCount = 4, so four chips are passed as the
                 // count.
-                int spriteIdx = (int)((gold - remainder) / Mathf.Pow(10, EXPOENT_MAX + EXPOENT_MIN) * 2);
-                CreateJetton(result, BettorHelper.MANTISSA_FIVE, EXPOENT_MAX, spriteIdx);
+                int topChipCount = (int)((gold - remainder) / Mathf.Pow(10, EXPOENT_MAX + EXPOENT_MIN) * 2);
+                CreateJetton(result, BettorHelper.MANTISSA_FIVE, EXPOENT_MAX, topChipCount);
                 result.AddRange(CreateJettonForGolds(remainder));
                 return result;
             }
@@ -175,12 +175,12 @@ public class InGamePlayerWidget : MonoBehaviour
 
             // The rest (0..4) is split into as many "2" chips as fit, then at most one "1" chip.
             // For example, 4 → two 2s, and 3 → one 2 plus one 1.
-            int exFivePsiton = Mathf.FloorToInt(rough / 2);
-            if (exFivePsiton > 0)
+            int twoChipCount = Mathf.FloorToInt(rough / 2);
+            if (twoChipCount > 0)
             {
-                CreateJetton(result, BettorHelper.MANTISSA_TWO, expoent, exFivePsiton);
+                CreateJetton(result, BettorHelper.MANTISSA_TWO, expoent, twoChipCount);
             }
-            CreateJetton(result, BettorHelper.MANTISSA_ONE, expoent, rough - exFivePsiton * 2);
+            CreateJetton(result, BettorHelper.MANTISSA_ONE, expoent, rough - twoChipCount * 2);
 
 
             result.AddRange(CreateJettonForGolds(remained));
@@ -460,7 +460,7 @@ public class InGamePlayerWidget : MonoBehaviour
 
             // These are only the bits newly turned on by this assignment. The branches below react
             // to those new bits, not to bits already set.
-            int oldStatus = ((~_state) & (value));
+            int newBits = ((~_state) & (value));
             _state = value;
 
             if (_state == PState.IDEL)
@@ -474,12 +474,12 @@ public class InGamePlayerWidget : MonoBehaviour
 
             // The branches are exclusive and checked in this order. If DEALED and FOLD turn on in
             // the same assignment, only the DEALED reaction runs.
-            if ((oldStatus & PState.DEALED) > 0)
+            if ((newBits & PState.DEALED) > 0)
             {
                 anteCounter.transform.parent.gameObject.SetActive(true);
 
             }
-            else if ((oldStatus & PState.FOLD) > 0)
+            else if ((newBits & PState.FOLD) > 0)
             {
                 disableShadow.SetActive(true);
                 cardsSet.FoldCards();
@@ -498,7 +498,7 @@ public class InGamePlayerWidget : MonoBehaviour
                 }
 
             }
-            else if ((oldStatus & PState.CHECKED) > 0)
+            else if ((newBits & PState.CHECKED) > 0)
             {
                 // The local player sees their own cards, so only other seats get the "checked"
                 // badge.
@@ -507,7 +507,7 @@ public class InGamePlayerWidget : MonoBehaviour
                     SetCardIndicator();
                 }
             }
-            else if ((oldStatus & PState.LOST) > 0)
+            else if ((newBits & PState.LOST) > 0)
             {
                 disableShadow.SetActive(true);
             }
@@ -664,15 +664,15 @@ public class InGamePlayerWidget : MonoBehaviour
 
     public CompIndicator compIndicator;
 
-    public void ShowCompChooser(IntDelegate l)
+    public void ShowCompChooser(IntDelegate listener)
     {
         compIndicator.ShowCompChooser();
         compIndicator.onChoose = delegate()
         {
-            if (l != null)
+            if (listener != null)
             {
                 // Reports this seat's number to the caller. 0 is used when no player is bound.
-                l(Player != null ? Player.seat : 0);
+                listener(Player != null ? Player.seat : 0);
             }
             ShowActionHint(Localization.Get("act_compare"));
         };
