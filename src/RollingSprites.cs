@@ -56,7 +56,7 @@ public class RollingSprites : MonoBehaviour {
             // Sprites are spaced one cellHeight apart around the centre. With 155 and DOWN they
             // sit at -155, 0 and +155, so index 1 is the middle row.
             GameUtils.MoveBy(obj.transform, Vector3.up, (i - 1) * (direction == Direction.DOWN ? 1 : -1) * cellHeight);
-			_sprites[i] = obj.AddComponent<UISprite>() as UISprite;
+			_sprites[i] = obj.AddComponent<UISprite>();
 			_sprites[i].atlas = atlas;
 			_sprites[i].spriteName = _spriteNames[_index++ % _spriteNames.Count];
 			_sprites[i].MakePixelPerfect();
