@@ -88,9 +88,9 @@ public class RouletteFrame : UIFrame {
         }
 
         // turn_plate equal to 0 means today's free spin is still available.
-        int roulette = GameUtils.GetJsonIntSafely(
+        int turnPlate = GameUtils.GetJsonIntSafely(
                 PlayerManager.sDailyBonusConfig, "turn_plate", 0);
-        if (roulette == 0) {
+        if (turnPlate == 0) {
             // 每日一次免费转盘
             ShowFreeRoulette();
         }
