@@ -48,10 +48,10 @@ public class DailyBonusFrame : UIFrame
             return;
         }
 
-        int canGetBonus = GameUtils.GetJsonIntSafely(PlayerManager.sDailyBonusConfig, "islogin", 0);
+        int islogin = GameUtils.GetJsonIntSafely(PlayerManager.sDailyBonusConfig, "islogin", 0);
         // An "islogin" of 0 means the bonus is still unclaimed. A missing key also reads as 0, so
         // the window shows.
-        if (canGetBonus == 0)
+        if (islogin == 0)
         {
             gameObject.SetActive(true);
             // The premium reward is drawn full colour only for a VIP level above zero, and greyed
