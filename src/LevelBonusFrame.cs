@@ -100,8 +100,8 @@ public class LevelBonusFrame : UIFrame
 				GameObject giftItem = Instantiate(template) as GameObject;
 				giftItem.name = "gift";
 				GameUtils.InitTransform(giftItem.transform, giftList.transform, 0.0f, 0.0f);
-				UILabel label1 = giftItem.GetComponent<UILabel>();
-				label1.text = giftName;
+				UILabel giftLabel = giftItem.GetComponent<UILabel>();
+				giftLabel.text = giftName;
 			}
 			template.SetActive(false);
 			// Destroyed at once so that Reposition below does not lay out the template as a slot.
@@ -323,11 +323,11 @@ public class LevelBonusFrame : UIFrame
              int ret = GameUtils.GetJsonIntSafely(response, "ret", 1);
              if (ret == 0)
              {
-                 Hashtable data1 = GameUtils.GetJsonValueSafely(response, "levelBonus") as Hashtable;
-                 // Assumes a successful reply always holds a levelBonus object. Without one, data1
+                 Hashtable levelBonus = GameUtils.GetJsonValueSafely(response, "levelBonus") as Hashtable;
+                 // Assumes a successful reply always holds a levelBonus object. Without one, levelBonus
                  // is null here.
-                 Log.Error("bonusData:" + data1.toJson());
-                 PlayerManager.LoadBonusData(PlayerManager.BonusType.LEVEL_BONUS, data1.toJson());
+                 Log.Error("bonusData:" + levelBonus.toJson());
+                 PlayerManager.LoadBonusData(PlayerManager.BonusType.LEVEL_BONUS, levelBonus.toJson());
                  SetupLevelBonus();
                  AlertDialogBuilder.Builde(GameUtils.GetRootPanel().transform)
                  .SetContent(Localization.Get("get_bonus_hint"))
