@@ -35,12 +35,12 @@ public class StoreFrame : UIFrame
         intance = this;
         // The VIP tab is found by name anywhere in the scene and destroyed, so the VIP list is
         // never shown.
-        GameObject temp = GameObject.Find("Tab_VIP_Card");
-        if (temp != null)
+        GameObject vipTab = GameObject.Find("Tab_VIP_Card");
+        if (vipTab != null)
         {
-            temp.transform.parent = null;
-            temp.SetActive(false);
-            DestroyImmediate(temp.gameObject);
+            vipTab.transform.parent = null;
+            vipTab.SetActive(false);
+            DestroyImmediate(vipTab.gameObject);
         }
     }
 
