@@ -381,8 +381,7 @@ public class SlotsFrame : UIFrame
     {
         Res.Prefabs prefab = Res.Prefabs.CHANGE_NAME_ERROR;
         GameObject errorNickname = Res.LoadGameObject(prefab, true);
-        ShowStyle style = mStyle;
-        UIFrame.ShowFrame(prefab, base.transform.parent, style, 0, 0, errorNickname);
+        UIFrame.ShowFrame(prefab, base.transform.parent, mStyle, 0, 0, errorNickname);
         errorNickname.GetComponent<ErrorChangeName>().label.text = message;
         // With false the dialog shows Sure and Cancel, and Sure confirms a spin by calling
         // SecondRequireData; with true it shows Sure alone, which just enables the spin button again.
