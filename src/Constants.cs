@@ -112,7 +112,7 @@ internal static class PlatformExtension
 		int len = platformArray.GetLength(0);
 		for (int i=0; i<len; ++i) {
 			// The match is exact and case-sensitive. The first matching row wins.
-			if (platformArray[i, 0].Equals(name)) {
+			if (platformArray[i, mIndexPlatformCode].Equals(name)) {
 				return (PlatformType)i;
 			}
 		}
