@@ -1,4 +1,4 @@
 /// <summary>
 /// Work item taking its arguments as an object array.
 /// </summary>
-public delegate void WorkRunnable(object[] obj);
+public delegate void WorkRunnable(object[] args);
