@@ -59,11 +59,11 @@ public static class NumberUtil
     public static string formatAddDou(string num)
     {
         string str = string.Empty;
-        string sim = string.Empty;
+        string sign = string.Empty;
         // Expects a non-empty string; the first character is read to detect a sign.
         if (num.Substring(0, 1) == "-")
         {
-            sim = "-";
+            sign = "-";
             num = num.Substring(1);
         }
         char[] nums = num.ToCharArray();
@@ -79,6 +79,6 @@ public static class NumberUtil
             }
             n++;
         }
-        return sim + str;
+        return sign + str;
     }
 }
