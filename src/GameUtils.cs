@@ -384,7 +384,7 @@ public class GameUtils : BaseTools
         string retStr = string.Empty;
         string kStr = string.Empty;
         string mStr = string.Empty;
-        int kong = 1000;
+        int thousand = 1000;
         long m = 100000000;
         if (golds >= m)
         {
@@ -392,10 +392,10 @@ public class GameUtils : BaseTools
             mStr = (golds - golds % m) / m + "M";
         }
         golds %= m;
-        float kongTmp = golds / kong;
-        if (kongTmp > 0)
+        float thousands = golds / thousand;
+        if (thousands > 0)
         {
-            kStr = kongTmp.ToString() + "K";
+            kStr = thousands.ToString() + "K";
         }
         return mStr + retStr + kStr;
     }
