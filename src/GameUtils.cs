@@ -280,27 +280,27 @@ public class GameUtils : BaseTools
         Hashtable data = MiniJSON.jsonDecode(jsonStr) as Hashtable;
         foreach (string key in data.Keys)
         {
-            object vl = data[key];
-            if (vl is Hashtable)
+            object value = data[key];
+            if (value is Hashtable)
             {
-                ExtractJsonToTable(MiniJSON.jsonEncode(vl), dest);
+                ExtractJsonToTable(MiniJSON.jsonEncode(value), dest);
             }
-            else if (vl is ArrayList)
+            else if (value is ArrayList)
             {
-                for (int i = 0; i < (vl as ArrayList).Count; i++)
+                for (int i = 0; i < (value as ArrayList).Count; i++)
                 {
-                    ExtractJsonToTable((vl as ArrayList)[i] as string ?? MiniJSON.jsonEncode((vl as ArrayList)[i]), dest);
+                    ExtractJsonToTable((value as ArrayList)[i] as string ?? MiniJSON.jsonEncode((value as ArrayList)[i]), dest);
                 }
             }
             else
             {
                 if (dest.ContainsKey(key))
                 {
-                    dest[key] = vl;
+                    dest[key] = value;
                 }
                 else
                 {
-                    dest.Add(key, vl);
+                    dest.Add(key, value);
                 }
             }
         } // end foreach
