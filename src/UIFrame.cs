@@ -179,9 +179,9 @@ public class UIFrame : MonoBehaviour {
 			Camera cam = UICamera.currentCamera;
 			// The frame grows from the last touch point, which is converted into the frame's local
 			// space.
-			Vector3 v = cam.ScreenToViewportPoint(new Vector3(UICamera.lastTouchPosition.x, UICamera.lastTouchPosition.y));
-			Vector3 v1 = cam.ViewportToWorldPoint(v);
-			Vector3 beginP = transfrom.worldToLocalMatrix * v1;
+			Vector3 viewportPoint = cam.ScreenToViewportPoint(new Vector3(UICamera.lastTouchPosition.x, UICamera.lastTouchPosition.y));
+			Vector3 worldPoint = cam.ViewportToWorldPoint(viewportPoint);
+			Vector3 beginP = transfrom.worldToLocalMatrix * worldPoint;
 			transfrom.localPosition = beginP;
 			frame._fadeInPos = beginP;
 			UIRect frameRect = frame.GetComponent<UIRect>();
