@@ -262,9 +262,9 @@ public class Res
         return Load(prefabsMap[prefab], cached);
     }
 
-    private static GameObject LoadGameObjectInternal(string prefabs, bool cached = true)
+    private static GameObject LoadGameObjectInternal(string path, bool cached = true)
     {
-        Object prefab = Load(prefabs, cached);
+        Object prefab = Load(path, cached);
         if (prefab == null)
         {
             return null;
