@@ -256,9 +256,8 @@ public class Res
 
     public static Object Load(Prefabs prefab, bool cached = true)
     {
-        // Throws KeyNotFoundException for names with no path registered, such as PREFABS_NONE or
-        // VIP_GOODS_ITEM's neighbours TASK_PANEL's missing kin like GIFT_PANEL is mapped but
-        // SLOTS_PANEL too; every enum value used here needs an entry in the static constructor.
+        // Throws KeyNotFoundException for names with no path registered, such as PREFABS_NONE;
+        // every enum value used here needs an entry in the static constructor.
         return Load(prefabsMap[prefab], cached);
     }
 
