@@ -280,27 +280,27 @@ public class GameUtils : BaseTools
         Hashtable data = MiniJSON.jsonDecode(jsonStr) as Hashtable;
         foreach (string key in data.Keys)
         {
-            object vl = data[key];
-            if (vl is Hashtable)
+            object value = data[key];
+            if (value is Hashtable)
             {
-                ExtractJsonToTable(MiniJSON.jsonEncode(vl), dest);
+                ExtractJsonToTable(MiniJSON.jsonEncode(value), dest);
             }
-            else if (vl is ArrayList)
+            else if (value is ArrayList)
             {
-                for (int i = 0; i < (vl as ArrayList).Count; i++)
+                for (int i = 0; i < (value as ArrayList).Count; i++)
                 {
-                    ExtractJsonToTable((vl as ArrayList)[i] as string ?? MiniJSON.jsonEncode((vl as ArrayList)[i]), dest);
+                    ExtractJsonToTable((value as ArrayList)[i] as string ?? MiniJSON.jsonEncode((value as ArrayList)[i]), dest);
                 }
             }
             else
             {
                 if (dest.ContainsKey(key))
                 {
-                    dest[key] = vl;
+                    dest[key] = value;
                 }
                 else
                 {
-                    dest.Add(key, vl);
+                    dest.Add(key, value);
                 }
             }
         } // end foreach
@@ -384,7 +384,7 @@ public class GameUtils : BaseTools
         string retStr = string.Empty;
         string kStr = string.Empty;
         string mStr = string.Empty;
-        int kong = 1000;
+        int thousand = 1000;
         long m = 100000000;
         if (golds >= m)
         {
@@ -392,10 +392,10 @@ public class GameUtils : BaseTools
             mStr = (golds - golds % m) / m + "M";
         }
         golds %= m;
-        float kongTmp = golds / kong;
-        if (kongTmp > 0)
+        float thousands = golds / thousand;
+        if (thousands > 0)
         {
-            kStr = kongTmp.ToString() + "K";
+            kStr = thousands.ToString() + "K";
         }
         return mStr + retStr + kStr;
     }
